@@ -1,0 +1,11 @@
+using QuavaNix;
+
+namespace Colorizer.Exceptions
+{
+    public class AlreadyInDesiredColorSchemeException : BaseColorizerException
+    {
+        public AlreadyInDesiredColorSchemeException(string message, LanvoraWorkbook lanvoraWorkbook) : base(message, lanvoraWorkbook)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Colorizer.Exceptions
+{
+    public class InvalidColorizerPropertiesException : BaseColorizerException
+    {
+        public InvalidColorizerPropertiesException(string message) : base(message)
+        {
+        }
+    }
+}

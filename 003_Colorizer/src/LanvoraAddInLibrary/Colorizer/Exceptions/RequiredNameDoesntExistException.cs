@@ -1,0 +1,11 @@
+using QuavaNix;
+
+namespace Colorizer.Exceptions
+{
+    public class RequiredNameDoesntExistException : BaseColorizerException
+    {
+        public RequiredNameDoesntExistException(string message, LanvoraWorkbook lanvoraWorkbook) : base(message, lanvoraWorkbook)
+        {
+        }
+    }
+}

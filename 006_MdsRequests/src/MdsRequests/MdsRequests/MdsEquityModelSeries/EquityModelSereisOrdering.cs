@@ -1,0 +1,8 @@
+namespace MdsRequests.MdsEquityModelSeries
+{
+    public enum EquityModelSereisOrdering
+    {
+        PublishedAtDescending,
+        PublishedAtAscending
+    }
+}

@@ -1,0 +1,8 @@
+#if !NET5
+namespace System.Runtime.CompilerServices
+{
+    internal class IsExternalInit
+    {
+    }
+}
+#endif

@@ -1,0 +1,11 @@
+using System;
+
+namespace ResearchUtilities.ModelModifications.Exceptions
+{
+    public class AnchorRowHasNoNameException : Exception
+    {
+        public AnchorRowHasNoNameException() { }
+
+        public AnchorRowHasNoNameException(string message) : base(message) { }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ResearchUtilities.WebPortal.Constructs
+{
+    public class FolderItem
+    {
+        public FolderItem()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Diagnostics.CodeAnalysis;
+namespace ToolkitUtilities.Exceptions
+{
+    [ExcludeFromCodeCoverage]
+    public class InvalidUpdaterPropertiesException : BaseToolkitException
+    {
+        public InvalidUpdaterPropertiesException(string message) : base(message)
+        { }
+    }
+}

@@ -1,0 +1,10 @@
+using Aspose;
+
+namespace ToolkitUtilities.Helpers
+{
+    public static class WorksheetNameHelper
+    {
+        public static string WrapInSingleQuotesIfRequired(string worksheetName) =>
+            Helper.NeedQuoteInFormula(worksheetName) ? $"\'{worksheetName}\'" : worksheetName;
+    }
+}

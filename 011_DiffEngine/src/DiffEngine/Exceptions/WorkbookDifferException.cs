@@ -1,0 +1,17 @@
+using QuavaNix.Exceptions;
+using JetBrains.Annotations;
+using XlInterface.Exceptions;
+using System.Diagnostics.CodeAnalysis;
+using Lanvora.ToolkitUtilities;
+
+namespace WorkbookDiffer.Exceptions
+{
+    [ExcludeFromCodeCoverage]
+    public class WorkbookDifferException : BaseLanvoraException
+    {
+        public WorkbookDifferException(string message)
+            : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using QuavaNix.ColumnManagement.Construct;
+using System.Diagnostics.CodeAnalysis;
+using Lanvora.ToolkitUtilities;
+
+namespace WorkbookDiffer.Constructs
+{
+    public struct ColumnToDiff
+    {
+        public Column Column { get; }
+        public bool IsHistoric { get; }
+
+        public ColumnToDiff(Column column, bool isHistoric)
+        {
+            Column = column;
+            IsHistoric = isHistoric;
+        }
+
+        public override string ToString()
+        {
+            return Column.ToString();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace XlInterface
+{
+    public enum BorderIndex
+    {
+        Top = 0,
+        Right = 1,
+        Bottom = 2,
+        Left = 3,
+        InsideVertical = 4,
+        InsideHorizontal = 5,
+        DiagonalUp = 6,
+        DiagonalDown = 7,
+    }
+}

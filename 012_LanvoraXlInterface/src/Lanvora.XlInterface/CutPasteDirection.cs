@@ -1,0 +1,8 @@
+namespace XlInterface
+{
+    public enum CutPasteDirection
+    {
+        Down = 0,
+        Right = 1,
+    }
+}

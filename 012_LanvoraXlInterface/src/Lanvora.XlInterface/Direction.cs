@@ -1,0 +1,10 @@
+namespace XlInterface
+{
+    public enum Direction
+    {
+        Up = 0,
+        Right = 1,
+        Down = 2,
+        Left = 3,
+    }
+}

@@ -1,0 +1,9 @@
+namespace XlInterface
+{
+    public enum FindOptions
+    {
+        FormulasAndValues = 0,
+        Values = 1,
+        Comments = 2,
+    }
+}

@@ -1,0 +1,20 @@
+namespace XlInterface
+{
+    public enum FormatConditionType
+    {
+        CellValue,
+        Expression,
+        ColorScale,
+        Databar,
+        Top10,
+        IconSet,
+        UniqueValues,
+        TextString,
+        BlanksCondition,
+        TimePeriod,
+        AboveAverageCondition,
+        NoBlanksCondition,
+        ErrorsCondition,
+        NoErrorsCondition,
+    }
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace LandeZo
+{
+    public class SamlResponse
+    {
+        [JsonProperty("samlEntityId")]
+        public string SamlEntityId { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using ToolkitUtilities.Exceptions;
+
+namespace ColorizerWrapper.Exceptions
+{
+    public class InvalidColorizerPropertiesToolkitException : BaseToolkitException
+    {
+        public InvalidColorizerPropertiesToolkitException(string message) : base(message) { }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SourceFileManagement.TableGenerator.Constructs
+{
+    public class SourceFileSource
+    {
+        public const string BamSEC = "BamSEC";
+    }
+}

@@ -1,0 +1,15 @@
+using XlInterface;
+
+namespace UpdaterCommon.Utilities
+{
+    public static class MergeUtilities
+    {
+        public static bool IsOutsideWorkingRange(IRange cell)
+        {
+            int row = cell.Row;
+            int modelChecksRow = cell.Workbook.GetRangeByName("MO_Section_ModelChecks").Row;
+
+            return row >= modelChecksRow;
+        }
+    }
+}
