@@ -9,7 +9,7 @@ namespace MdsRequests.Auth
         {
             HtmlDocument doc = new HtmlDocument();
             doc.LoadHtml(inputHtml);
-            var node = doc.GetElementbyId(elementId: "data");
+            var node = doc.GetElementbyId("data");
             if (node == null)
             {
                 return null;

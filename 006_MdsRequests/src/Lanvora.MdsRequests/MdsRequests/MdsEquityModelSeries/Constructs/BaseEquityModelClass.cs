@@ -78,7 +78,7 @@ namespace MdsRequests.MdsEquityModelSeries.Constructs
             return returnObject;
         }
 
-        protected object GetFromUriAndReturn<TProperty, TInner>(string fieldName)
+        protected dynamic GetFromUriAndReturn<TProperty, TInner>(string fieldName)
         {
             object returnObject = GetObjectFromField(fieldName);
 
@@ -92,7 +92,7 @@ namespace MdsRequests.MdsEquityModelSeries.Constructs
             return returnObject;
         }
 
-        protected object GetFromUriAndReturn<TProperty>(string fieldName)
+        protected dynamic GetFromUriAndReturn<TProperty>(string fieldName)
         {
             return this.GetFromUriAndReturn<TProperty, object>(fieldName);
         }
