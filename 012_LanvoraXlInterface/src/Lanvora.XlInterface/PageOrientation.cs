@@ -1,0 +1,8 @@
+namespace XlInterface
+{
+    public enum PageOrientation
+    {
+        Portrait = 1,
+        Landscape = 2,
+    }
+}
