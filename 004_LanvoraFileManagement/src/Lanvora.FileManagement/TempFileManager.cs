@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using Serilog;
+
+namespace FileManagement
+{
+	/// <summary>
+	/// Owns a temporary folder for one run (InstanceTempDir); copies files into it and deletes it when disposed.
+	/// </summary>
+	public class TempFileManager : IDisposable
+	{
+		private static readonly ILogger Logger = Log.ForContext<TempFileManager>();
+
+		public string InstanceTempDir { get; }
+
+		public TempFileManager()
+		{
+			InstanceTempDir = Path.Combine(Path.GetTempPath(), "Lanvora", FileNameUtils.BuildLegalDir("Instance"));
+			Directory.CreateDirectory(InstanceTempDir);
+		}
+
+		/// <summary>
+		/// Copies a file into InstanceTempDir, under newFileName (with the source's extension) or its own name when null.
+		/// </summary>
+		public string CopyFileToTempDir(string sourcePath, string newFileName)
+		{
+			var fileName = newFileName == null ? Path.GetFileName(sourcePath) : newFileName + Path.GetExtension(sourcePath);
+			var tempPath = FileNameUtils.BuildLegalFilePath(InstanceTempDir, fileName);
+			File.Copy(sourcePath, tempPath);
+			return tempPath;
+		}
+
+		public void Dispose()
+		{
+			try
+			{
+				if (Directory.Exists(InstanceTempDir))
+				{
+					Directory.Delete(InstanceTempDir, true);
+				}
+			}
+			catch (Exception e)
+			{
+				Logger.Warning(e, "Could not delete the temporary folder {Dir}", InstanceTempDir);
+			}
+		}
+	}
+}
