@@ -13,11 +13,11 @@ namespace ToolkitUtilities.Logging
                 o.Dsn = SentryConfig.Dsn;
                 o.Environment = environment;
                 o.Release = release;
-                o.BeforeSend = ev =>
+                o.SetBeforeSend(ev =>
                 {
                     if (userProfile != null)
                     {
-                        ev.User = new User
+                        ev.User = new SentryUser
                         {
                             Id = userProfile.UserUuid,
                             Username = userProfile.Username,
@@ -25,7 +25,7 @@ namespace ToolkitUtilities.Logging
                         };
                     }
                     return ev;
-                };
+                });
             });
         }
     }
