@@ -1,0 +1,8 @@
+namespace ToolkitUtilities.UIServiceInterfaces
+{
+    public enum CheckboxResult
+    {
+        Checked,
+        Unchecked,
+    }
+}

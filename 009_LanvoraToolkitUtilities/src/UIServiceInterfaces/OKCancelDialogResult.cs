@@ -1,0 +1,9 @@
+namespace ToolkitUtilities.UIServiceInterfaces
+{
+    public enum OKCancelDialogResult
+    {
+        OK,
+        Cancel,
+        NoPress,
+    }
+}

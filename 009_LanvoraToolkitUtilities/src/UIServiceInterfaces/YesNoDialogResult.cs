@@ -1,0 +1,9 @@
+namespace ToolkitUtilities.UIServiceInterfaces
+{
+    public enum YesNoDialogResult
+    {
+        Yes,
+        No,
+        NoPress,
+    }
+}

@@ -1,0 +1,8 @@
+namespace ToolkitUtilities.WebHost
+{
+    public enum ResponseContentType
+    {
+        Text,
+        Json,
+    }
+}
