@@ -43,6 +43,10 @@ namespace ResearchUtilities.Operations.Constructs
             OperationReachedCompletion = operationReachedCompletion;
         }
 
+        public OpResult(UserMessage userMessage) : this(userMessage, !(userMessage is Error))
+        {
+        }
+
         public OpResult(bool operationReachedCompletion, params OpResult[] opResults)
         {
             OperationReachedCompletion = operationReachedCompletion;

@@ -1,7 +1,6 @@
 using ResearchUtilities.DatabaseInteractions.Utilities;
 using ResearchUtilities;
 using ResearchUtilities.Enums;
-using ResearchUtilities.Exceptions;
 using ResearchUtilities.Logging;
 using Serilog;
 using System;

@@ -1,0 +1,9 @@
+namespace ResearchUtilities.RowCategorization
+{
+    public enum BuildType
+    {
+        BuildForEntireWorkbook,
+        BuildForEntireWorkbookExceptGivenRows,
+        BuildForGivenRows
+    }
+}

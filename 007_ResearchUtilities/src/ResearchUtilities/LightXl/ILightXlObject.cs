@@ -1,0 +1,7 @@
+namespace ResearchUtilities.LightXl
+{
+    public interface ILightXlObject
+    {
+        string Location { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace ResearchUtilities.Enforcer;
+
+public enum RowNameEnforcerExamineConclusion
+{
+    NoActionNeeded,
+    RowNameShouldBeAdded,
+    RowNameShouldBeDeleted,
+    RowNameIsMisplaced,
+    RaiseErrorNamePresentWithMultipleCandidateRows,
+    RaiseErrorNameAbsentWithMultipleCandidateRows
+}

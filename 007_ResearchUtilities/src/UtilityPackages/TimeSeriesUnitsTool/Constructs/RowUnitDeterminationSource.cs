@@ -1,0 +1,13 @@
+namespace ResearchUtilities.TimeSeriesUnitsTool.Constructs
+{
+    /// <summary>Where the unit of a row came from (the 020 FunctionsMapper helper names its own three sources).</summary>
+    public enum RowUnitDeterminationSource
+    {
+        FromWorksheet,
+        FromDatabaseRowName,
+        DefaultUnit,
+        UserUnitStringOnRow,
+        DatabaseNames,
+        DefaultMillions
+    }
+}
