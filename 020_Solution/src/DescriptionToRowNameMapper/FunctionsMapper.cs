@@ -1,4 +1,3 @@
-using Lanvora.XlInterface.Worksheet;
 using QuavaNix;
 using Serilog;
 using SourceFileManagement;
@@ -7,10 +6,6 @@ using SourceFileManagement.TableGenerator.Constructs;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Lanvora.XlInterface.Cell;
-using Lanvora.QuavaNix;
-using SourceFileManagement.GetDateInfo;
-using Lanvora.MdsRequests;
 using Newtonsoft.Json;
 
 namespace FunctionsMapper.Constructs
@@ -65,7 +60,7 @@ namespace FunctionsMapper.Constructs
             this.sourceFileFromTableBlock = new SourceFile(tableBlock);
         }
 
-        public override (List<SourceFileTableValue> MatchingValues, List<SourceFile> SourceFiles) GetMatchingValues(string period, double searchValue, PeriodSearchOptions periodSearchOption = PeriodSearchOptions.Or)
+        public override (List<SourceFileTableValue> matchingValues, List<SourceFile> matchingSourceFiles) GetMatchingValues(string period, double searchValue, PeriodSearchOptions periodSearchOption = PeriodSearchOptions.AllRelevant)
         {
             if(this.sourceFileFromTableBlock.SourceFileValueCache.TryGetValue(searchValue, out var valuesList))
             {
@@ -75,7 +70,7 @@ namespace FunctionsMapper.Constructs
             return (new List<SourceFileTableValue>(), new List<SourceFile>() { this.sourceFileFromTableBlock });
         }
 
-        public override List<SourceFile> GetRelevantPeriodSourceFiles(string period, PeriodSearchOptions periodSearchOption = PeriodSearchOptions.Or)
+        public override List<SourceFile> GetRelevantPeriodSourceFiles(string period, PeriodSearchOptions periodSearchOption = PeriodSearchOptions.AllRelevant)
         {
             return new List<SourceFile> { this.sourceFileFromTableBlock };
         }

@@ -1,15 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
-using Lanvora.ResearchUtilities.RowOrganization;
-using Lanvora.ResearchUtilities.ModelUpdateFunctions;
-using SourceFileManagement.CustomFunctionRunners;
-using Lanvora.ResearchUtilities.MiscUtilities;
-using Lanvora.GardaNia;
-using Lanvora.GardaNia.LanvoraNames;
-using Lanvora.QuavaNix;
-using Lanvora.QuavaNix.ColumnManagement.Construct;
-using Lanvora.QuavaNix.Construct;
-using Lanvora.XlInterface;
+using ResearchUtilities.RowOrganization;
+using ResearchUtilities.MiscUtilities;
+using GardaNia;
+using GardaNia.LanvoraNames;
+using QuavaNix;
+using QuavaNix.ColumnManagement.Construct;
+using QuavaNix.Construct;
+using XlInterface;
 using Serilog;
 
 namespace SourceFileManagement.ModelContextConstructs

@@ -83,6 +83,10 @@ namespace SourceFileManagement
             Logger = logger ?? SerilogHelpers.CreateSilentLogger();
         }
 
+        protected SourceFileManager() : this((ILogger)null)
+        {
+        }
+
         public string CsinFolderPathForSourceFileCache { get; init; }
 
         protected ILogger Logger { get; }

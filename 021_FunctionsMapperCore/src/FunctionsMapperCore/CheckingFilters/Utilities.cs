@@ -180,13 +180,13 @@ namespace FunctionsMapperCore.CheckingFilters
         // There was likely a tag change for the table and we need to show what yielded no row matches for the review or potentially add them to a rules refinement.
         HtmlTableComparisonStore.AddComparison(
           new HtmlTableComparison(
-            tableA: priorPeriodValueCell.ParentTable,
-            tableB: currentPeriodFileTable,
-            htmlHighlightText: priorPeriodValueDescription,
-            htmlHighlightRowIndexA: priorPeriodValueCell.RowIndex,
-            htmlHighlightRowIndicesB: examplePeriodTableRowIndices,
-            companyName: modelContext?.LanvoraWorkbook.Meta.CompanyName ?? "Unavailable",
-            comparisonScenario: TableComparisonScenario.NoMatchingRowDescriptions));
+            priorTable: priorPeriodValueCell.ParentTable,
+            currentTable: currentPeriodFileTable,
+            priorPeriodValueDescription: priorPeriodValueDescription,
+            priorPeriodCellRowIndex: priorPeriodValueCell.RowIndex,
+            rowDescriptionRows: examplePeriodTableRowIndices,
+            modelName: modelContext?.LanvoraWorkbook.Meta.CompanyName ?? "Unavailable",
+            tableComparisonScenario: TableComparisonScenario.NoMatchingRowDescriptions));
         return new List<int>();
       }
       if (examplePeriodTableRowIndices.Count == 1)

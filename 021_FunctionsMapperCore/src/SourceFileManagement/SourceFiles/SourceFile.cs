@@ -135,6 +135,10 @@ namespace SourceFileManagement.SourceFiles
             }
         }
 
+        public SourceFile(TableBlock tableBlock) : this(tableBlock, null)
+        {
+        }
+
         public SourceFile(string fullFilePath, TableGeneratorResult tableGeneratorResult, ILogger logger)
             : this(File.ReadAllLines(fullFilePath), GetPeriod(fullFilePath), tableGeneratorResult, logger)
         {

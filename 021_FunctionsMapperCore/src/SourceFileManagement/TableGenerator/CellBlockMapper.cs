@@ -1,4 +1,3 @@
-using Lanvora.ResearchUtilities.DataTypeUtilities;
 using SourceFileManagement.SourceFiles;
 using SourceFileManagement.TableGenerator.Constructs;
 using System;

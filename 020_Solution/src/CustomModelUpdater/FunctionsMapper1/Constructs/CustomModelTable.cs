@@ -8,10 +8,7 @@ using Microsoft.Office.Interop.Excel;
 using System.Threading;
 using static FunctionsMapper.Services.FunctionsMapperHelper;
 using SourceFileManagement.PeriodIdentification;
-using Com.Lanvora.ResearchUtilities;
-using Com.Lanvora.ResearchUtilities.Extensions;
 using static FunctionsMapper.Services.FunctionsMapperConstants;
-using SourceFileManagement.Extensions;
 
 namespace FunctionsMapper.Constructs
 {

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using QuavaNix.Construct;
 using FunctionsMapperCore.CheckingAlgorithms;
-using FunctionsMapperCore.SourceFileManagement;
-using FunctionsMapperCore.SourceFileManagement.ModelContextConstructs;
-using FunctionsMapperCore.SourceFileManagement.SourceFiles;
+using SourceFileManagement;
+using SourceFileManagement.ModelContextConstructs;
+using SourceFileManagement.SourceFiles;
 
 namespace FunctionsMapperCore.CheckingFilters
 {

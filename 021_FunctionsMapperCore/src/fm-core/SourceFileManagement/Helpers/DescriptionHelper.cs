@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Lanvora.XlInterface;
+using XlInterface;
 using SourceFileManagement.TableGenerator;
 
 namespace SourceFileManagement.Helpers

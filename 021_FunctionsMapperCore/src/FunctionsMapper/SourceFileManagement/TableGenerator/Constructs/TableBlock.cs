@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Serilog;
-using SourceFileManagement.Exceptions;
 using SourceFileManagement.Helpers;
 using SourceFileManagement.SourceFiles;
 using System;

@@ -1,5 +1,4 @@
 using SourceFileManagement.Helpers;
-using SourceFileManagement.TableGenerator.Constructs.Comparison;
 using System;
 using System.Collections.Generic;
 using System.Linq;

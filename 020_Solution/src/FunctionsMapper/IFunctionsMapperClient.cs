@@ -1,0 +1,10 @@
+using FunctionsMapper.Constructs;
+using XlInterface;
+
+namespace FunctionsMapper
+{
+    public interface IFunctionsMapperClient
+    {
+        CustomModelInformation GetWorkbookDefaults(IWorksheet worksheet = null, bool ignoreCircularRefs = false);
+    }
+}

@@ -1,0 +1,9 @@
+using FunctionsMapperCore.InTextValues;
+
+namespace FunctionsMapperCore.CheckingFilters.InTextFilters
+{
+  public interface IIInTextFilter
+  {
+    bool Filter(ValidMatchData match);
+  }
+}

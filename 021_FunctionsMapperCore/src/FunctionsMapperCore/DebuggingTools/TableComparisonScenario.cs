@@ -1,0 +1,9 @@
+namespace FunctionsMapperCore.DebuggingTools
+{
+    public enum TableComparisonScenario
+    {
+        NoMatchingSubheader,
+        MultipleMatchingRowDescriptions,
+        NoMatchingRowDescriptions
+    }
+}

@@ -1,0 +1,8 @@
+namespace SourceFileManagement.SourceFiles
+{
+    public enum SourceFileType
+    {
+        HTML,
+        TXT
+    }
+}
