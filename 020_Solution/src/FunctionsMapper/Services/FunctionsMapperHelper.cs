@@ -831,7 +831,7 @@ namespace FunctionsMapper.Services
                 }, new List<IValuesFilter>
                 {
                     new PercentFormatInTableFilter(context),
-                    new ColumnADescriptionComparisonFilter(context, ignoreTickerDependency: false),
+                    new ColumnADescriptionComparisonFilter(context, strictMode: false),
                 }, (_ => 1)),
             };
         }

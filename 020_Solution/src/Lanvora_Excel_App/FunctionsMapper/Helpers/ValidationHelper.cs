@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ResearchUtilities.GlobalStaticStore;
 using FunctionsMapper.Constructs;
 using FunctionsMapper.Services;
 using XlInterface;
