@@ -1,0 +1,121 @@
+// Stands in for the VSTO add-in runtime (Microsoft.Office.Tools: AddInBase, CustomTaskPane(s);
+// Microsoft.Office.Tools.Excel: ApplicationFactory). A host creates the factory over its Excel Application,
+// constructs the add-in and calls Initialize, FinishInitialization and OnStartup as the VSTO runtime does.
+using System;
+using System.Collections.ObjectModel;
+using System.Windows.Forms;
+using Microsoft.Office.Tools.Ribbon;
+
+namespace Microsoft.Office.Tools
+{
+    public enum MsoCTPDockPosition
+    {
+        msoCTPDockPositionLeft = 0, msoCTPDockPositionTop = 1, msoCTPDockPositionRight = 2,
+        msoCTPDockPositionBottom = 3, msoCTPDockPositionFloating = 4
+    }
+
+    /// <summary>A task pane holding a user control; the stand-in keeps its state, a host may show the control.</summary>
+    public class CustomTaskPane : IDisposable
+    {
+        private bool _visible;
+
+        public CustomTaskPane(UserControl control, string title)
+        {
+            Control = control;
+            Title = title;
+        }
+
+        public UserControl Control { get; }
+        public string Title { get; }
+        public int Width { get; set; }
+        public int Height { get; set; }
+        public MsoCTPDockPosition DockPosition { get; set; } = MsoCTPDockPosition.msoCTPDockPositionRight;
+
+        public bool Visible
+        {
+            get => _visible;
+            set
+            {
+                if (_visible == value) return;
+                _visible = value;
+                VisibleChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public event EventHandler VisibleChanged;
+
+        public void Dispose() => Control.Dispose();
+    }
+
+    public class CustomTaskPaneCollection : Collection<CustomTaskPane>, IDisposable
+    {
+        public CustomTaskPane Add(UserControl control, string title)
+        {
+            var pane = new CustomTaskPane(control, title);
+            Add(pane);
+            return pane;
+        }
+
+        public void Dispose()
+        {
+            foreach (var pane in this) pane.Dispose();
+            Clear();
+        }
+    }
+
+    public abstract class AddInBase
+    {
+        protected AddInBase(Excel.ApplicationFactory factory, IServiceProvider serviceProvider, string primaryCookie, string identifier)
+        {
+            Factory = factory;
+            ServiceProvider = serviceProvider;
+            Identifier = identifier;
+        }
+
+        public Excel.ApplicationFactory Factory { get; }
+        protected IServiceProvider ServiceProvider { get; }
+        public string Identifier { get; }
+
+        public event EventHandler Startup;
+        public event EventHandler Shutdown;
+
+        /// <summary>The host item by its type (the Excel Application), from the host's service provider.</summary>
+        protected T GetHostItem<T>(Type type, string cookie) => (T)ServiceProvider.GetService(type);
+
+        public virtual void Initialize()
+        {
+        }
+
+        public virtual void FinishInitialization()
+        {
+        }
+
+        public virtual void OnStartup() => Startup?.Invoke(this, EventArgs.Empty);
+
+        public virtual void OnShutdown() => Shutdown?.Invoke(this, EventArgs.Empty);
+
+        /// <summary>The ribbons of the add-in, as VSTO asks for them after startup.</summary>
+        public IRibbonExtension[] GetRibbons() => CreateRibbonObjects();
+
+        protected virtual IRibbonExtension[] CreateRibbonObjects() => new IRibbonExtension[0];
+    }
+}
+
+namespace Microsoft.Office.Tools.Excel
+{
+    public interface ApplicationFactory
+    {
+        RibbonFactory GetRibbonFactory();
+        CustomTaskPaneCollection CreateCustomTaskPaneCollection(object hostItemProvider, object serviceProvider, string primaryCookie, string identifier, object containerComponent);
+    }
+
+    public class ApplicationFactoryClass : ApplicationFactory
+    {
+        private readonly RibbonFactory _ribbonFactory = new RibbonFactoryClass();
+
+        public RibbonFactory GetRibbonFactory() => _ribbonFactory;
+
+        public CustomTaskPaneCollection CreateCustomTaskPaneCollection(object hostItemProvider, object serviceProvider, string primaryCookie, string identifier, object containerComponent) =>
+            new CustomTaskPaneCollection();
+    }
+}
