@@ -105,22 +105,60 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
+    /// <summary>The hyperlinks of a range's cells (one per cell, as the stand-in keeps them).</summary>
     public class HyperlinksClass : Hyperlinks
     {
+        private readonly RangeClass _range;
+
+        public HyperlinksClass(RangeClass range)
+        {
+            _range = range;
+        }
+
+        private List<HyperlinkClass> Mine => _range.UsedAddresses().Select(a => _range.Sheet.Get(a.row, a.column))
+            .Where(c => c.Hyperlink != null).Select(c => new HyperlinkClass(c)).ToList();
+
+        public int Count => Mine.Count;
+
+        public Hyperlink this[object Index] => Mine.ElementAtOrDefault(Convert.ToInt32(Index) - 1) ?? throw A1.Error("No hyperlink " + Index);
+
+        public void Delete() => Mine.ForEach(h => h.Delete());
+
         public dynamic Add(object Anchor, string Address, object SubAddress = null, object ScreenTip = null, object TextToDisplay = null)
         {
             var range = (RangeClass)Anchor;
-            range.Sheet.GetOrAdd(range.Row, range.Column).Hyperlink = Address;
+            var cell = range.Sheet.GetOrAdd(range.Row, range.Column);
+            cell.Hyperlink = Address;
             if (TextToDisplay is string text)
             {
                 range.Value = text;
             }
-            return Address;
+            return new HyperlinkClass(cell);
+        }
+
+        private class HyperlinkClass : Hyperlink
+        {
+            private readonly CellData _cell;
+
+            public HyperlinkClass(CellData cell)
+            {
+                _cell = cell;
+            }
+
+            public string Address { get => _cell.Hyperlink; set => _cell.Hyperlink = value; }
+
+            public void Delete() => _cell.Hyperlink = null;
         }
     }
 
     public class PageSetupClass : PageSetup
     {
+        public PageSetupClass(Application application)
+        {
+            Application = application;
+        }
+
+        public Application Application { get; }
         public XlPageOrientation Orientation { get; set; } = XlPageOrientation.xlPortrait;
         public double BottomMargin { get; set; } = 54;
         public double TopMargin { get; set; } = 54;

@@ -396,14 +396,24 @@ namespace Microsoft.Office.Interop.Excel
         void Delete();
     }
 
+    public interface Hyperlink
+    {
+        string Address { get; set; }
+        void Delete();
+    }
+
     public interface Hyperlinks
     {
+        int Count { get; }
+        Hyperlink this[object Index] { get; }
+        void Delete();
         dynamic Add(object Anchor, string Address, object SubAddress = null, object ScreenTip = null,
             object TextToDisplay = null);
     }
 
     public interface PageSetup
     {
+        Application Application { get; }
         XlPageOrientation Orientation { get; set; }
         double BottomMargin { get; set; }
         double TopMargin { get; set; }

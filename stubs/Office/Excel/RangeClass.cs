@@ -336,7 +336,7 @@ namespace Microsoft.Office.Interop.Excel
         public Borders Borders => new BordersClass(this);
         public FormatConditions FormatConditions => new FormatConditionsClass(this);
         public Validation Validation => new ValidationClass(this);
-        public Hyperlinks Hyperlinks => new HyperlinksClass();
+        public Hyperlinks Hyperlinks => new HyperlinksClass(this);
         public DisplayFormat DisplayFormat => new DisplayFormatClass(this);
 
         public Comment AddComment(object Text = null)

@@ -15,6 +15,7 @@ namespace Microsoft.Office.Interop.Excel
             Book = book;
             _name = name;
             CodeName = name;
+            PageSetup = new PageSetupClass(book.App);
         }
 
         public WorkbookClass Book { get; }
@@ -140,7 +141,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public Names Names => new NamesClass(Book, this);
         public Tab Tab { get; } = new TabClass();
-        public PageSetup PageSetup { get; } = new PageSetupClass();
+        public PageSetup PageSetup { get; }
         public Outline Outline { get; } = new OutlineClass();
 
         /// <summary>The stand-in keeps no charts: an empty collection.</summary>

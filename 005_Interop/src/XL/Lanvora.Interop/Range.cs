@@ -925,6 +925,16 @@ namespace Interop
             this.Self.Hyperlinks.Add(this.Self, address, Type.Missing, screenTip ?? Type.Missing, textToDisplay ?? Type.Missing);
         }
 
+        public Uri Hyperlink
+        {
+            get => this.Self.Hyperlinks.Count > 0 ? new Uri(this.Self.Hyperlinks[1].Address) : null;
+            set
+            {
+                this.Self.Hyperlinks.Delete();
+                AddHyperlink(value.AbsoluteUri);
+            }
+        }
+
         public void AddNameToWorksheetScope(string name)
         {
             if (!name.Contains("!"))

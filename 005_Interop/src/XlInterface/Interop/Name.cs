@@ -4,7 +4,6 @@ using System;
 using System.Runtime.InteropServices;
 using XlInterface;
 using XlInterface.Exceptions;
-using XlInterface.Extensions;
 
 namespace Interop
 {
@@ -116,5 +115,8 @@ namespace Interop
         {
             Self.Delete();
         }
+
+        public virtual bool IsReferredAreaExternalLink =>
+            System.Text.RegularExpressions.Regex.IsMatch(RefersTo ?? "", @"\[[^\]]+\][^!]*!");
     }
 }

@@ -1,7 +1,6 @@
 using Microsoft.Office.Interop.Excel;
 using XlInterface;
 using XlInterface.Exceptions;
-using XlInterface.Utils;
 
 namespace Interop
 {
