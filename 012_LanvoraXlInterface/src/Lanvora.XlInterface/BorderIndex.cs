@@ -10,5 +10,7 @@ namespace XlInterface
         InsideHorizontal = 5,
         DiagonalUp = 6,
         DiagonalDown = 7,
+        Horizontal = InsideHorizontal,
+        Vertical = InsideVertical,
     }
 }

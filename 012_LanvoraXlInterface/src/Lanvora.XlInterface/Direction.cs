@@ -6,5 +6,7 @@ namespace XlInterface
         Right = 1,
         Down = 2,
         Left = 3,
+        right = Right,
+        down = Down,
     }
 }

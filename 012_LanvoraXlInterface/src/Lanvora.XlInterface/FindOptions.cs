@@ -5,6 +5,6 @@ namespace XlInterface
         FormulasAndValues = 0,
         Values = 1,
         Comments = 2,
-        Formulas = 3,
+        Formulas = FormulasAndValues,
     }
 }

@@ -16,5 +16,11 @@ namespace XlInterface
         NoBlanksCondition,
         ErrorsCondition,
         NoErrorsCondition,
+        DataBar = Databar,
+        Blanks = BlanksCondition,
+        AboveAverage = AboveAverageCondition,
+        NoBlanks = NoBlanksCondition,
+        Errors = ErrorsCondition,
+        NoErrors = NoErrorsCondition,
     }
 }
