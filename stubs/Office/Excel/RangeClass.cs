@@ -402,7 +402,7 @@ namespace Microsoft.Office.Interop.Excel
             object SkipBlanks = null, object Transpose = null) => throw A1.Unsupported("Range.PasteSpecial");
 
         public dynamic Sort(object Key1 = null, XlSortOrder Order1 = XlSortOrder.xlAscending, object Key2 = null, object Type = null,
-            XlSortOrder Order2 = XlSortOrder.xlAscending, object Key3 = null, XlSortOrder Order3 = XlSortOrder.xlAscending,
+            object Order2 = null, object Key3 = null, object Order3 = null,
             XlYesNoGuess Header = XlYesNoGuess.xlNo, object OrderCustom = null, object MatchCase = null, object Orientation = null,
             object SortMethod = null, object DataOption1 = null, object DataOption2 = null, object DataOption3 = null) =>
             throw A1.Unsupported("Range.Sort");

@@ -10,7 +10,7 @@ namespace Interop
         private const int DefaultZoomValue = 100;
         private const int MinZoomScale = 10;
         private const int MaxZoomScale = 400;
-        private Application application;
+        private Microsoft.Office.Interop.Excel.Application application;
 
         public PageSetup(Microsoft.Office.Interop.Excel.PageSetup pageSetup)
         {
