@@ -47,7 +47,7 @@ namespace Aspose.Cells
             set => workbook.CalculateMode = value == CalcModeType.Manual ? XLCalculateMode.Manual : XLCalculateMode.Auto;
         }
 
-        public bool ForceFullCalculation
+        public bool CalculateOnOpen
         {
             get => workbook.FullCalculationOnLoad;
             set => workbook.FullCalculationOnLoad = value;

@@ -23,6 +23,17 @@ namespace Aspose
             Self = validation;
         }
 
+        public Cells.ValidationType Type
+        {
+            get { return Self.Type; }
+            set { Self.Type = value; }
+        }
+
+        public static implicit operator Validation(Cells.Validation validation)
+        {
+            return validation == null ? null : new Validation(validation);
+        }
+
         public Validation(Cell cell)
         {
             Self = cell.Self.GetValidation();

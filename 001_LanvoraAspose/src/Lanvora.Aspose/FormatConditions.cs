@@ -6,7 +6,7 @@ namespace Aspose
 
     using Cells;
 
-    public class FormatConditions : FormatConditions<ConditionalFormattingCollection>
+    public class FormatConditions : FormatConditions<ConditionalFormattingCollection>, IFormatConditions
     {
         public FormatConditions(ConditionalFormattingCollection conditions) : base(conditions)
         {

@@ -10,5 +10,17 @@ namespace XlInterface
         InsideHorizontal = 5,
         DiagonalUp = 6,
         DiagonalDown = 7,
+        EdgeTop = Top,
+        EdgeRight = Right,
+        EdgeBottom = Bottom,
+        EdgeLeft = Left,
+        xlEdgeTop = Top,
+        xlEdgeRight = Right,
+        xlEdgeBottom = Bottom,
+        xlEdgeLeft = Left,
+        xlInsideVertical = InsideVertical,
+        xlInsideHorizontal = InsideHorizontal,
+        xlDiagonalUp = DiagonalUp,
+        xlDiagonalDown = DiagonalDown,
     }
 }

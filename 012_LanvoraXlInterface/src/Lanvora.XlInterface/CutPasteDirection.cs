@@ -4,5 +4,6 @@ namespace XlInterface
     {
         Down = 0,
         Right = 1,
+        ToRight = Right,
     }
 }

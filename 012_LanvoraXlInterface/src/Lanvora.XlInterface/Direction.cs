@@ -6,5 +6,9 @@ namespace XlInterface
         Right = 1,
         Down = 2,
         Left = 3,
+        xlUp = Up,
+        xlToRight = Right,
+        xlDown = Down,
+        xlToLeft = Left,
     }
 }

@@ -5,5 +5,9 @@ namespace XlInterface
         FormulasAndValues = 0,
         Values = 1,
         Comments = 2,
+        Formulas = 3,
+        EntireCell = FormulasAndValues,
+        WholeFormula = Formulas,
+        WholeFormulaValue = Values,
     }
 }

@@ -10,5 +10,11 @@ namespace XlInterface
         Less = 5,
         GreaterEqual = 6,
         LessEqual = 7,
+        EqualTo = Equal,
+        NotEqualTo = NotEqual,
+        GreaterThan = Greater,
+        LessThan = Less,
+        GreaterThanOrEqualTo = GreaterEqual,
+        LessThanOrEqualTo = LessEqual,
     }
 }

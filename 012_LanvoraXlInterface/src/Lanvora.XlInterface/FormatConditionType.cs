@@ -16,5 +16,7 @@ namespace XlInterface
         NoBlanksCondition,
         ErrorsCondition,
         NoErrorsCondition,
+        DataBar = Databar,
+        IconSets = IconSet,
     }
 }

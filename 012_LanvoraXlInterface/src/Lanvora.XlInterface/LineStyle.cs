@@ -12,6 +12,7 @@ namespace XlInterface
         Dot = -4118,
         Double = -4119,
         Continous = Continuous,
+        Thin = Continuous,
         xlLineStyleNone = None,
         xlContinuous = Continuous,
         xlDash = Dash,
