@@ -12,5 +12,17 @@ namespace XlInterface
         DiagonalDown = 7,
         Horizontal = InsideHorizontal,
         Vertical = InsideVertical,
+        EdgeTop = Top,
+        EdgeRight = Right,
+        EdgeBottom = Bottom,
+        EdgeLeft = Left,
+        xlEdgeTop = Top,
+        xlEdgeRight = Right,
+        xlEdgeBottom = Bottom,
+        xlEdgeLeft = Left,
+        xlInsideVertical = InsideVertical,
+        xlInsideHorizontal = InsideHorizontal,
+        xlDiagonalUp = DiagonalUp,
+        xlDiagonalDown = DiagonalDown,
     }
 }

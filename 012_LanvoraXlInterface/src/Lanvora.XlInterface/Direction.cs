@@ -8,5 +8,9 @@ namespace XlInterface
         Left = 3,
         right = Right,
         down = Down,
+        xlUp = Up,
+        xlToRight = Right,
+        xlDown = Down,
+        xlToLeft = Left,
     }
 }

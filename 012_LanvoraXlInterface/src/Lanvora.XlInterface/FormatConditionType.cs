@@ -22,5 +22,6 @@ namespace XlInterface
         NoBlanks = NoBlanksCondition,
         Errors = ErrorsCondition,
         NoErrors = NoErrorsCondition,
+        IconSets = IconSet,
     }
 }
