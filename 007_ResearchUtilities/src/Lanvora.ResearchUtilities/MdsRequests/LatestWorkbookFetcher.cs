@@ -27,7 +27,7 @@ namespace ResearchUtilities.MdsRequests
 
         public string GetLatestFile(string csin, string folderPath)
         {
-            var response = MdsFiles.GetLatestFile(this.Token, csin: csin, localFilePath: folderPath);
+            var response = MdsFiles.GetLatestFile(this.Token, csin: csin, folderPath: folderPath);
 
             if (!response.IsSuccessful)
             {

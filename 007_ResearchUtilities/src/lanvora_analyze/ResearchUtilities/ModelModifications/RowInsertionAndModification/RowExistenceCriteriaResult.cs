@@ -1,0 +1,14 @@
+namespace ResearchUtilities.ModelModifications.RowInsertionAndModification
+{
+    public class RowExistenceCriteriaResult
+    {
+        public RowExistenceCriteriaResult(bool criteriaPassed, string failureMessage = null)
+        {
+            CriteriaPassed = criteriaPassed;
+            FailureMessage = failureMessage;
+        }
+
+        public bool CriteriaPassed { get; }
+        public string FailureMessage { get; }
+    }
+}
