@@ -8,7 +8,6 @@ using QuavaNix.NamesManagement;
 using QuavaNix.Construct;
 using QuavaNix.RelationalTranslating;
 using QuavaNix.RelationalTranslating.Constructs;
-using QuavaNix.Validation;
 using XlInterface;
 
 namespace QuavaNix

@@ -1,4 +1,4 @@
-using Lanvora.XlInterface;
+using XlInterface;
 using QuavaNix.Construct;
 using QuavaNix.MiscUtilities;
 using QuavaNix.NamesManagement;
@@ -9,7 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Canal = Lanvora.XlInterface;
+using Canal = XlInterface;
 
 namespace QuavaNix.RelationalTranslating
 {
@@ -274,7 +274,7 @@ namespace QuavaNix.RelationalTranslating
         {
             IEnumerable<Canal.IRange> rangeSource = isEntireRowRange ? rows : columns;
             var partToUse = isFirstPart ? rangeSource.First() : rangeSource.Last();
-            return partToUse.GetAddress(rowAbsolute: AddressParser.IsRowAbsolute(singleAddress), columnAbsolute: AddressParser.IsColumnAbsolute(singleAddress), workbook: false, worksheet: false);
+            return partToUse.GetAddress(rowAbsolute: AddressParser.IsRowAbsolute(singleAddress), columnAbsolute: AddressParser.IsColumnAbsolute(singleAddress), external: false, includeWorksheetName: false);
         }
 
         /// <summary>
@@ -352,8 +352,8 @@ namespace QuavaNix.RelationalTranslating
                     {
                         var address = directPrecedent.GetAddress(rowAbsolute: rowIsAbsolute,
                             columnAbsolute: columnIsAbsolute,
-                            worksheet: precedentWorksheet.Name != Worksheet.Name,
-                            workbook: false);
+                            includeWorksheetName: precedentWorksheet.Name != Worksheet.Name,
+                            external: false);
                         var error = string.Format("Unable to get the rowname for row '{0}'", directPrecedent.Row) + " in worksheet '" + precedentWorksheet.Name + "'";
                         return new Precedent(address, fullAddressMatchIsRange, error, Precedent.ParseErrors.UnableToGetRowNameError);
                     }
@@ -362,8 +362,8 @@ namespace QuavaNix.RelationalTranslating
                 {
                     var address = directPrecedent.GetAddress(rowAbsolute: rowIsAbsolute,
                         columnAbsolute: columnIsAbsolute,
-                        worksheet: precedentWorksheet.Name != Worksheet.Name,
-                        workbook: false);
+                        includeWorksheetName: precedentWorksheet.Name != Worksheet.Name,
+                        external: false);
                     var error = "Unable to get the Period from '" + precedentWorksheet.Name + "' at '" + singleCellAddress + "'";
                     return new Precedent(address, fullAddressMatchIsRange, error, Precedent.ParseErrors.UnableToGetPeriodError);
                 }

@@ -6,7 +6,6 @@ using QuavaNix.Construct;
 using QuavaNix.Exceptions;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.ColumnManagement.Constants;
-using QuavaNix.ModelManagement;
 using XlInterface;
 
 namespace QuavaNix.ColumnManagement

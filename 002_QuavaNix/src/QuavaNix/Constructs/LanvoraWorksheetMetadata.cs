@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using XlInterface;
-using XlInterface.FluentConfigurations.ActionConfigurations;
 using GardaNia;
 
 namespace QuavaNix.Constructs

@@ -6,7 +6,7 @@ namespace QuavaNix.MiscUtilities
     {
         private static Regex alphanumericOnlyRegex = new Regex("^[A-Za-z]([A-Za-z0-9]*[A-Za-z])*$");
 
-        public static string WrapInSingleQuotesIfNecessary(string worksheetName)
+        public static string WrapInSingleQuotesIfNecessary(this string worksheetName)
         {
             if (!alphanumericOnlyRegex.IsMatch(worksheetName))
             {

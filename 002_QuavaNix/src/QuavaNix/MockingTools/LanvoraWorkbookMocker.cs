@@ -1,5 +1,4 @@
 using System;
-using Lanvora.MockingTools;
 using QuavaNix;
 using QuavaNix.LanvoraWorksheets;
 using QuavaNix.ColumnManagement;

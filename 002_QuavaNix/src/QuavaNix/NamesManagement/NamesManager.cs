@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuavaNix.ColumnManagement;
-using QuavaNix.ColumnManagement.ColumnHeaders;
 using XlInterface;
 
 namespace QuavaNix.NamesManagement

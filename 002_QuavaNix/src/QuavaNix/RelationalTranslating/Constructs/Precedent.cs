@@ -244,10 +244,10 @@ namespace QuavaNix.RelationalTranslating.Constructs
             Column column,
             bool sourceHasPeriod,
             bool isRangeAddress,
-            string errorMessage,
+            string originalTextSnippet,
             ParseErrors parseError) : this(address, rowName, negativeOffset, columnIsAbsolute, rowIsAbsolute, column, sourceHasPeriod, isRangeAddress)
         {
-            this.ErrorMessage = errorMessage;
+            this.ErrorMessage = originalTextSnippet;
             this.ParseError = parseError;
         }
 

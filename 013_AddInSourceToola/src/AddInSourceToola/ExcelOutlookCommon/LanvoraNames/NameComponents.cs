@@ -1,4 +1,4 @@
-namespace GardaNia.LanvoraNames
+namespace GardaNia { public static partial class LanvoraNames // joined: callers use LanvoraNames as a class (LanvoraNames.WorksheetStructure…)
 {
     public static class NameComponents
     {
@@ -29,4 +29,5 @@ namespace GardaNia.LanvoraNames
             public const string Unstructured = "Unstructured";
         }
     }
+}
 }

@@ -1,4 +1,4 @@
-namespace GardaNia.LanvoraNames
+namespace GardaNia { public static partial class LanvoraNames // joined: callers use LanvoraNames as a class (LanvoraNames.WorksheetStructure…)
 {
     public static class WorkbookMeta
     {
@@ -99,4 +99,5 @@ namespace GardaNia.LanvoraNames
             public const string PeriodUpdateRegular = "Regular";
         }
     }
+}
 }
