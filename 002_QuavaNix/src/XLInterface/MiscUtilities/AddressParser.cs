@@ -21,6 +21,7 @@ namespace XlInterface
         private const string SheetPrefix = @"(?:'(?:[^']|'')+'|(?:\[[^\]]+\])?[A-Za-z_][\w.]*)!";
 
         private static readonly Regex FullReferenceRegex = new Regex(OutsideStrings + @"(?<![\w.$!:'\]])(?:" + SheetPrefix + ")?" + Area + @"(?![\w(!:$.])");
+        private static readonly Regex InternalReferenceRegex = new Regex(@"(?<![\w.$!:'\]])" + Area + @"(?![\w(!:$.])");
         private static readonly Regex CellAddressRegex = new Regex(OutsideQuotes + @"(?<![\w.$])" + SingleCellOrLine + @"(?![\w(!.$])");
         private static readonly Regex CellAndRangeAddressRegex = new Regex(OutsideQuotes + @"(?<![\w.$:])" + Area + @"(?![\w(!.$:])");
         private static readonly Regex WorksheetNameRegex = new Regex(OutsideStrings
@@ -64,11 +65,12 @@ namespace XlInterface
         }
 
         /// <summary>
-        /// The references of a formula, as GetFullCellRangeReferences.
+        /// The references of a formula that name no worksheet (A1, $A$1:B2); string literals are left out.
         /// </summary>
         public static MatchCollection GetInternalCellRangeReferences(string formula)
         {
-            return FullReferenceRegex.Matches(formula);
+            var text = StringLiteralRegex.Replace(formula ?? string.Empty, m => new string(' ', m.Length));
+            return InternalReferenceRegex.Matches(text);
         }
 
         /// <summary>
