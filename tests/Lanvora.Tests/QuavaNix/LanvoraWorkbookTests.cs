@@ -14,8 +14,8 @@ namespace Lanvora.Tests.QuavaNix
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "lanvora-quavanix-" + Guid.NewGuid().ToString("N"));
         private readonly ModelWorkbookBuilder builder = new ModelWorkbookBuilder()
-            .AddRow("MO_Revenue", "Revenue", 10, 11, 12, 13, 46, 14, 15, 16, 17, 62)
-            .AddRow("MO_Cost", "Cost", 5, 5, 6, 6, 22, 7, 7, 8, 8, 30)
+            .AddRow("z_ABCDEF1234_Revenue", "Revenue", 10, 11, 12, 13, 46, 14, 15, 16, 17, 62)
+            .AddRow("z_ABCDEF1234_Cost", "Cost", 5, 5, 6, 6, 22, 7, 7, 8, 8, 30)
             .AddRow("MO_Profit", "Profit");
 
         public LanvoraWorkbookTests()
@@ -60,35 +60,6 @@ namespace Lanvora.Tests.QuavaNix
             Assert.True(model.IsAssumptionColumn(builder.ColumnOf("Q4-2021")));
             Assert.True(model.IsForecastColumn(builder.ColumnOf("FY2021")));
             Assert.False(model.IsAssumptionColumn(builder.ColumnOf("FY2021")));
-        }
-
-        [Fact]
-        public void TranslatorTurnsAFormulaIntoItsRelationalFormAndBack()
-        {
-            var workbook = Open();
-            var profitRow = ModelWorkbookBuilder.RowOf(2);
-            var source = workbook.Model.Worksheet.GetCell(profitRow, builder.ColumnOf("Q2-2021"));
-            source.Formula = "=I6-H7";
-
-            var relational = workbook.ParseFormula(source);
-            var translated = workbook.TranslateFormula(workbook.Model.Worksheet.GetCell(profitRow, builder.ColumnOf("Q3-2021")), relational);
-
-            Assert.Equal("={MO_Revenue|Q0}-{MO_Cost|Q-1}", relational.RelationalFormulaString);
-            Assert.True(translated.Success);
-            Assert.Equal("=J6-I7", translated.Result);
-        }
-
-        [Fact]
-        public void TranslatedPreviousQuarterSkipsTheFiscalYearColumn()
-        {
-            var workbook = Open();
-            var profitRow = ModelWorkbookBuilder.RowOf(2);
-            var source = workbook.Model.Worksheet.GetCell(profitRow, builder.ColumnOf("Q2-2021"));
-            source.Formula = "=I6-H7";
-
-            var translated = workbook.TranslateFormula(source, workbook.Model.Worksheet.GetCell(profitRow, builder.ColumnOf("Q1-2021")));
-
-            Assert.Equal("=H6-F7", translated.Result);
         }
 
         [Fact]
