@@ -6,6 +6,8 @@ namespace XlInterface
         Right = 1,
         Down = 2,
         Left = 3,
+        right = Right,
+        down = Down,
         xlUp = Up,
         xlToRight = Right,
         xlDown = Down,
