@@ -17,6 +17,11 @@ namespace XlInterface
         ErrorsCondition,
         NoErrorsCondition,
         DataBar = Databar,
+        Blanks = BlanksCondition,
+        AboveAverage = AboveAverageCondition,
+        NoBlanks = NoBlanksCondition,
+        Errors = ErrorsCondition,
+        NoErrors = NoErrorsCondition,
         IconSets = IconSet,
     }
 }
