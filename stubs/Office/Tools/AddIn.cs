@@ -1,6 +1,7 @@
 // Stands in for the VSTO add-in runtime (Microsoft.Office.Tools: AddInBase, CustomTaskPane(s);
-// Microsoft.Office.Tools.Excel: ApplicationFactory). A host creates the factory over its Excel Application,
-// constructs the add-in and calls Initialize, FinishInitialization and OnStartup as the VSTO runtime does.
+// Microsoft.Office.Tools.Excel: ApplicationFactory). A host constructs the add-in with an ApplicationFactoryClass
+// and a service provider giving its Excel Application, calls RunStartup() as the VSTO runtime does, and shows the
+// ribbons GetRibbons() returns.
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Forms;
@@ -82,17 +83,31 @@ namespace Microsoft.Office.Tools
         /// <summary>The host item by its type (the Excel Application), from the host's service provider.</summary>
         protected T GetHostItem<T>(Type type, string cookie) => (T)ServiceProvider.GetService(type);
 
-        public virtual void Initialize()
+        protected virtual void Initialize()
         {
         }
 
-        public virtual void FinishInitialization()
+        protected virtual void InitializeDataBindings()
         {
         }
 
-        public virtual void OnStartup() => Startup?.Invoke(this, EventArgs.Empty);
+        /// <summary>The generated add-in overrides this to run its InternalStartup and OnStartup.</summary>
+        protected virtual void FinishInitialization() => OnStartup();
 
-        public virtual void OnShutdown() => Shutdown?.Invoke(this, EventArgs.Empty);
+        protected virtual void OnStartup() => Startup?.Invoke(this, EventArgs.Empty);
+
+        protected virtual void OnShutdown() => Shutdown?.Invoke(this, EventArgs.Empty);
+
+        /// <summary>What the VSTO runtime does when Excel loads the add-in: Initialize, data bindings, FinishInitialization.</summary>
+        public void RunStartup()
+        {
+            Initialize();
+            InitializeDataBindings();
+            FinishInitialization();
+        }
+
+        /// <summary>What the VSTO runtime does when Excel unloads the add-in.</summary>
+        public void RunShutdown() => OnShutdown();
 
         /// <summary>The ribbons of the add-in, as VSTO asks for them after startup.</summary>
         public IRibbonExtension[] GetRibbons() => CreateRibbonObjects();
