@@ -94,7 +94,7 @@ namespace Microsoft.Office.Interop.Excel
             }
             using (var zip = ZipFile.OpenRead(path))
             {
-                foreach (var entry in zip.Entries.Where(e => Regex.IsMatch(e.FullName, @"^customXml/item\d+\.xml$")).OrderBy(e => e.FullName))
+                foreach (var entry in zip.Entries.Where(e => Regex.IsMatch(e.FullName, @"^customXml/item\d*\.xml$")).OrderBy(e => e.FullName))
                 {
                     using (var reader = new StreamReader(entry.Open()))
                     {
