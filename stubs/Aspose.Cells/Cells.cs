@@ -66,17 +66,17 @@ namespace Aspose.Cells
 
         public void InsertRows(int rowIndex, int totalRows, bool updateReference)
         {
-            X.Row(rowIndex + 1).InsertRowsAbove(totalRows);
+            Shifting(() => X.Row(rowIndex + 1).InsertRowsAbove(totalRows));
         }
 
         public void InsertColumns(int columnIndex, int totalColumns, bool updateReference)
         {
-            X.Column(columnIndex + 1).InsertColumnsBefore(totalColumns);
+            Shifting(() => X.Column(columnIndex + 1).InsertColumnsBefore(totalColumns));
         }
 
         public void DeleteRows(int rowIndex, int totalRows, bool updateReference)
         {
-            X.Rows(rowIndex + 1, rowIndex + totalRows).Delete();
+            Shifting(() => X.Rows(rowIndex + 1, rowIndex + totalRows).Delete());
         }
 
         public void DeleteColumn(int columnIndex, bool updateReference)
@@ -86,13 +86,38 @@ namespace Aspose.Cells
 
         public void DeleteColumns(int columnIndex, int totalColumns, bool updateReference)
         {
-            X.Columns(columnIndex + 1, columnIndex + totalColumns).Delete();
+            Shifting(() => X.Columns(columnIndex + 1, columnIndex + totalColumns).Delete());
         }
 
         public void DeleteRange(int startRow, int startColumn, int endRow, int endColumn, ShiftType shiftType)
         {
-            X.Range(startRow + 1, startColumn + 1, endRow + 1, endColumn + 1).Delete(
-                shiftType == ShiftType.Left ? XLShiftDeletedCells.ShiftCellsLeft : XLShiftDeletedCells.ShiftCellsUp);
+            Shifting(() => X.Range(startRow + 1, startColumn + 1, endRow + 1, endColumn + 1).Delete(
+                shiftType == ShiftType.Left ? XLShiftDeletedCells.ShiftCellsLeft : XLShiftDeletedCells.ShiftCellsUp));
+        }
+
+        /// <summary>
+        /// Shifts cells. ClosedXML rewrites every defined name from its ranges when cells shift (a constant or a
+        /// formula name is lost or fails), so names that are not plain references are set aside and put back as they were.
+        /// </summary>
+        private void Shifting(Action shift)
+        {
+            var names = sheet.Workbook.Worksheets.Names;
+            var aside = names.Where(n => !References.IsPlainReference(n.X.RefersTo))
+                .Select(n => (text: n.FullText, refersTo: n.X.RefersTo, visible: n.X.Visible)).ToList();
+            aside.ForEach(n => names.Remove(n.text));
+            try
+            {
+                shift();
+            }
+            finally
+            {
+                foreach (var n in aside)
+                {
+                    var name = names[names.Add(n.text)];
+                    name.X.RefersTo = n.refersTo;
+                    name.X.Visible = n.visible;
+                }
+            }
         }
 
         public void ClearContents(int startRow, int startColumn, int endRow, int endColumn)
@@ -104,14 +129,11 @@ namespace Aspose.Cells
         public void InsertCutCells(Range cutRange, int row, int column, ShiftType shiftType)
         {
             var target = X.Range(row + 1, column + 1, row + cutRange.RowCount, column + cutRange.ColumnCount);
-            if (shiftType == ShiftType.Down)
+            Shifting(() =>
             {
-                target.InsertRowsAbove(cutRange.RowCount);
-            }
-            else
-            {
-                target.InsertColumnsBefore(cutRange.ColumnCount);
-            }
+                if (shiftType == ShiftType.Down) target.InsertRowsAbove(cutRange.RowCount);
+                else target.InsertColumnsBefore(cutRange.ColumnCount);
+            });
 
             var source = cutRange.X;
             source.CopyTo(X.Cell(row + 1, column + 1));

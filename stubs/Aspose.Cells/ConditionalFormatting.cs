@@ -145,8 +145,8 @@ namespace Aspose.Cells
                 case FormatConditionType.NotContainsErrors: format.WhenNotError(); break;
                 case FormatConditionType.UniqueValues: format.WhenIsUnique(); break;
                 case FormatConditionType.DuplicateValues: format.WhenIsDuplicate(); break;
-                case FormatConditionType.ContainsText: format.WhenContains(formula ?? string.Empty); break;
-                case FormatConditionType.Expression: format.WhenIsTrue(formula ?? string.Empty); break;
+                case FormatConditionType.ContainsText: format.WhenContains(formula ?? "FALSE"); break;
+                case FormatConditionType.Expression: format.WhenIsTrue(formula ?? "FALSE"); break;
                 default: throw new NotSupportedException("Conditional formats of type " + type + " are not held by this stand-in.");
             }
             return format;
@@ -258,7 +258,7 @@ namespace Aspose.Cells
             {
                 return null;
             }
-            return formula.IsFormula && !formula.Value.StartsWith("=") ? "=" + formula.Value : formula.Value;
+            return formula.Value.StartsWith("=") ? formula.Value : "=" + formula.Value;
         }
 
         private void SetFormula(int index, string value)

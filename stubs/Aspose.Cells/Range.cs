@@ -40,7 +40,8 @@ namespace Aspose.Cells
             set
             {
                 var bang = value.LastIndexOf('!');
-                var refersTo = "'" + Worksheet.Name.Replace("'", "''") + "'!" + X.RangeAddress.ToStringFixed();
+                var refersTo = "'" + Worksheet.Name.Replace("'", "''") + "'!" +
+                    (RowCount == 1 && ColumnCount == 1 ? X.FirstCell().Address.ToStringFixed() : X.RangeAddress.ToStringFixed());
                 if (bang < 0)
                 {
                     Worksheet.Workbook.X.DefinedNames.Add(value, refersTo);

@@ -80,6 +80,15 @@ namespace Aspose.Cells
             @"(?:\$?(?<c1>[A-Z]{1,3})\$?(?<r1>\d+)(?::\$?(?<c2>[A-Z]{1,3})\$?(?<r2>\d+))?|\$?(?<c1>[A-Z]{1,3}):\$?(?<c2>[A-Z]{1,3})|\$?(?<r1>\d+):\$?(?<r2>\d+))(?![\w(!])",
             RegexOptions.IgnoreCase);
 
+        private const string SheetPrefix = @"(?:(?:'(?:[^']|'')+'|[\w.]+)!)?";
+
+        private static readonly Regex PlainReference = new Regex(
+            "^(?:" + SheetPrefix + @"(?:\$?[A-Z]{1,3}\$?\d+(?::\$?[A-Z]{1,3}\$?\d+)?|\$?[A-Z]{1,3}:\$?[A-Z]{1,3}|\$?\d+:\$?\d+)(?:,(?!$)|$))+$",
+            RegexOptions.IgnoreCase);
+
+        /// <summary>True for a name formula that is only references (<c>Sheet1!$A$1:$B$2</c>, unions of them).</summary>
+        internal static bool IsPlainReference(string refersTo) => refersTo != null && PlainReference.IsMatch(refersTo.TrimStart('='));
+
         private static readonly Regex Strings = new Regex("\"(?:[^\"]|\"\")*\"");
 
         /// <summary>The cell areas a formula's A1 references name (strings left out).</summary>

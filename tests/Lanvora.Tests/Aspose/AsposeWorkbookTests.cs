@@ -78,6 +78,7 @@ namespace Lanvora.Tests.Aspose
         {
             var workbook = new global::Aspose.Workbook(path);
             var sheet = workbook.GetWorksheet("Data");
+            workbook.AddNameByRefersToValue("Currency", "USD");
 
             sheet.InsertRows(2, 2);
 
@@ -88,6 +89,17 @@ namespace Lanvora.Tests.Aspose
 
             Assert.Equal("=A1*A2", sheet.GetCell(3, 1).Formula);
             Assert.Equal(3.0, workbook.GetValueByName("Growth"));
+            Assert.Equal("USD", workbook.GetValueByName("Currency"));
+        }
+
+        [Fact]
+        public void FindAllLooksInFormulasOrValuesAsAsked()
+        {
+            var sheet = new global::Aspose.Workbook(path).GetWorksheet("Data");
+
+            Assert.Equal("$A$3", Assert.Single(sheet.FindAll("A1*A2", FindOptions.WholeFormula)).GetAddress());
+            Assert.Empty(sheet.FindAll("A1*A2", FindOptions.WholeFormulaValue));
+            Assert.Equal("$B$1", Assert.Single(sheet.FindAll("revenue")).GetAddress());
         }
 
         [Fact]
