@@ -3,7 +3,7 @@ using System.Linq;
 using ResearchUtilities.RowOrganization;
 using ResearchUtilities.MiscUtilities;
 using GardaNia;
-using GardaNia.LanvoraNames;
+using static GardaNia.LanvoraNames;
 using QuavaNix;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.Construct;

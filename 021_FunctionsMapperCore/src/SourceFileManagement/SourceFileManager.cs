@@ -1,7 +1,5 @@
 using QuavaNix;
 using QuavaNix.ColumnManagement.Construct;
-using QuavaNix.Constants;
-using QuavaNix.ModelManagement;
 using SourceFileManagement.SourceFiles;
 using ResearchUtilities.Logging;
 using Serilog;

@@ -1,6 +1,6 @@
 using GardaNia;
-using GardaNia.LanvoraNames;
-using QuavaNix.ColumnManagement;
+using static GardaNia.LanvoraNames;
+using QuavaNix.ColumnManagement.Constants;
 using FunctionsMapperCore.DebuggingTools;
 using FunctionsMapperCore.Enums;
 using MathNet.Numerics.Statistics;

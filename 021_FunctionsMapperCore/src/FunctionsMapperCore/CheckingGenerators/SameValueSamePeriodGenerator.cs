@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using FunctionsMapperCore.Enums;
+using FunctionsMapperCore.CheckingFilters;
 using SourceFileManagement;
 using SourceFileManagement.SourceFiles;
 using XlInterface;

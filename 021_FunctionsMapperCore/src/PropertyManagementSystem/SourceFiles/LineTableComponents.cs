@@ -88,7 +88,7 @@ namespace SourceFileManagement.SourceFiles
 
         public IEnumerable<SourceFileTableValue> GetValuesInColumn(int columnNumber)
         {
-            return ValuesInTableColumns.Select(v => (v, v.CheckIfInTable().columnNumber)).Where(v => v.columnNumber.HasValue && v.columnNumber.Value == columnNumber).Select(v => v.v);
+            return ValuesInTableColumns.Select(v => (v, columnNumber: v.CheckIfInTable().ColumnIndex)).Where(v => v.columnNumber.HasValue && v.columnNumber.Value == columnNumber).Select(v => v.v);
         }
     }
 }

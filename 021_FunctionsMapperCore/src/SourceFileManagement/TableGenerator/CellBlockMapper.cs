@@ -37,7 +37,7 @@ namespace SourceFileManagement.TableGenerator
                 cell.ParentTable = table;
                 cell.Text = cleanText;
                 cell.Values = cleanExtractedValue.Item1.Select((v) => v.Value).ToImmutableList();
-                cell.MappedSourceFileValues = new();
+                cell.MappedSourceFileValues = new List<SourceFileTableValue>();
             }
         }
 
