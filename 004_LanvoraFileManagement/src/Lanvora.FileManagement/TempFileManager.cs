@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Serilog;
+using XlInterface;
 
 namespace FileManagement
 {
@@ -28,6 +29,17 @@ namespace FileManagement
 			var tempPath = FileNameUtils.BuildLegalFilePath(InstanceTempDir, fileName);
 			File.Copy(sourcePath, tempPath);
 			return tempPath;
+		}
+
+		/// <summary>
+		/// Saves a copy of the workbook into InstanceTempDir under the given name (with the workbook's extension) and opens the copy with Aspose.
+		/// </summary>
+		public Aspose.Workbook CopyWorkbookToInstanceTempDir(IWorkbook workbook, string newFileName)
+		{
+			var extension = Path.GetExtension(workbook.FullName);
+			var tempPath = FileNameUtils.BuildLegalFilePath(InstanceTempDir, newFileName + (string.IsNullOrEmpty(extension) ? ".xlsx" : extension));
+			workbook.SaveCopyAs(tempPath);
+			return new Aspose.Workbook(tempPath);
 		}
 
 		public void Dispose()
