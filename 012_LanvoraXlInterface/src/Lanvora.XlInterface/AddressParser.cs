@@ -38,5 +38,32 @@ namespace XlInterface
             var text = StringLiteralRegex.Replace(formula ?? string.Empty, m => new string(' ', m.Length));
             return InternalReferenceRegex.Matches(text);
         }
+
+        private static readonly Regex WorksheetNameRegex = new Regex(
+            @"(?<=')(?:[^'\[\]]|'')+(?='!)|(?<=\])[^'!\[\]]+(?=!)|(?<![A-Za-z0-9_.'\]])[A-Za-z_][A-Za-z0-9_.]*(?=!)", RegexOptions.Compiled);
+
+        private static readonly Regex FullReferenceRegex = new Regex(
+            @"(?:(?:'(?:[^']|'')+'|(?:\[[^\]]+\])?[A-Za-z_][A-Za-z0-9_.]*)!)?(?<![A-Za-z0-9_.$])\$?[A-Za-z]{1,3}\$?\d+(?::\$?[A-Za-z]{1,3}\$?\d+)?(?![A-Za-z0-9_(!])",
+            RegexOptions.Compiled);
+
+        /// <summary>The worksheet names the text refers to (<c>'My Sheet'!A1</c> gives <c>My Sheet</c>).</summary>
+        public static IEnumerable<Match> GetWorksheetNameMatches(string address)
+        {
+            return WorksheetNameRegex.Matches(address ?? string.Empty).Cast<Match>();
+        }
+
+        /// <summary>The cell and range references of a formula, each with its worksheet (and workbook) when it names one.
+        /// Text in quotes is left out. A reference is found once, with its worksheet, so <paramref name="withoutDuplicates"/> changes nothing.</summary>
+        public static IEnumerable<Match> GetFullCellRangeReferences(string formula, bool withoutDuplicates = false)
+        {
+            var text = StringLiteralRegex.Replace(formula ?? string.Empty, m => new string(' ', m.Length));
+            return FullReferenceRegex.Matches(text).Cast<Match>();
+        }
+
+        /// <summary>Whether the reference names a workbook (<c>[Book.xlsx]Sheet!A1</c>).</summary>
+        public static bool HasWorkbookName(string reference)
+        {
+            return Regex.IsMatch(reference ?? string.Empty, @"\[[^\]]+\]");
+        }
     }
 }
