@@ -5,7 +5,9 @@
 //   headers (MO_Common_ColumnHeader; Periods from column C, default Q1-2020..FY2021, quarters then their fiscal year),
 //   rows 6.. the rows of AddRow (title in column A, an entire-row name, values or "=formulas" from column C),
 //   then a last row named MO_Section_LastRow;
-// - meta names AA.CSIN, AA.ModelVersion, MO.CompanyName, MO.MRFP (most recent period) and MO.MRFPColumnNumber.
+// - meta names AA.CSIN, AA.ModelVersion, MO.CompanyName, MO.MRFP (most recent period) and MO.MRFPColumnNumber;
+// - AddSupplementalWorksheet(name, rows): a standard supplemental worksheet, described by its worksheet-scoped WS.* names
+//   (LanvoraNames.WorksheetStructure): the same period headers in row 5 and `rows` empty working rows below.
 // Without(name) leaves a name out. Build(folder) saves the workbook and returns its path.
 using System;
 using System.Collections.Generic;
@@ -23,6 +25,7 @@ namespace Lanvora.Tests.Fixtures
         private readonly List<(string Name, string Title, object[] Cells)> rows = new List<(string, string, object[])>();
         private readonly HashSet<string> omittedNames = new HashSet<string>();
         private readonly List<string> extraWorksheets = new List<string>();
+        private readonly Dictionary<string, int> supplementalWorksheets = new Dictionary<string, int>();
 
         public string Csin { get; set; } = "ABCDEF1234";
         public string ModelVersion { get; set; } = "Q3-2021.2";
@@ -49,6 +52,12 @@ namespace Lanvora.Tests.Fixtures
         public ModelWorkbookBuilder AddWorksheet(string name)
         {
             extraWorksheets.Add(name);
+            return this;
+        }
+
+        public ModelWorkbookBuilder AddSupplementalWorksheet(string name, int rowCount)
+        {
+            supplementalWorksheets.Add(name, rowCount);
             return this;
         }
 
@@ -103,9 +112,41 @@ namespace Lanvora.Tests.Fixtures
                 AddName(workbook, "MO.MRFP", $"\"{MostRecentPeriod}\"");
                 AddName(workbook, "MO.MRFPColumnNumber", ColumnOf(MostRecentPeriod).ToString());
 
+                foreach (var supplemental in supplementalWorksheets)
+                {
+                    AddSupplementalWorksheet(workbook, supplemental.Key, supplemental.Value);
+                }
+
                 var path = Path.Combine(folder, "Model " + Guid.NewGuid().ToString("N") + ".xlsx");
                 workbook.SaveAs(path);
                 return path;
+            }
+        }
+
+        private void AddSupplementalWorksheet(XLWorkbook workbook, string name, int rowCount)
+        {
+            var sheet = workbook.AddWorksheet(name);
+            var lastColumn = XLHelper.GetColumnLetterFromNumber(FirstPeriodColumn + Periods.Count - 1);
+            for (var i = 0; i < Periods.Count; i++)
+            {
+                sheet.Cell(HeaderRow, FirstPeriodColumn + i).Value = Periods[i];
+            }
+            var reference = "'" + name.Replace("'", "''") + "'!";
+            var names = new Dictionary<string, string>
+            {
+                ["WS.LanvoraName"] = $"\"{name}\"",
+                ["WS.WorksheetType"] = "\"Supplemental\"",
+                ["WS.WorkingRange.HasWorkingRange"] = "\"TRUE\"",
+                ["WS.WorkingRange.PeriodColumnIndexRow"] = $"{reference}${HeaderRow}:${HeaderRow}",
+                ["WS.WorkingRange.FirstRow"] = $"{reference}${HeaderRow + 1}:${HeaderRow + 1}",
+                ["WS.WorkingRange.LastRow"] = $"{reference}${HeaderRow + rowCount}:${HeaderRow + rowCount}",
+                ["WS.WorkingRange.FirstColumn"] = $"{reference}$C:$C",
+                ["WS.WorkingRange.LastColumn"] = $"{reference}${lastColumn}:${lastColumn}",
+                ["WS.LastRow"] = $"{reference}${HeaderRow + rowCount + 1}:${HeaderRow + rowCount + 1}",
+            };
+            foreach (var n in names)
+            {
+                sheet.DefinedNames.Add(n.Key, n.Value);
             }
         }
 

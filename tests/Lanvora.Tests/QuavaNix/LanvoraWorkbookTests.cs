@@ -63,6 +63,19 @@ namespace Lanvora.Tests.QuavaNix
         }
 
         [Fact]
+        public void SupplementalWorksheetIsReadFromItsWorksheetScopedNames()
+        {
+            builder.AddSupplementalWorksheet("Segment Data", 4);
+            var worksheet = Open().StandardSupplementalWorksheets["Segment Data"];
+            var workingRange = worksheet.GetEntireWorkingRange();
+
+            Assert.Equal(builder.ColumnOf("Q1-2021"), worksheet.ColumnManager.GetHeaderCellByIdentifierString("Q1-2021").Column);
+            Assert.Equal((6, 3), (workingRange.Row, workingRange.Column));
+            Assert.Equal((4, builder.Periods.Count), (workingRange.RowsCount, workingRange.ColumnsCount));
+            Assert.Equal(ModelWorkbookBuilder.HeaderRow + 5, worksheet.GetExpectedLastRow().Row);
+        }
+
+        [Fact]
         public void WorkbookWithoutPeriodHeaderNameIsRefused()
         {
             builder.Without("MO_Common_ColumnHeader");
