@@ -77,7 +77,16 @@ namespace Aspose.Cells
         public Name this[int index] => All[index];
 
         /// <summary>The name with this text ("name" or "Sheet!name"); null when there is none.</summary>
-        public Name this[string text] => All.FirstOrDefault(n => Matches(n, text));
+        public Name this[string text]
+        {
+            get
+            {
+                var bang = text.LastIndexOf('!');
+                var sheet = bang < 0 ? null : workbook.Worksheets[text.Substring(0, bang).Trim('\'').Replace("''", "'")];
+                var names = bang < 0 ? workbook.X.DefinedNames : sheet?.X.DefinedNames;
+                return names != null && names.TryGetValue(text.Substring(bang + 1), out var name) ? new Name(workbook, name, sheet) : null;
+            }
+        }
 
         /// <summary>Adds a name ("name" or "Sheet!name") referring to an empty text, returns its index.</summary>
         public int Add(string text)
