@@ -122,13 +122,20 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>A new workbook "BookN" with one sheet; raises NewWorkbook and activates it.</summary>
         public Workbook Add(object Template = null)
         {
+            var book = NewBook();
+            book.AddSheet("Sheet1");
+            ActivateWorkbook(book);
+            return book;
+        }
+
+        /// <summary>A new workbook "BookN" without sheets yet; raises NewWorkbook.</summary>
+        internal WorkbookClass NewBook()
+        {
             var number = 1;
             while (_books.Any(b => b.Name == "Book" + number)) number++;
             var book = new WorkbookClass(this, "Book" + number);
-            book.AddSheet("Sheet1");
             _books.Add(book);
             if (EnableEvents) NewWorkbook?.Invoke(book);
-            ActivateWorkbook(book);
             return book;
         }
 

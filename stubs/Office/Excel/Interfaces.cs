@@ -67,6 +67,7 @@ namespace Microsoft.Office.Interop.Excel
         string Author { get; set; }
         Sheets Worksheets { get; }
         Sheets Sheets { get; }
+        dynamic ActiveSheet { get; }
         Names Names { get; }
         Windows Windows { get; }
         dynamic BuiltinDocumentProperties { get; }

@@ -48,6 +48,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public Sheets Worksheets => new SheetsClass(this);
         public Sheets Sheets => new SheetsClass(this);
+        public dynamic ActiveSheet => ActiveSheetObject;
         public Names Names => new NamesClass(this, null);
         public Windows Windows => new WindowsClass(new[] { Window });
         public dynamic BuiltinDocumentProperties => BuiltinProperties;
@@ -171,7 +172,21 @@ namespace Microsoft.Office.Interop.Excel
             return sheet;
         }
 
-        public void Copy(object Before = null, object After = null) => throw A1.Unsupported("Sheets.Copy");
+        /// <summary>Copies every sheet, in order, before or after a sheet, or into a new workbook (see Worksheet.Copy).</summary>
+        public void Copy(object Before = null, object After = null)
+        {
+            WorksheetClass last = null;
+            foreach (var sheet in _book.SheetList.ToList())
+            {
+                if (Before is WorksheetClass before)
+                {
+                    sheet.Copy(before);
+                    continue;
+                }
+                sheet.Copy(null, last ?? After as WorksheetClass);
+                last = ((WorkbookClass)sheet.App.ActiveWorkbook).ActiveSheetObject;
+            }
+        }
 
         public IEnumerator GetEnumerator() => _book.SheetList.ToList().GetEnumerator();
     }

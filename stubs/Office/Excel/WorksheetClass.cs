@@ -177,7 +177,54 @@ namespace Microsoft.Office.Interop.Excel
             Book.Saved = false;
         }
 
-        public void Copy(object Before = null, object After = null) => throw A1.Unsupported("Worksheet.Copy");
+        /// <summary>Copies the sheet before or after a sheet (of this or another workbook), or into a new workbook, and
+        /// activates the copy: cells, row/column settings, visibility, tab colour and the names that refer to it.
+        /// Formulas are copied as they are (Excel would turn references to other sheets of a source workbook into links).</summary>
+        public void Copy(object Before = null, object After = null)
+        {
+            var anchor = Before as WorksheetClass ?? After as WorksheetClass;
+            var book = anchor?.Book ?? App.NewBook();
+            var index = anchor == null ? 0 : book.SheetList.IndexOf(anchor) + (Before is WorksheetClass ? 0 : 1);
+            var name = Name;
+            for (var n = 2; book.SheetList.Any(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase)); n++)
+            {
+                name = $"{Name} ({n})";
+            }
+            var copy = book.AddSheet(name, index);
+            foreach (var pair in CellMap)
+            {
+                var cell = pair.Value.Clone();
+                if (pair.Value.Comment != null)
+                {
+                    cell.Comment = new CommentClass(App, pair.Value.Comment.Text(), () => cell.Comment = null);
+                }
+                copy.CellMap[pair.Key] = cell;
+            }
+            foreach (var pair in RowHeights) copy.RowHeights[pair.Key] = pair.Value;
+            foreach (var pair in ColumnWidths) copy.ColumnWidths[pair.Key] = pair.Value;
+            foreach (var pair in RowOutline) copy.RowOutline[pair.Key] = pair.Value;
+            foreach (var pair in ColumnOutline) copy.ColumnOutline[pair.Key] = pair.Value;
+            copy.HiddenRows.UnionWith(HiddenRows);
+            copy.HiddenColumns.UnionWith(HiddenColumns);
+            copy.Visible = Visible;
+            copy.Tab.Color = Tab.Color;
+            copy.DisplayGridlines = DisplayGridlines;
+            var reference = A1.QuoteSheet(Name) + "!";
+            foreach (var sheetName in Book.NameList.Where(n => n.Scope == this || (n.Scope == null && book != Book && ((string)n.RefersTo).Contains(reference))).ToList())
+            {
+                var scope = sheetName.Scope == null ? null : copy;
+                if (!book.NameList.Any(n => n.Scope == scope && string.Equals(n.LocalName, sheetName.LocalName, StringComparison.OrdinalIgnoreCase)))
+                {
+                    book.NameList.Add(new NameClass(book, scope, sheetName.LocalName)
+                    {
+                        RefersTo = ((string)sheetName.RefersTo).Replace(reference, A1.QuoteSheet(copy.Name) + "!"),
+                        Visible = sheetName.Visible
+                    });
+                }
+            }
+            book.Saved = false;
+            copy.Activate();
+        }
 
         public void Move(object Before = null, object After = null)
         {
