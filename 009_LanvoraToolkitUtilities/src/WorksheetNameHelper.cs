@@ -4,7 +4,7 @@ namespace ToolkitUtilities.Helpers
 {
     public static class WorksheetNameHelper
     {
-        public static string WrapInSingleQuotesIfRequired(string worksheetName) =>
+        public static string WrapInSingleQuotesIfRequired(this string worksheetName) =>
             Helper.NeedQuoteInFormula(worksheetName) ? $"\'{worksheetName}\'" : worksheetName;
     }
 }

@@ -34,7 +34,7 @@ namespace ToolkitUtilities
                 var worksheetIdentifier = customNamesManager.GetName(worksheetRange, null);
                 if (worksheetIdentifier != null)
                 {
-                    UpdateSheetNamesMap(worksheetIdentifier.RefersToValue, customSheetName);
+                    UpdateSheetNamesMap((string)worksheetIdentifier.RefersToValue, customSheetName);
                     continue;
                 }
 
@@ -52,7 +52,7 @@ namespace ToolkitUtilities
                    
                     continue;
                 }
-                UpdateSheetNamesMap(worksheetIdentifier.RefersToValue, customSheetName);
+                UpdateSheetNamesMap((string)worksheetIdentifier.RefersToValue, customSheetName);
 
 
             }

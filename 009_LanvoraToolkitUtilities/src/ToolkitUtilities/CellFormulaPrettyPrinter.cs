@@ -35,7 +35,7 @@ namespace ToolkitUtilities
             var cellReferences = AddressParser.GetInternalCellRangeReferences(formula);
 
             // Find internal references and replace them with text by index location
-            foreach (var cellMatch in cellReferences)
+            foreach (System.Text.RegularExpressions.Match cellMatch in cellReferences)
             {
                 var worksheetNameMatches = AddressParser.GetWorksheetNameMatches(cellMatch.Value);
                 if (worksheetNameMatches.Any())

@@ -12,10 +12,10 @@ namespace ToolkitUtilities
             switch(periodLayout)
             {
                 case PeriodLayout.Q:
-                    subyearsInGroup = LanvoraWorkbookExtensions.SubyearTypes.Quarters.NumberOfPeriods;
+                    subyearsInGroup = QuavaNix.LanvoraWorkbookExtensions.SubyearTypes.Quarters.NumberOfPeriods;
                     break;
                 case PeriodLayout.H:
-                    subyearsInGroup = LanvoraWorkbookExtensions.SubyearTypes.HalfYears.NumberOfPeriods;
+                    subyearsInGroup = QuavaNix.LanvoraWorkbookExtensions.SubyearTypes.HalfYears.NumberOfPeriods;
                     break;
                 case PeriodLayout.Y:
                     subyearsInGroup = 6;
@@ -32,9 +32,9 @@ namespace ToolkitUtilities
             switch(periodType)
             {
                 case "Q":
-                    return LanvoraWorkbookExtensions.SubyearTypes.Quarters.NumberOfPeriods;
+                    return QuavaNix.LanvoraWorkbookExtensions.SubyearTypes.Quarters.NumberOfPeriods;
                 case "H":
-                    return LanvoraWorkbookExtensions.SubyearTypes.HalfYears.NumberOfPeriods;
+                    return QuavaNix.LanvoraWorkbookExtensions.SubyearTypes.HalfYears.NumberOfPeriods;
                 default:
                     throw new ArgumentException("The Period Type of the column is not supported.");
             }
