@@ -4,7 +4,9 @@ using System.Linq;
 using QuavaNix;
 using QuavaNix.Construct;
 using ResearchUtilities.ModelModifications.RowInsertionAndModification;
+using ModelModification.ModelDefinitions;
 using ResearchUtilities.ModelModifications.Serialization;
+using ModelModification.Serialization;
 using ResearchUtilities.Operations.Constructs;
 using System.IO;
 using System.Reflection;
@@ -12,7 +14,7 @@ using System.Text;
 using System.Text.Json;
 using QuavaNix.ColumnManagement.Constants;
 using Castle.Core.Internal;
-using ResearchUtilities.ModelModifications.RowDefinitions;
+using ModelModification.RowDefinitions;
 using ResearchUtilities.MiscUtilities.ExtensionMethods;
 using XlInterface;
 

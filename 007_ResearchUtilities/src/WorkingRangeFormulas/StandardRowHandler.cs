@@ -11,7 +11,9 @@ using QuavaNix.RangeIdentification;
 using QuavaNix.RegularWorksheet.Constructs;
 using Newtonsoft.Json;
 using ResearchUtilities.WorkingRangeFormulas.Constructs;
-using ResearchUtilities.WorkingRangeFormulas.Exceptions;
+using ModelModification.Exceptions;
+using ModelModification.RowDefinitions;
+using ModelModification.WorkingRangeFormulas;
 using XlInterface;
 
 namespace ResearchUtilities.WorkingRangeFormulas {

@@ -8,21 +8,14 @@ using System.Drawing;
 using QuavaNix;
 using QuavaNix.ColumnManagement.Construct;
 using XlInterface;
-using LanvoraUtility;
-using ModelModification.Operations;
+using Castle.Core.Internal;
+using ResearchUtilities.Operations.Constructs;
 using QuavaNix.ColumnManagement;
 using ModelModification.WorkingRangeFormulas;
 using ModelModification.RowDefinitions;
-using ModelModification.Format;
+using ResearchUtilities.Format;
 using QuavaNix.Construct;
-using QuavaNix.ColumnManagement.Construct.StandardSchedules;
-using QuavaNix.Valuation;
-using QuavaNix.ColumnManagement.PeriodChangeImpacts;
-using QuavaNix.ColumnManagement.Construct.StandardSchedules.IncomeStatement;
 using System.Diagnostics.CodeAnalysis;
-using QuavaNix.RatioExecutionKeys;
-using DataRuleExecutionKeys = QuavaNix.DataRules.ExecutionKeys;
-using RealizationLevelExecutionKeys = QuavaNix.Formatting.RealizationLevels.ExecutionKeys;
 using GardaNia;
 
 namespace ModelModification

@@ -4,7 +4,7 @@ using QuavaNix;
 using ResearchUtilities.ModelModifications.Conditionality.Constants;
 using ResearchUtilities.ModelModifications.Conditionality.Constructs;
 using ResearchUtilities.ModelModifications.Conditionality.Extensions;
-using ResearchUtilities.Serialization;
+using ModelModification.Serialization;
 
 namespace ResearchUtilities.ModelModifications.Conditionality
 {

@@ -7,6 +7,8 @@ using QuavaNix;
 using ResearchUtilities.ErrorRecord;
 using ResearchUtilities.WorkingRangeFormulas;
 using ResearchUtilities.WorkingRangeFormulas.Constructs;
+using ModelModification;
+using ModelModification.RowDefinitions;
 using XlInterface;
 
 namespace ResearchUtilities.ModelImprovementUtilities

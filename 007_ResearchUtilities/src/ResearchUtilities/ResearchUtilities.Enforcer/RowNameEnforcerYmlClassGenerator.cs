@@ -1,5 +1,5 @@
 using ResearchUtilities.Enforcer.YmlFileConstructs;
-using ResearchUtilities.Serialization;
+using ModelModification.Serialization;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;

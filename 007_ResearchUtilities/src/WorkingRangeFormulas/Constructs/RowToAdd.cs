@@ -1,3 +1,5 @@
+using ModelModification.RowDefinitions;
+
 namespace ResearchUtilities.WorkingRangeFormulas.Constructs {
     public class RowToAdd {
         public string RowDirectlyAbove { get; set; }

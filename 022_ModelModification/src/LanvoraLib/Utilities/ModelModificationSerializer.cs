@@ -3,7 +3,7 @@ using System.Reflection;
 using System.IO;
 using System.Threading.Tasks;
 using QuavaNix;
-using ModelModification.Conditionality;
+using ResearchUtilities.ModelModifications.Conditionality;
 using ModelModification.ModelDefinitions;
 
 namespace ModelModification.Serialization

@@ -7,6 +7,7 @@ using QuavaNix.ExtensionMethods;
 
 using ModelModification.ModelDefinitions;
 using ModelModification.RowDefinitions;
+using ResearchUtilities.StandardWorksheetRows;
 
 namespace ModelModification.Extraction
 {
@@ -44,17 +45,17 @@ namespace ModelModification.Extraction
             }
             return new RowPlacementPosition(
                 anchor: anchor,
-                before: before,
-                indexFromAnchor: positionIndex,
-                removeExistingFormat: false);
+                blankRowBetweenAnchor: before,
+                insertionOrder: positionIndex,
+                keepPlaceIfAlreadyExists: false);
         }
         internal static RowPropertiesDefinition GetRowProperties(this int row, StandardWorksheet standardWorksheet)
         {
             return new RowPropertiesDefinition(
                 standardWorksheet: standardWorksheet,
-                rowNumber: row,
-                applyRowProperties: true,
-                refStyle: null);
+                row: row,
+                loadWorkingRangeDefinition: true,
+                workingRangeType: null);
         }
         // We need to find whether the data row is placed above or below the anchor row since we must know which one is inserted first.
         // If the row is placed below the anchor row, the one below will be inserted first.

@@ -10,7 +10,6 @@ using QuavaNix.ExtensionMethods;
 using ModelModification.Exceptions;
 using ModelModification.ModelDefinitions;
 using ModelModification.RowDefinitions;
-using ModelModification.RowDefinitions.Constructs;
 using ModelModification.Serialization;
 
 using XlInterface;
@@ -77,9 +76,9 @@ namespace ModelModification.Extraction
             // Return the list of ModelModificationRow
             return rows.Select(row => new ModelModificationRow(
                     identifier: row.GetIdentifier(standardWorksheet),
-                    existenceCriteria: null,
-                    position: row.GetPosition(standardWorksheet, rowPlacementAnchorMap[row], commonAnchorMap),
-                    rowProperties: row.GetRowProperties(standardWorksheet)))
+                    rowExistenceCriteria: null,
+                    rowPlacementPosition: row.GetPosition(standardWorksheet, rowPlacementAnchorMap[row], commonAnchorMap),
+                    rowPropertiesDefinition: row.GetRowProperties(standardWorksheet)))
                 .ToList();
         }
 

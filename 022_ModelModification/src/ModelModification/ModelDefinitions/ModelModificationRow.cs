@@ -1,4 +1,4 @@
-using ModelModification.Operations;
+using ResearchUtilities.Operations.Constructs;
 using ModelModification.RowDefinitions;
 using YamlDotNet.Serialization;
 using QuavaNix;

@@ -1,4 +1,3 @@
-using ModelModification.Operations;
 using ModelModification.RowDefinitions;
 using QuavaNix;
 using QuavaNix.Construct;

@@ -2,12 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using GardaNia;
 using QuavaNix.Construct;
-using ModelModification.Operations;
-using ModelModification.RowDefinitions.Constructs;
 using ModelModification.Utilities;
 using ModelModification.WorkingRangeFormulas;
 using XlInterface;
-using XlInterfaceOOXML.Extensions;
+using BorderLineWeightStyle = XlInterface.LineWeightStyle;
 
 namespace ModelModification.RowDefinitions
 {

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuavaNix.Construct;
-using ModelModification.Alerts;
-using ModelModification.Operations;
+using ResearchUtilities.ModelModifications.UserMessages;
+using ResearchUtilities.Operations.Constructs;
 using ModelModification.WorkingRangeFormulas;
 using ModelModification.ModelDefinitions;
 

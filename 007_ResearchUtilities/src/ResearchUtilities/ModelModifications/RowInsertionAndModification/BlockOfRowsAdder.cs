@@ -7,6 +7,7 @@ using QuavaNix.Construct;
 using QuavaNix.ColumnManagement.Constants;
 using ResearchUtilities.Operations.Constructs;
 using ResearchUtilities.ModelModifications.UserMessages;
+using ModelModification.ModelDefinitions;
 
 namespace ResearchUtilities.ModelModifications.RowInsertionAndModification
 {

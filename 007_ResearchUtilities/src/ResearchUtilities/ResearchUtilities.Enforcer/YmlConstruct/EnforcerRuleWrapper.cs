@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using ResearchUtilities.Serialization;
+using ModelModification.Serialization;
 
 namespace ResearchUtilities.Enforcer.YmlConstruct
 {

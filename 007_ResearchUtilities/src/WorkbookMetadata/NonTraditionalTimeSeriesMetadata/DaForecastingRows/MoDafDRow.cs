@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using QuavaNix;
 using QuavaNix.Construct;
 using ResearchUtilities.WorkingRangeFormulas.Constructs;
+using ModelModification;
+using ModelModification.WorkingRangeFormulas;
 
 namespace ResearchUtilities.WorkingRangeFormulas.StandardRowDefinitions.DaForecastingRows {
     public class MoDafDRow : WorkingRangeFormula {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using QuavaNix.ColumnManagement.Constants;
 using QuavaNix.Construct;
-using ResearchUtilities.ModelModifications.RowDefinitions;
+using ModelModification.RowDefinitions;
 
 namespace ResearchUtilities.ModelModifications.RowInsertionAndModification
 {
