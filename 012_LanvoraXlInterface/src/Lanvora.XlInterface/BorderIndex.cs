@@ -10,6 +10,8 @@ namespace XlInterface
         InsideHorizontal = 5,
         DiagonalUp = 6,
         DiagonalDown = 7,
+        Horizontal = InsideHorizontal,
+        Vertical = InsideVertical,
         EdgeTop = Top,
         EdgeRight = Right,
         EdgeBottom = Bottom,
