@@ -1,4 +1,4 @@
-using GardaNia.ColorLibrary;
+using static GardaNia.ColorLibrary;
 using System.Collections.Generic;
 using System.Linq;
 using QuavaNix;

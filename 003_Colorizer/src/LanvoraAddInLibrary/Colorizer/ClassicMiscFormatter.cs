@@ -1,4 +1,4 @@
-using GardaNia.ColorLibrary;
+using static GardaNia.ColorLibrary;
 using QuavaNix;
 using System.Linq;
 

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using GardaNia.ColorLibrary;
+using static GardaNia.ColorLibrary;
 using QuavaNix;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.Construct;
