@@ -1,0 +1,12 @@
+using QuavaNix.Construct;
+
+namespace WorkbookDiffer.Constructs.WorkbookDifferCells
+{
+    public class BlankCell : DifferCell
+    {
+        public BlankCell(IndexedCell indexedCell)
+            : base(indexedCell)
+        {
+        }
+    }
+}
