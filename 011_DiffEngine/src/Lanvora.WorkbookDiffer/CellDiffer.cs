@@ -40,17 +40,17 @@ namespace WorkbookDiffer
         /// <param name="modifiedCell">The modified cell in the workbook</param>
         /// <param name="originCell">The origin cell in the workbook</param>
         /// <returns>Returns a CellDiff object which is the implementation of CellDiff Diff</returns>
-        public Constructs.CellModifications.CellDiff BuildCellDiff(Column column,
+        public Constructs.CellModifications.CellDiff BuildCellDiff(Column rowName,
                                          DifferCell modifiedCell,
                                          DifferCell originCell)
         {
             if ((modifiedCell.GetType() == typeof(FormulaCell)) &&
                 originCell.GetType() == typeof(FormulaCell))
             {
-                return new FormulaDiff(column, modifiedCell as FormulaCell, originCell as FormulaCell);
+                return new FormulaDiff(rowName, modifiedCell as FormulaCell, originCell as FormulaCell);
             }
 
-            return new ConstantDiff(column, modifiedCell, originCell);
+            return new ConstantDiff(rowName, modifiedCell, originCell);
         }
 
         /// <summary>

@@ -2,10 +2,10 @@ using QuavaNix.ColumnManagement.Construct;
 using System;
 using Updater.Constructs.UpdaterIndexedCells;
 using Updater.Constructs.UpdaterWorkbooks;
-using Utilities = WorkbookDiffer.Constructs;
 
 namespace Updater.Constructs
 {
+    using Utilities = WorkbookDiffer.Constructs;
 	/// <summary>
 	/// Creates ConflictCell objects. Existing in order to centralize the logic of
 	/// FormulaConflictCell vs. ConflictCell determination.

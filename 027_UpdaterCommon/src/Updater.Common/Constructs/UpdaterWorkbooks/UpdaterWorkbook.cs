@@ -62,6 +62,11 @@ namespace Updater.Constructs.UpdaterWorkbooks
                 ).EnumerableRows;
         }
 
+        public new LanvoraWorkbook Clone()
+        {
+            return (LanvoraWorkbook)base.Clone();
+        }
+
         public bool SameTypeAs(UpdaterWorkbook otherWorkbook)
         {
             return otherWorkbook.WorkbookType == WorkbookType;
