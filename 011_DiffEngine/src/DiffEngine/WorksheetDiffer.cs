@@ -10,7 +10,6 @@ using XlInterface;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SpreadsheetConstants;
 using QuavaNix.ColumnManagement.Construct;
 
 namespace WorkbookDiffer

@@ -1,5 +1,3 @@
-using Lanvora.Logging;
-using LanvoraCommon;
 
 using QuavaNix.ColumnManagement.Construct;
 

@@ -1,4 +1,3 @@
-using Lanvora.XlInterface;
 using QuavaNix.Interfaces;
 using QuavaNix.RelationalTranslating.Constructs;
 

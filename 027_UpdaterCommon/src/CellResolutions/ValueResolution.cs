@@ -1,4 +1,3 @@
-using LanvoraCommon;
 using ToolkitUtilities;
 using Updater.Constructs.UpdaterIndexedCells;
 using Updater.Constructs.UpdaterWorkbooks;

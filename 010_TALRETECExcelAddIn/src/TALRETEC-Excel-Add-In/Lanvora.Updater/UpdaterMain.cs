@@ -16,7 +16,7 @@ using Serilog;
 using ToolkitUtilities;
 using ToolkitUtilities.Logging;
 using ToolkitUtilities.Segment;
-using ExceptionExtentions = System.Diagnostics.ExceptionExtentions;
+using ExceptionExtentions = System.Diagnostics.ExceptionExtensions;
 using Updater.AnalyticEvents;
 using Updater.CellResolutions;
 using Updater.Checker;
@@ -29,7 +29,6 @@ using Updater.HeatMapGenerator;
 using Updater.Utilities;
 using WorkbookDiffer;
 using WorkbookDiffer.Constructs;
-using WorkbookDiffer.Utilities;
 using PeriodInserterTool;
 using MdsRequests.Auth.App;
 

@@ -3,12 +3,10 @@ using QuavaNix.NamesManagement;
 using WorkbookDiffer.Constructs.Mods;
 using WorkbookDiffer.Exceptions;
 using JetBrains.Annotations;
-using SpreadsheetConstants;
 using System.Collections.Generic;
 using System.Linq;
 using XlInterface;
 using System.Diagnostics.CodeAnalysis;
-using Lanvora.ToolkitUtilities;
 
 namespace WorkbookDiffer.Constructs
 {

@@ -1,9 +1,7 @@
 using QuavaNix.ColumnManagement.Construct;
 using WorkbookDiffer.Constructs.Mods;
-using SpreadsheetConstants;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using Lanvora.ToolkitUtilities;
 using XlInterface;
 
 namespace WorkbookDiffer.Constructs

@@ -2,7 +2,6 @@ using QuavaNix.Exceptions;
 using JetBrains.Annotations;
 using XlInterface.Exceptions;
 using System.Diagnostics.CodeAnalysis;
-using Lanvora.ToolkitUtilities;
 
 namespace WorkbookDiffer.Exceptions
 {

@@ -7,7 +7,6 @@ using WorkbookDiffer.Constructs.Mods;
 using QuavaNix.ColumnManagement.Construct;
 using System.Collections.Generic;
 using System.Linq;
-using WorkbookDiffer.Constructs.Enums;
 using System.Diagnostics.CodeAnalysis;
 using Updater.Constructs.UpdaterWorkbooks;
 using Updater.CustomWorkbookDiffer.Constructs;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lanvora.Aspose.ColumnManagement.AsposeUtilities;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.Construct;
 using QuavaNix.RelationalTranslating.Constructs;

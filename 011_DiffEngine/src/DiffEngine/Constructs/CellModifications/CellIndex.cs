@@ -4,7 +4,6 @@ using JetBrains.Annotations;
 using XlInterface;
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Lanvora.ToolkitUtilities;
 
 namespace WorkbookDiffer.Constructs
 {

@@ -3,7 +3,6 @@ using WorkbookDiffer.Constructs.CellModifications;
 using QuavaNix.ColumnManagement.Construct;
 using XlInterface;
 using System.Diagnostics.CodeAnalysis;
-using Lanvora.ToolkitUtilities;
 
 namespace WorkbookDiffer.Constructs
 {

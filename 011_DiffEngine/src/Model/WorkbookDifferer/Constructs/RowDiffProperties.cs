@@ -1,8 +1,6 @@
 using QuavaNix.ColumnManagement.Construct;
-using SpreadsheetConstants;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using Lanvora.ToolkitUtilities;
 using XlInterface;
 
 namespace WorkbookDiffer.Constructs

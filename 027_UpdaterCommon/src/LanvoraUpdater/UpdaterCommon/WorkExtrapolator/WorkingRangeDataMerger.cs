@@ -10,7 +10,6 @@ using QuavaNix.RelationalTranslating.Constructs;
 using ToolkitUtilities;
 using ToolkitUtilities.Constructs;
 using ToolkitUtilities.Extensions;
-using ToolkitUtilities.WorkbookDifferPassthroughs;
 using Updater.Constructs;
 using Updater.Constructs.UpdaterIndexedCells;
 using Updater.Constructs.UpdaterWorkbooks;

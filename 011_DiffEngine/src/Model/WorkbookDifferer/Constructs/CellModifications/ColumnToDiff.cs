@@ -1,6 +1,5 @@
 using QuavaNix.ColumnManagement.Construct;
 using System.Diagnostics.CodeAnalysis;
-using Lanvora.ToolkitUtilities;
 
 namespace WorkbookDiffer.Constructs
 {
