@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using QuavaNix;
 using QuavaNix.ColumnManagement;
+using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.Construct;
 using WorkbookDiffer.Constructs;
 using WorkbookDiffer.Constructs.CellModifications;
