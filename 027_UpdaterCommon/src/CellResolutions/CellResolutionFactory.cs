@@ -40,8 +40,25 @@ namespace Updater.CellResolutions
                                         CellComment targetCellComment = null,
                                         bool isConflict = false,
                                         bool clearTargetContents = false,
-                                        object targetCellValueOverride = null)
+                                        object targetCellValueOverride = null,
+                                        CellComment customDecisionComment = null,
+                                        bool is_hardcodeExtrapolation = false,
+                                        CustomIndexedCell customTargetIndexedCell = null,
+                                        bool takenOverrideComment = false,
+                                        UpdaterIndexedCell tempCell = null,
+                                        bool clearCellContents = false,
+                                        double? overrideValue = null)
         {
+            // Callers name some arguments differently: customDecisionComment is the target cell comment,
+            // customTargetIndexedCell the custom cell, tempCell the formatting source, clearCellContents clears
+            // the target and overrideValue overrides its value. is_hardcodeExtrapolation and takenOverrideComment
+            // only tell why the resolution was made.
+            targetCellComment = targetCellComment ?? customDecisionComment;
+            customIndexedCell = customIndexedCell ?? customTargetIndexedCell;
+            formattingSourceIndexedCell = formattingSourceIndexedCell ?? tempCell;
+            clearTargetContents = clearTargetContents || clearCellContents;
+            targetCellValueOverride = targetCellValueOverride ?? overrideValue;
+
             var isTakingCustom = CheckIfCustom(sourceIndexedCell);
             var columnType = IdentifyColumnType(targetIndexedCell.Column, originalIndexedCell, customIndexedCell, newIndexedCell);
 

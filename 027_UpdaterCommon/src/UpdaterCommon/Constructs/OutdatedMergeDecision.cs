@@ -20,8 +20,8 @@ namespace Updater.Constructs
         public OutdatedMergeDecision(MergeDecision mergeDecision, OutdatedCell outdatedCell,
                                      UpdaterIndexedCell sourceCell, CustomIndexedCell customCell,
                                      NewIndexedCell newCell, OriginalIndexedCell originalCell = null,
-                                     UpdaterIndexedCell sourceFormattingCell = null,
-                                     bool clearTargetContents = false,
+                                     UpdaterIndexedCell tempCell = null,
+                                     bool clearCellContents = false,
                                      CellComment cellComment = null)
         {
             MergeDecision = mergeDecision;
@@ -30,8 +30,8 @@ namespace Updater.Constructs
             OriginalCell = originalCell;
             CustomCell = customCell;
             NewCell = newCell;
-            SourceFormattingCell = sourceFormattingCell == null ? sourceCell : sourceFormattingCell;
-            ClearCellContents = clearTargetContents;
+            SourceFormattingCell = tempCell == null ? sourceCell : tempCell;
+            ClearCellContents = clearCellContents;
             CellComment = cellComment;
         }
     }

@@ -21,6 +21,6 @@ namespace WorkbookDiffer.Constructs.Mods
         /// <summary>
         /// The worksheet after which the added worksheet is placed, or empty when it comes first
         /// </summary>
-        public string AfterWorksheetName { get; }
+        public string AfterWorksheetName { get; set; }
     }
 }

@@ -207,6 +207,21 @@ namespace Updater.WorkExtrapolator.ColumnExtrapolation
 		/// <param name="cell"></param>
 		/// <param name="isForecasted"></param>
 		/// <returns></returns>
+		public static bool IsDriver(UpdaterIndexedCell cell)
+		{
+			return IsDriver(cell, IsForecastCell(cell));
+		}
+
+		public static bool IsLanvoraFormattedDriver(UpdaterIndexedCell cell)
+		{
+			return IsLanvoraFormattedDriver(cell, IsForecastCell(cell));
+		}
+
+		private static bool IsForecastCell(UpdaterIndexedCell cell)
+		{
+			return cell.Column is Period period && period.IsForecastPeriod;
+		}
+
 		public static bool IsDriver(UpdaterIndexedCell cell, bool isForecasted)
 		{
 			return IsHardcode(cell) && isForecasted;

@@ -152,7 +152,7 @@ namespace Updater.WorkExtrapolator
 			}
 
 			string cellReference = cellToCheck.Formula.ToString().Replace("=", string.Empty).Replace("$", string.Empty);
-			string expectedPreviousReference = previousCell.GetAddress(RowAbsolute: false, ColumnAbsolute: false);
+			string expectedPreviousReference = previousCell.GetAddress(rowAbsolute: false, columnAbsolute: false);
 
 			if (!cellReference.Equals(expectedPreviousReference))
 			{
