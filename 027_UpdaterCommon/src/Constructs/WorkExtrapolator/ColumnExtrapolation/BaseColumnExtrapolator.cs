@@ -2,6 +2,7 @@ using QuavaNix;
 using QuavaNix.ColumnManagement;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.Construct;
+using QuavaNix.RelationalTranslating.Constructs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
