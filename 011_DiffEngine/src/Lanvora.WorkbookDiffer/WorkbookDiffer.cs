@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using QuavaNix.Construct;
-using QuavaNix.Extensions;
 using QuavaNix.NamesManagement;
 using GardaNia.Constants;
 using ToolkitUtilities;
@@ -12,7 +11,6 @@ using WorkbookDiffer.Constructs;
 using WorkbookDiffer.Constructs.Mods;
 using WorkbookDiffer.Exceptions;
 using XlInterface;
-using QuavaNix.Construct.RowFilters;
 
 
 namespace WorkbookDiffer

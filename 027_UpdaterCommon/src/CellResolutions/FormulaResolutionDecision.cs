@@ -1,4 +1,3 @@
-using QuavaNix.Interfaces;
 using QuavaNix.RelationalTranslating.Constructs;
 using ToolkitUtilities;
 using Updater.Constructs.UpdaterIndexedCells;

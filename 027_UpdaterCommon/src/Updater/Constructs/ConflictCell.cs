@@ -3,7 +3,6 @@ using QuavaNix;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.Construct;
 using QuavaNix.NamesManagement;
-using ToolkitUtilities.Constructs.Colorizing;
 using ToolkitUtilities.Extensions;
 using XlInterface;
 using static WorkbookDiffer.Constructs.ModelModificationPP;
