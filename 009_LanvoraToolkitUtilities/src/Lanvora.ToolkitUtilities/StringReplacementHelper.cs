@@ -5,7 +5,7 @@ namespace ToolkitUtilities
 
     public static class StringHelper
     {
-        public static string CreateWorksheetListString(List<string> worksheets)
+        public static string CreateWorksheetListString(this List<string> worksheets)
         {
             StringBuilder worksheetList = new StringBuilder();
 

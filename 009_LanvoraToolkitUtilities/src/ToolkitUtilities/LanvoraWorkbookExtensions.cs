@@ -70,7 +70,7 @@ namespace ToolkitUtilities
             return false;
         }
 
-        public static double GetCellDoubleValue(IRange cell)
+        public static double GetCellDoubleValue(this IRange cell)
         {
             if (cell == null || cell.Value == null && !cell.HasFormula || cell.HasFormula && cell.Formula.ToString().ToLower().Contains("tb_consensus"))
             {
@@ -94,7 +94,14 @@ namespace ToolkitUtilities
 
         public enum SubyearExtrapolation
         {
-            Match, Divide, Null, Formula, FyOnly
+            Match, Divide, Null, Formula, FyOnly,
+
+            // The names the updater's subyear extrapolation uses: a spread whose subyears sum up to the fiscal
+            // year is divided evenly, a partial spread repeats the annual value, and without subyear values
+            // only the annual is kept.
+            Repeat = Match, Flows = Match, PartialSpread = Match,
+            Evenly = Divide, Even = Divide, FullSpread = Divide,
+            Annual = FyOnly, TotalUntilAppropriate = FyOnly
         }
     }
 }

@@ -24,5 +24,10 @@ namespace XlInterface
         xlInsideHorizontal = InsideHorizontal,
         xlDiagonalUp = DiagonalUp,
         xlDiagonalDown = DiagonalDown,
+        TopBorder = Top,
+        RightBorder = Right,
+        LeftBorder = Left,
+        TopEdge = Top,
+        BottomEdge = Bottom,
     }
 }

@@ -5,5 +5,6 @@ namespace XlInterface
         Down = 0,
         Right = 1,
         ToRight = Right,
+        InsertShiftBelow = Down,
     }
 }

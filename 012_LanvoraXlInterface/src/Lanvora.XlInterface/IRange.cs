@@ -574,7 +574,7 @@ namespace XlInterface
 
         /// <summary>Tries to remove borders from a range, specified by <see cref="BorderIndex"/>.</summary>
         /// <param name="borders">Borders to remove from the specified range.</param>
-        void RemoveBorders(BorderIndex[] borders);
+        void RemoveBorders(params BorderIndex[] borders);
 
         /// <summary>Returns if interior colour range has no fill property.</summary>
         /// <returns>True if the interior colour does not have a fill.</returns>
@@ -641,7 +641,7 @@ namespace XlInterface
         /// <summary>Sets the formula of a cell using VBA code within the currently opened Workbook.</summary>
         /// <param name="formula">The formula to set on the cell.</param>
         /// <param name="checkAddIn">If true will check to see if an add-in is currently loaded.  If an add-in is loaded then will perform some operations.</param>
-        void SetFormula(string formula, bool checkAddIn);
+        void SetFormula(string formula, bool checkAddIn = false);
         
         /// <summary>Gets the current group level for the range.</summary>
         int GroupLevel { get; }

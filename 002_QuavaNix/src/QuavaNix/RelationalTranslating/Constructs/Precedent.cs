@@ -16,7 +16,9 @@ namespace QuavaNix.RelationalTranslating.Constructs
             UnableToGetRowNameError,
             UnableToGetPeriodError,
             UnableToGetIRangeError,
-            EntireRowOrColumnRangePrecedentsError
+            EntireRowOrColumnRangePrecedentsError,
+            CircularReference,
+            NotOnSheet = RowNameDeletedError
         }
 
         public static string RefErrorAddress => "#REF!";

@@ -1,5 +1,6 @@
 using QuavaNix;
 using QuavaNix.ColumnManagement;
+using QuavaNix.ColumnManagement.Constants;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.Construct;
 using QuavaNix.RelationalTranslating.Constructs;

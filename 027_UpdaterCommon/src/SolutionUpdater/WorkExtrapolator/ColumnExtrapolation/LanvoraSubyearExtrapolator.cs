@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuavaNix.ColumnManagement;
+using QuavaNix.ColumnManagement.Constants;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.MiscUtilities;
 using QuavaNix.Construct;

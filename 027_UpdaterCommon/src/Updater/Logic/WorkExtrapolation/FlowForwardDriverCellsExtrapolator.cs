@@ -71,7 +71,7 @@ namespace Updater.WorkExtrapolator
 
 			foreach (Period period in periodsToCheck)
 			{
-				Period previousPeriod = columnManager.GetRelativePeriod(period, relativeOffset: -1);
+				Period previousPeriod = columnManager.GetRelativePeriod(period, offset: -1);
 
 				if (previousPeriod != null)
 				{

@@ -1,4 +1,5 @@
 using QuavaNix.ColumnManagement;
+using QuavaNix.ColumnManagement.Constants;
 using QuavaNix.ColumnManagement.Construct;
 using System;
 using System.Collections.Generic;

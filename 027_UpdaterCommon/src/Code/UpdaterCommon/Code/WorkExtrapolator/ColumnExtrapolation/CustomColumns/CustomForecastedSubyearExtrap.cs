@@ -4,6 +4,7 @@ using System.Linq;
 using QuavaNix;
 using QuavaNix.Construct;
 using QuavaNix.ColumnManagement;
+using QuavaNix.ColumnManagement.Constants;
 using QuavaNix.ColumnManagement.Construct;
 using ToolkitUtilities;
 using XlInterface;

@@ -9,6 +9,7 @@ using Updater.CustomWorkbookDiffer.Constructs;
 using Updater.Utilities;
 using WorkbookDiffer.Constructs;
 using QuavaNix.ColumnManagement;
+using QuavaNix.ColumnManagement.Constants;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.Construct;
 using XlInterface;
