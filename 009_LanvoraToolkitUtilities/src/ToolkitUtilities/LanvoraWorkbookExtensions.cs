@@ -70,7 +70,7 @@ namespace ToolkitUtilities
             return false;
         }
 
-        public static double GetCellDoubleValue(this IRange cell)
+        public static double GetCellDoubleValue(IRange cell)
         {
             if (cell == null || cell.Value == null && !cell.HasFormula || cell.HasFormula && cell.Formula.ToString().ToLower().Contains("tb_consensus"))
             {

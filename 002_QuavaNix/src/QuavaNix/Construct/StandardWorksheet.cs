@@ -90,6 +90,16 @@ namespace QuavaNix.Construct
         }
 
         /// <summary>
+        /// The working range right of the column of the most recent period (the forecast periods); with the
+        /// scratchwork area when includeScratchworkColumns.
+        /// </summary>
+        public IRange GetFutureWorkingRange(bool includeScratchworkColumns = false)
+        {
+            var range = GetEntireWorkingRange(includeScratchworkColumns);
+            return range.ChangeColumns(GetMostRecentPeriodColumnNumber() + 1, range.Column + range.ColumnsCount - 1);
+        }
+
+        /// <summary>
         /// The cells of the given row from the first working column to the column of the most recent period.
         /// </summary>
         public IEnumerable<IRange> GetHistoricalCells(IRange row)
