@@ -11,6 +11,7 @@ using System.Linq;
 using Updater.Utilities;
 using WorkbookDiffer.Constructs.Mods;
 using XlInterface;
+using ToolkitUtilities.Extensions;
 
 namespace Updater.WorkExtrapolator.ColumnExtrapolation.LanvoraColumns
 {
