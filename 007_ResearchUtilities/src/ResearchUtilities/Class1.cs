@@ -5,9 +5,7 @@ using QuavaNix;
 using QuavaNix.ColumnManagement;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.ColumnManagement.Constants;
-using QuavaNix.CompaniesLibrary.FundamentalDataWorkbook;
 using QuavaNix.Construct;
-using QuavaNix.FinancialCoreComponents.Constants;
 using Serilog;
 using XlInterface;
 

@@ -1,6 +1,5 @@
 using System;
 using QuavaNix;
-using QuavaNix.CompaniesLibrary.Manager;
 using QuavaNix.Construct;
 using XlInterface;
 

@@ -1,7 +1,6 @@
 using System.Linq;
 using GardaNia;
 using QuavaNix.Construct;
-using Lanvora.Aspose.Helpers;
 using ResearchUtilities.StandardWorksheetRows.Constructs;
 using XlInterface;
 using static ResearchUtilities.StandardWorksheetRows.Constructs.StandardWorksheetRowType;

@@ -1,4 +1,4 @@
-using GardaNia.LanvoraNames;
+using static GardaNia.LanvoraNames;
 using QuavaNix.Construct;
 using ResearchUtilities.Operations.Constructs;
 using System;

@@ -1,5 +1,5 @@
 using GardaNia;
-using GardaNia.LanvoraNames;
+using static GardaNia.LanvoraNames;
 using QuavaNix;
 using QuavaNix.Construct;
 using System;

@@ -1,4 +1,3 @@
-using MdsRequests.SecurityData;
 using System;
 using System.IO;
 

@@ -11,6 +11,7 @@ using XlInterface;
 
 namespace ResearchUtilities.PricingData
 {
+    using MdsRequests = global::MdsRequests;
     public class HistoricalStockPriceUpdater
     {
         private LanvoraWorkbook lanvoraWorkbook;

@@ -2,7 +2,6 @@ using GardaNia;
 using QuavaNix;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.LanvoraWorksheets;
-using QuavaNix.StringManagement;
 using QuavaNix.Construct;
 using QuavaNix.NamesManagement;
 using XlInterface;
@@ -13,7 +12,6 @@ using System;
 using System.Linq;
 using QuavaNix.ColumnManagement;
 using QuavaNix.ColumnManagement.Constants;
-using QuavaNix.ModelManagement;
 
 namespace ResearchUtilities.Format
 {

@@ -1,5 +1,4 @@
 using GardaNia;
-using QuavaNix.StringManagement;
 using XlInterface;
 using System;
 

@@ -1,6 +1,5 @@
 using GardaNia;
 using QuavaNix;
-using QuavaNix.StringManagement;
 using XlInterface;
 using QuavaNix.Construct;
 

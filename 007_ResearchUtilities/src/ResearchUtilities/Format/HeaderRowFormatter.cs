@@ -3,7 +3,6 @@ using QuavaNix;
 using QuavaNix.LanvoraWorksheets;
 using QuavaNix.Construct;
 using QuavaNix.NamesManagement;
-using QuavaNix.ModelManagement;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,7 @@ using QuavaNix;
 using QuavaNix.LanvoraWorksheets;
 using QuavaNix.ColumnManagement;
 using QuavaNix.ColumnManagement.Construct;
-using QuavaNix.ModelManagement;
+using QuavaNix.Construct;
 using ResearchUtilities.WorkingRangeFormulas;
 using System;
 using System.Linq;

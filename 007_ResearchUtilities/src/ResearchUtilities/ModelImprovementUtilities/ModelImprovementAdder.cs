@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using GardaNia.ColorLibrary;
+using static GardaNia.ColorLibrary;
 using QuavaNix;
 using ResearchUtilities.ErrorRecord;
 using ResearchUtilities.WorkingRangeFormulas;

@@ -2,13 +2,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 
-using GardaNia.LanvoraNames;
+using static GardaNia.LanvoraNames;
 using QuavaNix;
 using QuavaNix.Construct;
 using QuavaNix.LanvoraWorksheets;
 using QuavaNix.Exceptions;
 using QuavaNix.NamesManagement;
-using ResearchUtilities.NameCompanySpecificRows.Constructs;
 using ResearchUtilities.MiscUtilities;
 using ResearchUtilities.StandardWorksheetRows;
 using XlInterface;

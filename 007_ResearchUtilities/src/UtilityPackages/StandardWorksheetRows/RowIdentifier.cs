@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using GardaNia.LanvoraNames;
+using static GardaNia.LanvoraNames;
 using QuavaNix;
 using QuavaNix.Construct;
 using QuavaNix.LanvoraWorksheets;
@@ -15,9 +15,9 @@ namespace ResearchUtilities.StandardWorksheetRows
     public class RowIdentifier
     {
 
-        public static bool RowNameContainsIdentifier(IRange rowRange, string rowTypeIdentifier, WorksheetNamesManager namesManager)
+        public static bool RowNameContainsIdentifier(IRange rowRange, string identifier, WorksheetNamesManager namesManager)
         {
-            return namesManager.GetAllNamesByRow(rowRange.Row).Any(n => n.Identifier.Contains(rowTypeIdentifier));
+            return namesManager.GetAllNamesByRow(rowRange.Row).Any(n => n.Identifier.Contains(identifier));
         }
 
         public static StandardWorksheetRow IdentifyAndCreateStandardWorksheetRow(IRange rowToIdentify, StandardWorksheet standardWorksheet)

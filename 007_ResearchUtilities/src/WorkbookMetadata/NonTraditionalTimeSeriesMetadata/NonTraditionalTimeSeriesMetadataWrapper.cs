@@ -5,7 +5,6 @@ using QuavaNix;
 using QuavaNix.Construct;
 using QuavaNix.Constructs;
 using ResearchUtilities.MiscUtilities.ExtensionMethods;
-using ResearchUtilities.WorkbookManagement;
 using ResearchUtilities.WorkbookMetadata.Constructs;
 using ResearchUtilities.WorkbookMetadata.NonTraditionalTimeSeriesMetadata.Constructs;
 using XlInterface;

@@ -1,6 +1,6 @@
 using ResearchUtilities.Operations.Constructs;
 using System;
-using static QuavaNix.Construct;
+using QuavaNix.Construct;
 
 namespace ResearchUtilities.ModelModifications.UserMessages
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using QuavaNix;
 using QuavaNix.Construct;
-using GardaNia.LanvoraNames;
+using static GardaNia.LanvoraNames;
 using ResearchUtilities.MiscUtilities;
 using ResearchUtilities.StandardWorksheetRows;
 using XlInterface;

@@ -1,5 +1,4 @@
 using ResearchUtilities.Enums;
-using ResearchUtilities.ExcelUtilities;
 using QuavaNix;
 using ResearchUtilities.Logging;
 using XlInterface;

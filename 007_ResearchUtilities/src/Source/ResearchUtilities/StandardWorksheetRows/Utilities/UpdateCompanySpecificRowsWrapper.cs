@@ -13,7 +13,7 @@ using ResearchUtilities.MiscUtilities.ExtensionMethods;
 using ResearchUtilities.NameCompanySpecificRows;
 using ResearchUtilities.StandardWorksheetRows.Constructs;
 using ResearchUtilities.StandardWorksheetRows.Exceptions;
-using ResearchUtilities.WebPortal.Constructs.ModelWorkbookTypes;
+using static ResearchUtilities.WebPortal.Constructs.ModelWorkbookTypes;
 
 namespace ResearchUtilities.StandardWorksheetRows
 {

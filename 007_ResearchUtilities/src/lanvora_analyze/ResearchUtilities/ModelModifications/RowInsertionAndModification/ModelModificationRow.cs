@@ -1,6 +1,5 @@
 using QuavaNix;
 using QuavaNix.Construct;
-using QuavaNix.RowAndSectionSpecifications.Constants;
 using ResearchUtilities.ModelModifications.RowDefinitions;
 using ResearchUtilities.Operations.Constructs;
 using XlInterface;

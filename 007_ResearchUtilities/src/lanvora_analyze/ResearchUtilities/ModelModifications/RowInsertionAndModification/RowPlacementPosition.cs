@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using QuavaNix.RowAndSectionManagement.Constants;
 using XlInterface;
 using XlInterface.Exceptions;
 

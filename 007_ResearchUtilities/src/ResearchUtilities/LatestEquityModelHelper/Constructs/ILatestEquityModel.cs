@@ -1,0 +1,6 @@
+namespace ResearchUtilities.LatestEquityModelHelper.Constructs
+{
+    public interface ILatestEquityModel
+    {
+    }
+}

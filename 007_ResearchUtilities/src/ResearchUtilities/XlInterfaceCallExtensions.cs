@@ -1,0 +1,18 @@
+using XlInterface;
+
+namespace ResearchUtilities
+{
+    /// <summary>XlInterface calls in the argument names the research utilities use.</summary>
+    public static class XlInterfaceCallExtensions
+    {
+        public static IRange ChangeColumns(this IRange range, int worksheetFirstColumn, int worksheetLastColumn)
+        {
+            return range.ChangeColumns(startColumnIndex: worksheetFirstColumn, endColumnIndex: worksheetLastColumn);
+        }
+
+        public static IRange GetCell(this IWorksheet worksheet, int row, int column)
+        {
+            return worksheet.GetCell(rowIndex: row, columnIndex: column);
+        }
+    }
+}
