@@ -8,7 +8,9 @@ using QuavaNix.ColumnManagement.Constants;
 using QuavaNix.Construct;
 using Newtonsoft.Json;
 using ResearchUtilities.WorkingRangeFormulas.Constructs;
-using ResearchUtilities.WorkingRangeFormulas.Exceptions;
+using ModelModification.Exceptions;
+using ModelModification.RowDefinitions;
+using ModelModification.WorkingRangeFormulas;
 using XlInterface;
 
 namespace ResearchUtilities.WorkingRangeFormulas {

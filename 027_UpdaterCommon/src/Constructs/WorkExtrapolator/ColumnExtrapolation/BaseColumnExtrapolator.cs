@@ -1,7 +1,9 @@
 using QuavaNix;
 using QuavaNix.ColumnManagement;
+using QuavaNix.ColumnManagement.Constants;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.Construct;
+using QuavaNix.RelationalTranslating.Constructs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -207,6 +209,21 @@ namespace Updater.WorkExtrapolator.ColumnExtrapolation
 		/// <param name="cell"></param>
 		/// <param name="isForecasted"></param>
 		/// <returns></returns>
+		public static bool IsDriver(UpdaterIndexedCell cell)
+		{
+			return IsDriver(cell, IsForecastCell(cell));
+		}
+
+		public static bool IsLanvoraFormattedDriver(UpdaterIndexedCell cell)
+		{
+			return IsLanvoraFormattedDriver(cell, IsForecastCell(cell));
+		}
+
+		private static bool IsForecastCell(UpdaterIndexedCell cell)
+		{
+			return cell.Column is Period period && period.IsForecastPeriod;
+		}
+
 		public static bool IsDriver(UpdaterIndexedCell cell, bool isForecasted)
 		{
 			return IsHardcode(cell) && isForecasted;

@@ -71,7 +71,7 @@ namespace Updater.WorkExtrapolator
 
 			foreach (Period period in periodsToCheck)
 			{
-				Period previousPeriod = columnManager.GetRelativePeriod(period, relativeOffset: -1);
+				Period previousPeriod = columnManager.GetRelativePeriod(period, offset: -1);
 
 				if (previousPeriod != null)
 				{
@@ -152,7 +152,7 @@ namespace Updater.WorkExtrapolator
 			}
 
 			string cellReference = cellToCheck.Formula.ToString().Replace("=", string.Empty).Replace("$", string.Empty);
-			string expectedPreviousReference = previousCell.GetAddress(RowAbsolute: false, ColumnAbsolute: false);
+			string expectedPreviousReference = previousCell.GetAddress(rowAbsolute: false, columnAbsolute: false);
 
 			if (!cellReference.Equals(expectedPreviousReference))
 			{
