@@ -8,7 +8,7 @@ using FunctionsMapper.Exceptions;
 using FunctionsMapper.Helpers;
 using FunctionsMapper.Services;
 using MdsRequests;
-using ResearchUtilities.WorkingRangeFormulas;
+using ModelModification.WorkingRangeFormulas;
 using Serilog;
 using System;
 using System.Collections.Concurrent;
@@ -214,7 +214,7 @@ namespace FunctionsMapper
                         worksheetInfo.PeriodHeaderRow = (worksheet != null ? GetIdentifiedPeriodRow(worksheet) : _defaultIdentifiedPeriodRow) ?? 0;
                     }
 
-                    worksheetInfo.MetricColumn = worksheetInfo.MetricColumn ?? FunctionsMapperHelper.IdentifyDefaultDescriptionColumn(worksheet).GetExcelColumn();
+                    worksheetInfo.MetricColumn = worksheetInfo.MetricColumn ?? ColumnExtensions.GetExcelColumn(FunctionsMapperHelper.IdentifyDefaultDescriptionColumn(worksheet));
 
                     FillDefaultWorksheetInformation(worksheet, periodsInRange, worksheetInfo);
 
@@ -294,7 +294,7 @@ namespace FunctionsMapper
 
                 int columnIndex = pair.Value.Value;
 
-                periodInfo.ColumnToGenerateFunctionsIn = columnIndex.GetExcelColumn();
+                periodInfo.ColumnToGenerateFunctionsIn = ColumnExtensions.GetExcelColumn(columnIndex);
 
                 worksheetInfo.PeriodsInformation.Add(periodInfo);
             }

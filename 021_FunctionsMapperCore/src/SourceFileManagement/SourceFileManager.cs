@@ -1,7 +1,7 @@
 using QuavaNix;
 using QuavaNix.ColumnManagement.Construct;
 using SourceFileManagement.SourceFiles;
-using ResearchUtilities.Logging;
+using ToolkitUtilities.Logging;
 using Serilog;
 using ResearchUtilities.MiscUtilities;
 using System;

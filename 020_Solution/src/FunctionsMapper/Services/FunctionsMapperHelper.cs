@@ -1,5 +1,5 @@
 using FunctionsMapperCore;
-using FunctionsMapperCore.CheckingAlgorithms;
+using FunctionsMapperCore.CheckingGenerators;
 using FunctionsMapperCore.CheckingFilters;
 
 using FunctionsMapper.Constants;
@@ -280,7 +280,7 @@ namespace FunctionsMapper.Services
 
             var results = new Dictionary<int, List<MappedFunctionResult>>();
 
-            foreach ((var row, var results_) in mappingsByRow)
+            foreach ((var row, var results_) in mappingsByRow.Select(kvp => (kvp.Key, kvp.Value)))
             {
                 if (cancellationToken.IsCancellationRequested)
                 {

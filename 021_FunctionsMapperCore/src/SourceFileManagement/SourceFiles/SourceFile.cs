@@ -1,4 +1,4 @@
-using ResearchUtilities.Logging;
+using ToolkitUtilities.Logging;
 using Serilog;
 using SourceFileManagement.TableGenerator;
 using SourceFileManagement.TableGenerator.Constructs;

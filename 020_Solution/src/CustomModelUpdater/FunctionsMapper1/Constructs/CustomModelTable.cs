@@ -38,7 +38,7 @@ namespace FunctionsMapper.Constructs
 
         public List<(int, int)> RowsWithInsufficientHistoricalData = new List<(int, int)>();
 
-        public List<(int, List<int>)> RowsThatRequireAdditionalBacktesting = new List<(int, List<int>)>();
+        public List<(int rowToCheck, List<int> periodColumns)> RowsThatRequireAdditionalBacktesting = new List<(int, List<int>)>();
 
         public List<IRange> BlankCellsReplacedWithZeroes = new List<IRange>();
 
