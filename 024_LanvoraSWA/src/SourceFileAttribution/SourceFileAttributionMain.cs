@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using SourceFileAttribution.Constructs;
-using GardaNia.LanvoraNames;
+using static GardaNia.LanvoraNames;
 using QuavaNix;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.Construct;
@@ -16,13 +16,12 @@ using QuavaNix.Exceptions;
 using LandeZo;
 using ToolkitUtilities;
 using ToolkitUtilities.Constructs;
-using ToolkitUtilities.DataSource;
 using ToolkitUtilities.Emailing;
 using ToolkitUtilities.MDS;
 using ToolkitUtilities.SourceFileAttributionDao;
 using XlInterface;
 using Color = System.Drawing.Color;
-using ExceptionExtentions = ToolkitUtilities.ExceptionExtentions;
+using ExceptionExtentions = System.Diagnostics.ExceptionExtensions;
 using FormattedCell = LandeZo.Constructs.FormattedCell;
 
 namespace SourceFileAttribution

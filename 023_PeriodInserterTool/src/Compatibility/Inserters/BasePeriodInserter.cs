@@ -8,7 +8,6 @@ using QuavaNix.LanvoraWorksheets;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.RelationalTranslating.Constructs;
 using Serilog;
-using Updater.MainModules;
 using Updater.Utilities;
 using XlInterface;
 using Construct = QuavaNix.Construct;

@@ -1,4 +1,4 @@
-using QuavaNix.ColumnManagement;
+using Construct = QuavaNix.ColumnManagement.Construct;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
