@@ -10,8 +10,8 @@ namespace PeriodInserterTool.Inserters
 {
     /// <summary>
     /// Adds the subyear columns (quarters or halves) of the years after the model's last subyear up to a target year:
-    /// each new subyear goes right after the one before it (after that one's fiscal year when the fiscal year follows
-    /// it), takes the header rows of the same subyear a year before, and that column's working range extended to it.
+    /// each new subyear goes right after the one before it (after the fiscal year of a year's last subyear when that
+    /// fiscal year follows it), takes the header rows of the same subyear a year before, and that column's working range extended to it.
     /// </summary>
     public class SubyearInserter : BasePeriodInserter
     {
@@ -60,7 +60,7 @@ namespace PeriodInserterTool.Inserters
             var previousSubyear = columnManager.PeriodHeaders.Keys.Last(p => !p.IsAnnual);
             var previousCell = columnManager.GetHeaderCellByPeriod(previousSubyear);
             var columnAfter = columnManager.GetPeriodByColumnNumber(previousCell.Column + 1);
-            var insertAfter = columnAfter != null && columnAfter.IsAnnual && columnAfter.Year == previousSubyear.Year
+            var insertAfter = previousSubyear.PeriodNumber == previousSubyear.PeriodsInYear && columnAfter != null && columnAfter.IsAnnual && columnAfter.Year == previousSubyear.Year
                 ? columnManager.GetHeaderCellByPeriod(columnAfter).Column
                 : previousCell.Column;
 
