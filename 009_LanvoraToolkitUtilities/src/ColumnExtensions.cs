@@ -52,7 +52,7 @@ namespace ToolkitUtilities.Extensions
         /// <summary>
         /// Get column number for given excel column name
         /// </summary>
-        public static int GetExcelColumnNumber(string columnName)
+        public static int GetExcelColumnNumber(this string columnName)
         {
             int columnNumber = 0;
 

@@ -6,7 +6,7 @@ using QuavaNix.ColumnManagement;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.Construct;
 using QuavaNix.Exceptions;
-using ToolkitUtilities.Exceptions;
+using ToolkitErrorCodeExceptions = ToolkitUtilities.Exceptions.ToolkitErrorCodeExceptions;
 using XlInterface;
 
 namespace ToolkitCompatibilityChecks.Checks
