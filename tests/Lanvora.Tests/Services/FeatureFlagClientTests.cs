@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Lanvora.Tests.Services
 {
+    [Collection("FeatureFlags")]
     public class FeatureFlagClientTests
     {
         [Fact]
@@ -17,6 +18,8 @@ namespace Lanvora.Tests.Services
                 : Tuple.Create(500, "Internal Server Error")))
             {
                 ToolkitUtilities.Properties.Resources.toolkit_server_url_base = server.BaseUrl;
+                // the client reads its address once, when first used: point it here whichever test used it first
+                typeof(FeatureFlagClient).GetField("FeatureFlagEndpoint", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, server.BaseUrl + "flags/toolkit");
                 var logger = new LoggerConfiguration().CreateLogger();
 
                 var enabled = await FeatureFlagClient.IsEnabled(FeatureKeys.EnableDataBridge, logger, "jwt-7");

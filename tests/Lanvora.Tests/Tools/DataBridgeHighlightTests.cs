@@ -2,58 +2,36 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reflection;
-using System.Text;
-using System.Threading.Tasks;
 using ClosedXML.Excel;
 using DataBridge;
 using FunctionsMapper.Constructs;
 using Lanvora.Tests.Fixtures;
+using Lanvora.Tests.Services;
 using Serilog.Core;
 using ToolkitUtilities.FeatureFlags;
 using Xunit;
 
 namespace Lanvora.Tests.Tools
 {
+    [Collection("FeatureFlags")]
     public class DataBridgeHighlightTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "lanvora-highlight-" + Guid.NewGuid().ToString("N"));
-        private readonly HttpListener flags = new HttpListener();
+        private readonly LocalServer flags = new LocalServer(r => Tuple.Create(200, "{\"key\":\"tk_enable_data_bridge_highlights\",\"value\":true}"));
 
-        // The feature flags are served on 127.0.0.1, at the address the flag client read from its settings when first used.
+        // The feature flags served on 127.0.0.1 (the flag client reads its address once, when first used: point it here).
         public DataBridgeHighlightTests()
         {
             Directory.CreateDirectory(folder);
-            ToolkitUtilities.Properties.Resources.toolkit_server_url_base = "http://127.0.0.1:" + FreePort() + "/";
-            var endpoint = (string)typeof(FeatureFlagClient).GetField("FeatureFlagEndpoint", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            flags.Prefixes.Add(endpoint.Substring(0, endpoint.IndexOf("/flags/", StringComparison.Ordinal) + 1));
-            flags.Start();
-            Task.Run(async () =>
-            {
-                while (flags.IsListening)
-                {
-                    var context = await flags.GetContextAsync();
-                    var body = Encoding.UTF8.GetBytes("{\"key\":\"tk_enable_data_bridge_highlights\",\"value\":true}");
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            });
+            ToolkitUtilities.Properties.Resources.toolkit_server_url_base = flags.BaseUrl;
+            typeof(FeatureFlagClient).GetField("FeatureFlagEndpoint", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, flags.BaseUrl + "flags/toolkit");
         }
 
         public void Dispose()
         {
-            flags.Close();
+            flags.Dispose();
             Directory.Delete(folder, true);
-        }
-
-        private static int FreePort()
-        {
-            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         [Fact]
