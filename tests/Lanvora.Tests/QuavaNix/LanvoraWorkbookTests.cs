@@ -25,6 +25,10 @@ namespace Lanvora.Tests.QuavaNix
 
         public void Dispose() => Directory.Delete(folder, true);
 
+        // LanvoraWorkbook.ParseFormula/TranslateFormula check cell.Workbook.Equals(Workbook): Aspose.Workbook (part 001) has no Equals yet
+        // (Interop.Workbook compares its Self); unskip when it has.
+        private const string NeedsWorkbookEquals = "needs Aspose.Workbook.Equals (part 001)";
+
         private LanvoraWorkbook Open() => new LanvoraWorkbook(new global::Aspose.Workbook(builder.Build(folder)));
 
         [Fact]
@@ -60,6 +64,35 @@ namespace Lanvora.Tests.QuavaNix
             Assert.True(model.IsAssumptionColumn(builder.ColumnOf("Q4-2021")));
             Assert.True(model.IsForecastColumn(builder.ColumnOf("FY2021")));
             Assert.False(model.IsAssumptionColumn(builder.ColumnOf("FY2021")));
+        }
+
+        [Fact(Skip = NeedsWorkbookEquals)]
+        public void TranslatorTurnsAFormulaIntoItsRelationalFormAndBack()
+        {
+            var workbook = Open();
+            var profitRow = ModelWorkbookBuilder.RowOf(2);
+            var source = workbook.Model.Worksheet.GetCell(profitRow, builder.ColumnOf("Q2-2021"));
+            source.Formula = "=I6-H7";
+
+            var relational = workbook.ParseFormula(source);
+            var translated = workbook.TranslateFormula(workbook.Model.Worksheet.GetCell(profitRow, builder.ColumnOf("Q3-2021")), relational);
+
+            Assert.Equal("={z_ABCDEF1234_Revenue|Q0}-{z_ABCDEF1234_Cost|Q-1}", relational.RelationalFormulaString);
+            Assert.True(translated.Success);
+            Assert.Equal("=J6-I7", translated.Result);
+        }
+
+        [Fact(Skip = NeedsWorkbookEquals)]
+        public void TranslatedPreviousQuarterSkipsTheFiscalYearColumn()
+        {
+            var workbook = Open();
+            var profitRow = ModelWorkbookBuilder.RowOf(2);
+            var source = workbook.Model.Worksheet.GetCell(profitRow, builder.ColumnOf("Q2-2021"));
+            source.Formula = "=I6-H7";
+
+            var translated = workbook.TranslateFormula(source, workbook.Model.Worksheet.GetCell(profitRow, builder.ColumnOf("Q1-2021")));
+
+            Assert.Equal("=H6-F7", translated.Result);
         }
 
         [Fact]
