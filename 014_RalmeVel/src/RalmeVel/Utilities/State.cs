@@ -1,0 +1,10 @@
+namespace RalmeVel.Utilities
+{
+    /// <summary>Where the add-in's own update stands.</summary>
+    public enum State
+    {
+        NoUpdate,
+        NewVersionAvailable,
+        NewVersionInstalledRestartNeeded
+    }
+}
