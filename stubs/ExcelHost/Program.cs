@@ -1,0 +1,94 @@
+// The host example: a stand-in for Excel as the add-in's host. It creates the stand-in Excel application, starts
+// the add-in as the VSTO runtime does (ThisAddIn, its Startup, the ribbon through Globals.Factory and the ribbon's
+// Load), opens the workbook files given on the command line, and shows the ribbon as a window with one button per
+// ribbon control, which raises that control's Click. For scripted runs:
+//   ExcelHost.exe [workbook.xlsx ...] [--press controlName]... [--exit-after seconds]
+// presses the named controls, in order, once the window is shown, and closes the host after the given seconds.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Office.Interop.Excel;
+using Microsoft.Office.Tools.Excel;
+using Microsoft.Office.Tools.Ribbon;
+using RalmeVel;
+
+namespace ExcelHost
+{
+    public static class Program
+    {
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            var files = new List<string>();
+            var presses = new List<string>();
+            int? exitAfterSeconds = null;
+            for (var i = 0; i < args.Length; i++)
+            {
+                switch (args[i])
+                {
+                    case "--press":
+                        presses.Add(args[++i]);
+                        break;
+                    case "--exit-after":
+                        exitAfterSeconds = int.Parse(args[++i]);
+                        break;
+                    default:
+                        files.Add(args[i]);
+                        break;
+                }
+            }
+
+            System.Windows.Forms.Application.EnableVisualStyles();
+            var excel = new ApplicationClass();
+            var addIn = new ThisAddIn(new ApplicationFactoryClass(), new HostServices(excel));
+            addIn.RunStartup();
+            var ribbons = addIn.GetRibbons().OfType<RibbonBase>().ToList();
+            foreach (var ribbon in ribbons)
+            {
+                ribbon.OnLoad();
+            }
+
+            foreach (var file in files)
+            {
+                excel.Workbooks.Open(System.IO.Path.GetFullPath(file));
+            }
+
+            using (var window = new RibbonWindow(ribbons))
+            {
+                window.Shown += (_, __) =>
+                {
+                    foreach (var name in presses)
+                    {
+                        Console.WriteLine($"Pressing {name}");
+                        window.Press(name);
+                    }
+                };
+                if (exitAfterSeconds.HasValue)
+                {
+                    var timer = new Timer { Interval = exitAfterSeconds.Value * 1000 };
+                    timer.Tick += (_, __) => window.Close();
+                    timer.Start();
+                }
+                System.Windows.Forms.Application.Run(window);
+            }
+
+            addIn.RunShutdown();
+            return 0;
+        }
+
+        /// <summary>The host items the add-in asks its host for: Excel's Application.</summary>
+        private class HostServices : IServiceProvider
+        {
+            private readonly ApplicationClass excel;
+
+            public HostServices(ApplicationClass excel)
+            {
+                this.excel = excel;
+            }
+
+            public object GetService(Type serviceType) =>
+                serviceType == typeof(Microsoft.Office.Interop.Excel.Application) ? excel : null;
+        }
+    }
+}
