@@ -41,6 +41,11 @@ namespace Aspose
 
         public Aspose.Cells.Workbook Self { get; }
 
+        /// <summary>Two workbooks are the same when they wrap the same Aspose.Cells workbook.</summary>
+        public override bool Equals(object obj) => obj is Workbook other && ReferenceEquals(Self, other.Self);
+
+        public override int GetHashCode() => Self.GetHashCode();
+
         public IApplication Application => new Application(Self);
 
         public string FullName => Self.FileName ?? "Book1";

@@ -27,7 +27,6 @@ namespace Lanvora.Tests.QuavaNix
 
         // LanvoraWorkbook.ParseFormula/TranslateFormula check cell.Workbook.Equals(Workbook): Aspose.Workbook (part 001) has no Equals yet
         // (Interop.Workbook compares its Self); unskip when it has.
-        private const string NeedsWorkbookEquals = "needs Aspose.Workbook.Equals (part 001)";
 
         private LanvoraWorkbook Open() => new LanvoraWorkbook(new global::Aspose.Workbook(builder.Build(folder)));
 
@@ -66,7 +65,7 @@ namespace Lanvora.Tests.QuavaNix
             Assert.False(model.IsAssumptionColumn(builder.ColumnOf("FY2021")));
         }
 
-        [Fact(Skip = NeedsWorkbookEquals)]
+        [Fact]
         public void TranslatorTurnsAFormulaIntoItsRelationalFormAndBack()
         {
             var workbook = Open();
@@ -82,7 +81,7 @@ namespace Lanvora.Tests.QuavaNix
             Assert.Equal("=J6-I7", translated.Result);
         }
 
-        [Fact(Skip = NeedsWorkbookEquals)]
+        [Fact]
         public void TranslatedPreviousQuarterSkipsTheFiscalYearColumn()
         {
             var workbook = Open();
