@@ -7,12 +7,14 @@ using QuavaNix.Construct;
 using MdsRequests.MdsPricing;
 using ResearchUtilities.GuidanceBottomTable.Constructs;
 using ResearchUtilities.MiscUtilities.ExtensionMethods;
+using QuavaNix.ExtensionMethods;
 using ResearchUtilities.TimeSeriesUnitsTool;
 using ResearchUtilities.TimeSeriesUnitsTool.Constructs;
 using static Castle.Core.Internal.CollectionExtensions;
 
 namespace ResearchUtilities.GuidanceBottomTable
 {
+    using MdsRequests = global::MdsRequests;
     public class GuidanceTableDataRowAdder
     {
         public static readonly List<(string prefix, string location)> Group =
