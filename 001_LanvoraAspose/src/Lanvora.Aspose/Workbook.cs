@@ -41,6 +41,13 @@ namespace Aspose
 
         public Aspose.Cells.Workbook Self { get; }
 
+        /// <summary>
+        /// Wrappers of the same Aspose.Cells workbook are equal (ranges and worksheets hand out new wrappers).
+        /// </summary>
+        public override bool Equals(object obj) => obj is Workbook other && ReferenceEquals(Self, other.Self);
+
+        public override int GetHashCode() => Self.GetHashCode();
+
         public IApplication Application => new Application(Self);
 
         public string FullName => Self.FileName ?? "Book1";
