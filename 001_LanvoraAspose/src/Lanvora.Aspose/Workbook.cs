@@ -41,9 +41,7 @@ namespace Aspose
 
         public Aspose.Cells.Workbook Self { get; }
 
-        /// <summary>
-        /// Wrappers of the same Aspose.Cells workbook are equal (ranges and worksheets hand out new wrappers).
-        /// </summary>
+        /// <summary>Two workbooks are the same when they wrap the same Aspose.Cells workbook.</summary>
         public override bool Equals(object obj) => obj is Workbook other && ReferenceEquals(Self, other.Self);
 
         public override int GetHashCode() => Self.GetHashCode();
