@@ -24,9 +24,6 @@ namespace Lanvora.Tests.FunctionsMapper
             .AddRow("z_ABCDEF1234_Revenue", "Revenue, mm", 10, 11, 12, 13, 46, 14, 15, 16, 17, 62)
             .AddRow("z_ABCDEF1234_CostOfRevenue", "Cost of revenues, mm", -5, -5, -6, -6, -22, -7, -7, -8, -8, -30);
 
-        // IndexedCell checks cell.Workbook.Equals(workbook.Workbook): Aspose.Workbook (part 001) has no Equals yet
-        private const string NeedsWorkbookEquals = "needs Aspose.Workbook.Equals (part 001)";
-
         public ValueMatchingTests()
         {
             Directory.CreateDirectory(folder);
@@ -75,7 +72,7 @@ namespace Lanvora.Tests.FunctionsMapper
             return generated;
         }
 
-        [Fact(Skip = NeedsWorkbookEquals)]
+        [Fact]
         public void ModelValueIsFoundInTheFilingTableInThousandsUnderASimilarDescription()
         {
             var generated = Generate(0);
@@ -87,7 +84,7 @@ namespace Lanvora.Tests.FunctionsMapper
             Assert.True(match.Detail.SimilarityInfo.LabelsAreSimilar);
         }
 
-        [Fact(Skip = NeedsWorkbookEquals)]
+        [Fact]
         public void NegativeModelValueMatchesTheParenthesizedFilingValue()
         {
             var generated = Generate(1);
