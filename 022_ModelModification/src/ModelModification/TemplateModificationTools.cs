@@ -11,9 +11,11 @@ using XlInterface;
 using Castle.Core.Internal;
 using ResearchUtilities.Operations.Constructs;
 using QuavaNix.ColumnManagement;
+using QuavaNix.ColumnManagement.Constants;
+using ResearchUtilities;
 using ModelModification.WorkingRangeFormulas;
 using ModelModification.RowDefinitions;
-using ResearchUtilities.Format;
+using ModelModification.Format;
 using QuavaNix.Construct;
 using System.Diagnostics.CodeAnalysis;
 using GardaNia;
@@ -612,7 +614,7 @@ namespace ModelModification
             bool hasDoubleBorder =
                 worksheet.GetCell(rowNumberToAddRowsBelow, 1).Borders.IndexedBorders[BorderIndex.xlEdgeBottom].LineWeightStyle !=
                 LineWeightStyle.xlHairline;
-            int lastCol = worksheet.GetLastColumnNumber();
+            int lastCol = worksheet.GetLastColumnNumber(5);
             for (int i = 0; i < namesOfRowsToAdd.Count; i++)
             {
                 //inserted rows will be pushed DOWN from the insertion of the previous row
@@ -1041,13 +1043,13 @@ namespace ModelModification
         {
             if (fromRowNumber == toRowNumber) return;
             var toRowCell = worksheet.GetRange(toRowNumber, 1, toRowNumber, 1).EntireRow;
-            worksheet.GetRange(fromRowNumber, 1, fromRowNumber, 1).EntireRow.Cut(toRowCell, CutPasteDirection.xlPasteAllUsingSourceTheme);
+            worksheet.GetRange(fromRowNumber, 1, fromRowNumber, 1).EntireRow.Cut(toRowCell);
         }
 
         public void MoveRow(IWorksheet worksheet, string fromRowName, string toRowName)
         {
             var toRowCell = worksheet.Workbook.GetRangeByName(toRowName);
-            worksheet.Workbook.GetRangeByName(fromRowName).Cut(toRowCell, CutPasteDirection.xlPasteAllUsingSourceTheme);
+            worksheet.Workbook.GetRangeByName(fromRowName).Cut(toRowCell);
         }
 
         public void MoveRows(IRange fromRange, IRange toRange)
@@ -1059,7 +1061,7 @@ namespace ModelModification
 
                 if (fromRows != toRows) toRange = toRange.ChangeRows(toRange.Row, toRange.Row + fromRows - 1);
 
-                fromRange.Cut(toRange, CutPasteDirection.xlPasteAllUsingSourceTheme);
+                fromRange.Cut(toRange);
             }
         }
 

@@ -86,7 +86,7 @@ namespace ModelModification.Utilities
                         (p) =>
                         {
                             var c = p.GetRowCell(row);
-                            if (c.HasComment()) return LanvoraCommentUtilities.GetAuthorComment(c.Comment.Text).Comment;
+                            if (c.HasComment()) return LanvoraCommentUtilities.GetAuthorComment(c.Comment.Text).comment;
                             return null;
                         }).Where(kvp => kvp.Value != null)
                     .ToDictionary(kvp => kvp.Key, kvp => kvp.Value);

@@ -4,13 +4,14 @@ using System.Drawing;
 using System.Linq;
 using XlInterface;
 
-using GardaNia.LanvoraNames;
+using static GardaNia.LanvoraNames;
 
 using QuavaNix.LanvoraWorksheets;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.Construct;
 
 using GardaNia;
+using ResearchUtilities;
 
 namespace ModelModification.Format
 {

@@ -117,18 +117,18 @@ namespace ModelModification.RowDefinitions
 
 			// main formatting
 			templateModifier.ModifyRow(standardWorksheet.Worksheet, row,
-				preWorkingRangeSingleNumberFormat: WorkingRangeNumberFormat, hozAlignment: WorkingRangeAlignment,
-				italicsFont: IsItalics, boldFont: IsBold, underlineFont: IsUnderlined,
-				topBorderStyle: HasTopBorder, bottomBorderStyle: HasBottomBorder,
-				heightAdjustment: HalveRowHeightOfRowAbove);
+				numberFormat: WorkingRangeNumberFormat, workingRangeAlignment: WorkingRangeAlignment,
+				italic: IsItalics, bold: IsBold, underlined: IsUnderlined,
+				topBorder: HasTopBorder, bottomBorder: HasBottomBorder,
+				halveRowHeightOfRowAbove: HalveRowHeightOfRowAbove);
 
 			// header format
 			if (IsSectionHeader != null && IsSectionHeader.Value)
 			{
 				templateModifier.ModifyRow(standardWorksheet.Worksheet, row,
-					fontColor: ColorLibrary.LanvoraDefaultFont.Header,
-					interiorColor: ColorLibrary.LanvoraDefaultInterior.Header,
-					boldFont: true );
+					rowFontColor: ColorLibrary.LanvoraDefaultFont.Header,
+					rowInteriorColor: ColorLibrary.LanvoraDefaultInterior.Header,
+					bold: true );
 			}
 			else
 			{

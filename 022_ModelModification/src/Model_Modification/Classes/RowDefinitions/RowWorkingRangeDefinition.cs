@@ -38,8 +38,8 @@ namespace ModelModification.RowDefinitions
         /// <param name="row">Row for definition creation</param>
         public RowWorkingRangeDefinition(PeriodCollectionOrganizer periodCollectionOrganizer, int row)
         {
-            PeriodCollectionToStandardFormula = periodCollectionOrganizer.CollectSameStandardFormulasByWidestPeriodCollection(row);
-            PeriodCollectionToForecastAssumption = periodCollectionOrganizer.CollectSameForecastAssumptionsByWidestPeriodCollection(row);
+            PeriodCollectionToStandardFormula = PeriodCollectionUtilities.CollectSameStandardFormulasByWidestPeriodCollection(periodCollectionOrganizer, row);
+            PeriodCollectionToForecastAssumption = PeriodCollectionUtilities.CollectSameForecastAssumptionsByWidestPeriodCollection(periodCollectionOrganizer, row);
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace ModelModification.RowDefinitions
                     rowCell.FontColor = fontColor;
                 }
 
-                periodCollectionToContent.IteratePeriodCollection(
+                PeriodCollectionUtilities.IteratePeriodCollection(periodCollectionToContent,
                     new PeriodCollectionOrganizer(periodCollectionOrganizer.StandardWorksheet),
                     ApplyFormulaInPeriod);
             }
