@@ -1,9 +1,12 @@
 using System;
 using System.Windows.Forms;
 using Authentication;
+using DataBridge;
+using FunctionsMapper;
 using Microsoft.Office.Tools.Ribbon;
 using SourceFileAttribution;
 using ToolkitUtilities.FeatureFlags;
+using ToolkitUtilities.MDS;
 using XlInterface;
 
 namespace RalmeVel
@@ -109,6 +112,32 @@ namespace RalmeVel
             catch (Exception ex)
             {
                 _logger.Error(ex, "Failed to open Audit Sources");
+            }
+        }
+
+        /// <summary>Data Bridge: opens the Data Bridge window of the active (custom) workbook.</summary>
+        private async void UpdateModelDataButton_Click(object sender, RibbonControlEventArgs e)
+        {
+            try
+            {
+                ThreadHelper.SetUpAsyncAwaitForVSTO();
+                var workbookFullName = Globals.ThisAddIn.Application.ActiveWorkbook.FullName;
+                if (_dataBridgeWindow.TryGetValue(workbookFullName, out var openWindow) && !openWindow.IsDisposed)
+                {
+                    openWindow.Activate();
+                    return;
+                }
+
+                var workbook = new Interop.Workbook(Globals.ThisAddIn.Application.ActiveWorkbook);
+                var functionsMapperClient = new FunctionsMapperClient(workbook, _logger, new MDSClient(_authenticationService.Jwt), ReadFunctionMappingXml(workbook));
+                var window = new DataBridgeWindow(await GetDefaults(functionsMapperClient, false), _logger);
+                window.EnableDataBridgeWindow += DbWindow_EnableDataBridgeWindow;
+                _dataBridgeWindow[workbookFullName] = window;
+                window.Show();
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, "Failed to open the Data Bridge");
             }
         }
 
