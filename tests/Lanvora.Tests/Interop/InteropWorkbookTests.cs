@@ -81,5 +81,16 @@ namespace Lanvora.Tests.Interop
             Assert.Null(workbook.GetNamedItem("LAN_Missing"));
             Assert.Throws<NamedItemDoesNotExist>(() => workbook.GetNotNullRangeByName("LAN_Missing"));
         }
+
+        [Fact]
+        public void FindAllGoesRoundTheSheetOnce()
+        {
+            var model = OpenModel().GetWorksheet("Model");
+            model.GetCell(5, 1).Value = "Revenue growth";
+
+            var found = model.FindAll("revenue", FindOptions.Formulas).Select(c => c.GetAddress());
+
+            Assert.Equal(new[] { "$A$2", "$A$5" }, found);
+        }
     }
 }
