@@ -18,6 +18,9 @@ namespace QuavaNix.RelationalTranslating.Constructs
             UnableToGetIRangeError,
             EntireRowOrColumnRangePrecedentsError,
             CircularReference,
+            // the period inserter's (023) summary-page errors; this parser doesn't report them
+            IsNotLegalAddress,
+            IsPastLeftBoundOfWorksheet,
             NotOnSheet = RowNameDeletedError
         }
 
