@@ -28,5 +28,18 @@ namespace ToolkitUtilities.Constructs
         public string RowName { get; }
 
         public string Scale { get; }
+
+        /// <summary>
+        /// What the cell's formula does with the function's value after its call (e.g. "*1000"), or empty.
+        /// </summary>
+        public string Calculation
+        {
+            get
+            {
+                var formula = FormulaCell?.Formula?.ToString() ?? string.Empty;
+                var end = formula.IndexOf(')');
+                return end < 0 ? string.Empty : formula.Substring(end + 1).Trim();
+            }
+        }
     }
 }
