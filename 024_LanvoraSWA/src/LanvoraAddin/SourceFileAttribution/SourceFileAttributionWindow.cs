@@ -46,14 +46,14 @@ namespace SourceFileAttribution
             selectedIdentifier = result.dataSourceIdentifier;
             var source = selectedIdentifier == null ? null : controller.GetDataSourceFromCache(selectedIdentifier);
             sourceBox.Text = source == null
-                ? $"{cell.Address}: no source. {result.screenTipMessage}"
+                ? $"{cell.GetAddress(false, false)}: no source. {result.screenTipMessage}"
                 : string.Join(Environment.NewLine,
                     $"{source.MetricName} - {source.Period}: {source.ValueInCurrencyOrDateFormat}",
                     $"Document: {source.FileTitle} ({source.FilingSource})",
                     $"Section: {source.SectionHeader}",
                     $"Value link: {source.ValueURL}",
                     $"Filing link: {source.FilingURL}");
-            logger.Information($"Audit Sources: showing the source of {cell.Address}");
+            logger.Information($"Audit Sources: showing the source of {cell.GetAddress(false, false)}");
         }
 
         public new void ShowDialog()
