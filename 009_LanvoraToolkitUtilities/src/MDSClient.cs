@@ -14,7 +14,7 @@ namespace ToolkitUtilities.MDS
 {
     public partial class MDSClient : IMDSClient
     {
-        private readonly string baseUrl = "https://mds.data-service.example/api/";
+        private readonly string baseUrl = System.Configuration.ConfigurationManager.AppSettings["mds_api_url"] ?? "https://mds.data-service.example/api/";
 
         private readonly string jwt;
 

@@ -1,5 +1,3 @@
-using System;
-using System.Linq;
 using System.Threading.Tasks;
 using Serilog;
 using ToolkitUtilities.FeatureFlags;
@@ -11,26 +9,25 @@ namespace Lanvora.Tests.Services
     public class FeatureFlagClientTests
     {
         [Fact]
-        public async Task FeatureFlagClientAnswersFromTheServedFlagAndFalseOnAServerError()
+        public async Task FlagsComeFromTheFlagsFileWithTheUsersOwnOverridingAndAreOffWhenUnknown()
         {
-            using (var server = new LocalServer(r => r.PathAndQuery.EndsWith("/tk_enable_data_bridge")
-                ? Tuple.Create(200, "{\"key\":\"tk_enable_data_bridge\",\"value\":true}")
-                : Tuple.Create(500, "Internal Server Error")))
+            using (var services = new ServicesData())
             {
-                ToolkitUtilities.Properties.Resources.toolkit_server_url_base = server.BaseUrl;
+                services.Write("flags.json", "{\"tk_enable_data_bridge\": true, \"tk_enable_data_bridge_highlights\": true}");
+                services.Write("users.json", "{\"a@b.example\": {\"flags\": {\"tk_enable_data_bridge_highlights\": false}}}");
+                ToolkitUtilities.Properties.Resources.toolkit_server_url_base = services.BaseUrl;
                 // the client reads its address once, when first used: point it here whichever test used it first
-                typeof(FeatureFlagClient).GetField("FeatureFlagEndpoint", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, server.BaseUrl + "flags/toolkit");
+                typeof(FeatureFlagClient).GetField("FeatureFlagEndpoint", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, services.BaseUrl + "flags/toolkit");
                 var logger = new LoggerConfiguration().CreateLogger();
+                var jwt = ServicesData.Jwt("a@b.example");
 
-                var enabled = await FeatureFlagClient.IsEnabled(FeatureKeys.EnableDataBridge, logger, "jwt-7");
-                var failed = await FeatureFlagClient.IsEnabled(FeatureKeys.EnableDataBridgeHighlights, logger, "jwt-7");
+                var enabled = await FeatureFlagClient.IsEnabled(FeatureKeys.EnableDataBridge, logger, jwt);
 
                 Assert.True(enabled.BoolValue);
                 Assert.Equal("tk_enable_data_bridge", enabled.Key);
-                Assert.False(failed.BoolValue);
-                var first = server.Requests.First();
-                Assert.Equal("/flags/toolkit/tk_enable_data_bridge", first.PathAndQuery);
-                Assert.Equal("Bearer jwt-7", first.Authorization);
+                Assert.False((await FeatureFlagClient.IsEnabled(FeatureKeys.EnableDataBridgeHighlights, logger, jwt)).BoolValue);
+                Assert.True((await FeatureFlagClient.IsEnabled(FeatureKeys.EnableDataBridgeHighlights, logger, ServicesData.Jwt("c@d.example"))).BoolValue);
+                Assert.False((await FeatureFlagClient.IsEnabled(FeatureKeys.EnablePreserveRowGrouping, logger, jwt)).BoolValue);
             }
         }
     }

@@ -5,6 +5,9 @@ using System.Net;
 using System.Threading.Tasks;
 using GraphQL.Client.Http;
 using GraphQL.Client.Serializer.Newtonsoft;
+using Lanvora.Tests.Fixtures;
+using Newtonsoft.Json.Linq;
+using QuavaNix.Construct;
 using Serilog;
 using ToolkitUtilities.Exceptions;
 using ToolkitUtilities.Exceptions.ToolkitErrorCodeExceptions;
@@ -20,30 +23,30 @@ namespace Lanvora.Tests.Services
         private static WpModelMetadataRepository Repository(LocalServer server) =>
             new WpModelMetadataRepository("jwt-1", Logger, new GraphQLHttpClient(server.BaseUrl + "model-workbooks", new NewtonsoftJsonSerializer()));
 
-        [Fact]
-        public async Task FetchesTheLatestModelFromTheWebPortalAndSavesIt()
+        private static WpModelMetadataRepository Repository(ServicesData services, string email)
         {
-            string downloadUrl = null;
-            using (var server = new LocalServer(r => r.Method == "POST"
-                ? Tuple.Create(200, "{\"data\":{\"modelSeries\":{\"model\":{\"name\":\"Apple Model\",\"version\":\"3.1\",\"variants\":[{\"downloadUrl\":\"" + downloadUrl + "\"}]}}}}")
-                : Tuple.Create(200, "workbook-bytes")))
+            var client = new GraphQLHttpClient(services.BaseUrl + "model-workbooks", new NewtonsoftJsonSerializer());
+            client.HttpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + ServicesData.Jwt(email));
+            return new WpModelMetadataRepository(ServicesData.Jwt(email), Logger, client);
+        }
+
+        [Fact]
+        public void UpdateFetchesTheNewestModelAndTheWorkbooksOriginalInItsVariant()
+        {
+            using (var services = new ServicesData())
             {
-                downloadUrl = server.BaseUrl + "files/apple.xlsx";
-                var fetcher = new WorkbookFetcher("jwt-1", Logger, Repository(server));
-                var saveDir = Path.Combine(Path.GetTempPath(), "lanvora-fetch-" + Guid.NewGuid());
-                Directory.CreateDirectory(saveDir);
+                var original = services.AddModel(new ModelWorkbookBuilder { ModelVersion = "Q2-2021.1" }.AddWorksheet("Drivers"), 1);
+                var newest = services.AddModel(new ModelWorkbookBuilder().AddWorksheet("Drivers"), 2);
+                services.AddModel(new ModelWorkbookBuilder().AddWorksheet("Drivers"), 2, new JObject { ["theme"] = "CLASSIC" });
+                services.AddModel(new ModelWorkbookBuilder(), 2);
+                services.AddModel(new ModelWorkbookBuilder { Csin = "OTHER00001", ModelVersion = "Q4-2021.1" }.AddWorksheet("Drivers"), 3);
+                var fetcher = new WorkbookFetcher(ServicesData.Jwt("a@b.example"), Logger, Repository(services, "a@b.example"));
 
-                var downloaded = await fetcher.GetNewExcelFileBytes("AAPL01", "CHRONOLOGICAL", true, "Lanvora");
-                var path = fetcher.SaveResponseToFile(downloaded, saveDir, " - New");
+                var paths = fetcher.FetchNewAndOriginalFiles(services.Root, "ABCDEF1234", new ModelVersion("Q2-2021.1"), "CHRONOLOGICAL", true, "Lanvora");
 
-                Assert.Equal("Apple Model - New.xlsx", Path.GetFileName(path));
-                Assert.Equal("workbook-bytes", File.ReadAllText(path));
-                var query = server.Requests.First().Body;
-                Assert.Contains("modelSeries(id: \\\"AAPL01\\\")", query);
-                Assert.Contains("driversWorksheets: STANDARD_FCF", query);
-                Assert.Contains("theme: LANVORA", query);
-                Assert.Equal("Bearer jwt-1", server.Requests.Last().Authorization);
-                Directory.Delete(saveDir, true);
+                Assert.Equal("Test Company - New.xlsx", Path.GetFileName(paths.NewWorkbookPath));
+                Assert.Equal(File.ReadAllBytes(newest), File.ReadAllBytes(paths.NewWorkbookPath));
+                Assert.Equal(File.ReadAllBytes(original), File.ReadAllBytes(paths.OriginalWorkbookPath));
             }
         }
 
@@ -67,16 +70,18 @@ namespace Lanvora.Tests.Services
         }
 
         [Fact]
-        public async Task AnUnauthenticatedWebPortalAnswerBecomesTheAuthenticationError()
+        public async Task AnExpiredUserGetsTheAuthenticationError()
         {
-            using (var server = new LocalServer(r => Tuple.Create(200,
-                "{\"data\":null,\"errors\":[{\"message\":\"expired\",\"extensions\":{\"code\":\"UNAUTHENTICATED\"}}]}")))
+            using (var services = new ServicesData())
             {
-                var ex = await Assert.ThrowsAsync<AuthenticationErrorException>(() =>
-                    Repository(server).GetModelMetadataAsync("AAPL01", "2.0", "CHRONOLOGICAL", false, "Classic"));
+                services.AddModel(new ModelWorkbookBuilder(), 1);
+                services.Write("users.json", "{\"old@b.example\": {\"expired\": true}}");
 
-                Assert.Equal("expired", ex.GraphQLErrors.Single().Message);
-                Assert.Contains("modelByVersion(version: \\\"2.0\\\")", server.Requests.Single().Body);
+                var ex = await Assert.ThrowsAsync<AuthenticationErrorException>(() =>
+                    Repository(services, "old@b.example").GetLatestModelMetadataAsync("ABCDEF1234", "CHRONOLOGICAL", false, "Lanvora"));
+
+                Assert.Equal("User Expired", ex.GraphQLErrors.Single().Message);
+                Assert.NotNull((await Repository(services, "new@b.example").GetLatestModelMetadataAsync("ABCDEF1234", "CHRONOLOGICAL", false, "Lanvora")).DownloadUrl);
             }
         }
     }

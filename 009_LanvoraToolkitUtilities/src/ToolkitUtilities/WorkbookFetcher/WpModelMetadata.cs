@@ -27,7 +27,7 @@ namespace ToolkitUtilities.WorkbookFetcher
 
     public class WpModelMetadataRepository : IWpModelMetadataRepository
     {
-        private const String BaseUrl = "https://app.modelvendor.example/model-workbooks";
+        private static readonly String BaseUrl = System.Configuration.ConfigurationManager.AppSettings["model_workbooks_url"] ?? "https://app.modelvendor.example/model-workbooks";
         private const string DriversWorksheetVariantType = "STANDARD_FCF";
         private const string NoDriversWorksheetVariantType = "NULL";
 

@@ -15,7 +15,7 @@ namespace Updater.VariantPreferenceFetcher
     /// </summary>
     public class VariantPreferenceFetcher : IVariantPreferenceFetcher
     {
-        private const string BaseGraphQLUrl = "https://app.modeling-service.example/graphql";
+        private static readonly string BaseGraphQLUrl = System.Configuration.ConfigurationManager.AppSettings["web_portal_graphql_url"] ?? "https://app.modeling-service.example/graphql";
 
         private readonly GraphQL.Client.Abstractions.IGraphQLClient graphQLClient;
 

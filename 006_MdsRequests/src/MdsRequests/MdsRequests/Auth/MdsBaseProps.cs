@@ -5,7 +5,7 @@ namespace MdsRequests.Auth
         public const int DefaultMaxPageSize = 200;
 
         /// This should be modified for testing purposes only (use your localhost)
-        public static string BaseUrl { get; private set; } = "https://mds.example/";
+        public static string BaseUrl { get; private set; } = System.Configuration.ConfigurationManager.AppSettings["mds_url_base"] ?? "https://mds.example/";
         public static string BaseApiUrl { get; private set; } = BaseUrl + "api/";
         public static string BaseInternalApiUrl { get; private set; } = BaseUrl + "internal-api/";
 

@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Lanvora.Services;
+using Lanvora.Tests.Fixtures;
+using Newtonsoft.Json.Linq;
+
+namespace Lanvora.Tests.Services
+{
+    /// <summary>The back-end stand-in (stubs/Services) on 127.0.0.1 over a data folder of the test's own.</summary>
+    public sealed class ServicesData : IDisposable
+    {
+        public ServicesData()
+        {
+            Directory.CreateDirectory(Path.Combine(Root, "models"));
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Server = new ServicesServer(Root, port);
+        }
+
+        public string Root { get; } = Path.Combine(Path.GetTempPath(), "lanvora-services-" + Guid.NewGuid().ToString("N"));
+
+        public ServicesServer Server { get; }
+
+        public string BaseUrl => Server.BaseUrl;
+
+        /// <summary>An unsigned JWT of the user, as the sign-in stand-in makes them.</summary>
+        public static string Jwt(string email)
+        {
+            string Encode(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            return Encode("{\"alg\":\"none\"}") + "." + Encode(new JObject { ["email"] = email }.ToString()) + ".";
+        }
+
+        /// <summary>Puts a model workbook in models/, published at the given day, with optional metadata JSON beside it.</summary>
+        public string AddModel(ModelWorkbookBuilder builder, int publishedDay, JObject meta = null)
+        {
+            var path = builder.Build(Path.Combine(Root, "models"));
+            File.SetLastWriteTimeUtc(path, new DateTime(2024, 1, publishedDay));
+            if (meta != null)
+            {
+                File.WriteAllText(path + ".json", meta.ToString());
+            }
+
+            return path;
+        }
+
+        public void Write(string relativePath, string content)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Root, relativePath)));
+            File.WriteAllText(Path.Combine(Root, relativePath), content);
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            Directory.Delete(Root, true);
+        }
+    }
+}
