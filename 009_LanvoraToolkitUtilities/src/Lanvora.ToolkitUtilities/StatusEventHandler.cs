@@ -11,6 +11,11 @@ namespace ToolkitUtilities
             UpdateStatusEvent?.Invoke(this, statusMessage);
         }
 
+        public void Send(string statusMessage, int progress)
+        {
+            Send(statusMessage);
+        }
+
         public const string DownloadingNewAndOriginalWorkbooks = "Downloading New and Original Workbooks";
         public const string LoadingNewAndOriginalWorkbooks     = "Loading New and Original Workbooks";
         public const string ComparingWorkbooks                 = "Comparing Workbooks";

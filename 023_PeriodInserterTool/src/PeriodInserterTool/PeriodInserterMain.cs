@@ -42,7 +42,7 @@ namespace PeriodInserterTool
             this.userProfile = userProfile;
         }
 
-        public LanvoraWorkbook InsertPeriods(int? targetYearForSubyears, int? targetYearsForAnnuals, bool temporarilyRevertWorksheetNames = false)
+        public LanvoraWorkbook InsertPeriods(int? targetYearForSubyears, int? targetYearsForAnnuals, bool temporarilyRevertWorksheetNames = false, bool autoAdjustYearTillToAnnual = true)
         {
             if (!targetYearsForAnnuals.HasValue && !targetYearForSubyears.HasValue)
             {
@@ -79,7 +79,7 @@ namespace PeriodInserterTool
             // Some rows are custom named and may be deleted or added as part of the subyear insertion process, so re-name those rows beforehand
             NameCustomRows(metadataHelper);
 
-            if (targetYearForSubyears.HasValue)
+            if (autoAdjustYearTillToAnnual && targetYearForSubyears.HasValue)
             {
                 int currentModelFYAnnualLastYear = resultWorkbook.Model.ColumnManager.PeriodHeaders.Keys.Last(p => p.IsAnnual).Year;
 

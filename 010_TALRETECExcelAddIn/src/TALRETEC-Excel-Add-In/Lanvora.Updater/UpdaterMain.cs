@@ -1,5 +1,6 @@
 using Aspose.Cells;
 using ModelModification.Extraction;
+using ModelModification.ModelDefinitions;
 using ModelModification.Serialization;
 using QuavaNix;
 using QuavaNix.LanvoraWorksheets;
