@@ -1011,7 +1011,7 @@ namespace RalmeVel
             {
                 _cancellationTokenSource.Cancel();
                 StatusBarHelper.SafeUpdateStatusBar(authException.Message);
-                await _authenticationManager.ForceLogoutAndPromptToLogin(logoutAfterAttempt: false);
+                await _authenticationManager.ForceLogoutAndPromptToLogin(isInitialize: false);
                 _logger.Error(authException.Demystify(), "Update failed");
             }
             catch (OperationCanceledException cancelEx)

@@ -1,7 +1,9 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using Newtonsoft.Json;
 using Serilog;
+using ToolkitUtilities.AddinCommunication;
 using ToolkitUtilities.Emailing;
 
 namespace LandeZo
@@ -36,7 +38,7 @@ namespace LandeZo
         }
 
         /// <summary>Support information of the Dravovo Formulas add-in, added to the message when it is sent.</summary>
-        public string FunctionsInfo { get; set; }
+        public FunctionsAddinSupportInfo FunctionsInfo { get; set; }
 
         public void AddMessage(string message)
         {
@@ -48,9 +50,9 @@ namespace LandeZo
             try
             {
                 var diagnostics = workbookFullName == null ? "" : ContactFormSupportInformation.GetWorkbookInformation(workbookFullName);
-                if (!string.IsNullOrEmpty(FunctionsInfo))
+                if (FunctionsInfo != null)
                 {
-                    diagnostics += Environment.NewLine + FunctionsInfo;
+                    diagnostics += Environment.NewLine + JsonConvert.SerializeObject(FunctionsInfo);
                 }
                 if (await emailClient.TrySendSupportEmail(diagnostics, null, messageBox.Text, attachWorkbookBox.Checked, workbookFullName))
                 {
