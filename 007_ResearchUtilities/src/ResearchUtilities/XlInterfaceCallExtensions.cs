@@ -14,5 +14,12 @@ namespace ResearchUtilities
         {
             return worksheet.GetCell(rowIndex: row, columnIndex: column);
         }
+
+        public static IName AddName(this IWorkbook workbook, string identifier, IRange refersTo, bool isLocalToSheet)
+        {
+            return isLocalToSheet
+                ? workbook.AddName(identifier, refersTo.Worksheet.Name, refersTo)
+                : workbook.AddName(identifier, refersTo);
+        }
     }
 }
