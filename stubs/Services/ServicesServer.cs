@@ -10,6 +10,7 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using ClosedXML.Excel;
 using Newtonsoft.Json.Linq;
 
 namespace Lanvora.Services
@@ -327,12 +328,49 @@ namespace Lanvora.Services
             var series = LatestModels().Select(EquityModelSeries)
                 .Where(m => (query["csin"] ?? (s.Length > 2 && s[2] != "" ? s[2] : null)) is string csin ? (string)m["csin"] == csin : true)
                 .Where(m => query["company_ticker_lanvora"] is string ticker ? (string)m["company"]["tickers"]["Lanvora"] == ticker : true).ToList();
+            if (s.Length > 7 && s[7] == "historical-data-points")
+            {
+                return HistoricalDataPoints(s[2], s[4], s[6]);
+            }
+
             if (s.Length > 2 && s[2] != "")
             {
                 return series.Count == 0 ? NotFound() : Json(200, series[0]);
             }
 
             return Json(200, new JObject { ["count"] = series.Count, ["next"] = null, ["previous"] = null, ["results"] = new JArray(series) });
+        }
+
+        /// <summary>The values of a row (by its name, any case) of a model version in its historical periods (up to MO.MRFPColumnNumber),
+        /// by the period headers of MO_Common_ColumnHeader; a value formatted as a percentage is served in percent.</summary>
+        private Answer HistoricalDataPoints(string csin, string version, string rowName)
+        {
+            var model = data.Models().FirstOrDefault(m => (string)m.Meta["csin"] == csin && (string)m.Meta["version"] == version);
+            var name = model?.Rows.Keys.FirstOrDefault(n => string.Equals(n, rowName, StringComparison.OrdinalIgnoreCase));
+            if (name == null || !model.Rows.ContainsKey("MO_Common_ColumnHeader"))
+            {
+                return NotFound();
+            }
+
+            var points = new JArray();
+            int lastColumn = int.TryParse(model.Names.TryGetValue("MO.MRFPColumnNumber", out var c) ? c : null, out var n) ? n : int.MaxValue;
+            using (var workbook = new XLWorkbook(Path.Combine(data.Root, model.RelativePath)))
+            {
+                var row = workbook.DefinedName(name).Ranges.First().FirstRow();
+                foreach (var header in workbook.DefinedName("MO_Common_ColumnHeader").Ranges.First().FirstRow().CellsUsed(h => h.Address.ColumnNumber <= lastColumn))
+                {
+                    var cell = row.Worksheet.Cell(row.RowNumber(), header.Address.ColumnNumber);
+                    var percent = cell.Style.NumberFormat.Format.Contains("%");
+                    points.Add(new JObject
+                    {
+                        ["value"] = cell.CachedValue.IsNumber ? ((decimal)(cell.CachedValue.GetNumber() * (percent ? 100 : 1))).ToString(System.Globalization.CultureInfo.InvariantCulture) : null,
+                        ["period"] = new JObject { ["name"] = header.GetString() },
+                        ["time_series"] = new JObject { ["name"] = name, ["unit"] = new JObject { ["unit_type"] = percent ? "percentage" : "number" } },
+                    });
+                }
+            }
+
+            return Json(200, new JObject { ["count"] = points.Count, ["next"] = null, ["previous"] = null, ["results"] = points });
         }
 
         private Answer Companies()
