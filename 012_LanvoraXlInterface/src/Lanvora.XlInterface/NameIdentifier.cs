@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace XlInterface
 {
@@ -35,8 +36,12 @@ namespace XlInterface
         /// <summary>The worksheet of a worksheet-scoped name, null for a workbook-scoped one.</summary>
         public string WorksheetName { get; }
 
+        /// <summary>The name as Excel writes it: the worksheet name quoted only where a formula needs it.</summary>
         public string FullIdentifier =>
-            WorksheetName == null ? Identifier : $"'{WorksheetName.Replace("'", "''")}'!{Identifier}";
+            WorksheetName == null ? Identifier
+            : Regex.IsMatch(WorksheetName, @"^[A-Za-z_\p{L}][\w.\p{L}]*$") && !Regex.IsMatch(WorksheetName, @"^([A-Za-z]{1,3}\d+|[Rr]\d*[Cc]\d*)$")
+                ? $"{WorksheetName}!{Identifier}"
+                : $"'{WorksheetName.Replace("'", "''")}'!{Identifier}";
 
         public bool Equals(NameIdentifier other) =>
             other != null

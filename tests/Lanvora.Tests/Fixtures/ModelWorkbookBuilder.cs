@@ -5,7 +5,8 @@
 //   headers (MO_Common_ColumnHeader; Periods from column C, default Q1-2020..FY2021, quarters then their fiscal year),
 //   rows 6.. the rows of AddRow (title in column A, an entire-row name, values or "=formulas" from column C),
 //   then a last row named MO_Section_LastRow;
-// - meta names AA.CSIN, AA.ModelVersion, MO.CompanyName, MO.MRFP (most recent period) and MO.MRFPColumnNumber;
+// - meta names AA.CSIN, AA.ModelVersion, MO.CompanyName, MO.MRFP (most recent period) and MO.MRFPColumnNumber (a cell
+//   of Front Page holding its column number, as Meta reads the name's value);
 // - AddSupplementalWorksheet(name, rows): a standard supplemental worksheet, described by its worksheet-scoped WS.* names
 //   (LanvoraNames.WorksheetStructure): the same period headers in row 5 and `rows` empty working rows below.
 // Without(name) leaves a name out. Build(folder) saves the workbook and returns its path.
@@ -71,7 +72,9 @@ namespace Lanvora.Tests.Fixtures
         {
             using (var workbook = new XLWorkbook())
             {
-                workbook.AddWorksheet("Front Page").Cell(1, 1).Value = CompanyName;
+                var frontPage = workbook.AddWorksheet("Front Page");
+                frontPage.Cell(1, 1).Value = CompanyName;
+                frontPage.Cell(2, 2).Value = ColumnOf(MostRecentPeriod);
                 var model = workbook.AddWorksheet("Model");
                 extraWorksheets.ForEach(w => workbook.AddWorksheet(w));
 
@@ -110,7 +113,7 @@ namespace Lanvora.Tests.Fixtures
                 AddName(workbook, "AA.ModelVersion", $"\"{ModelVersion}\"");
                 AddName(workbook, "MO.CompanyName", $"\"{CompanyName}\"");
                 AddName(workbook, "MO.MRFP", $"\"{MostRecentPeriod}\"");
-                AddName(workbook, "MO.MRFPColumnNumber", ColumnOf(MostRecentPeriod).ToString());
+                AddName(workbook, "MO.MRFPColumnNumber", "'Front Page'!$B$2");
 
                 foreach (var supplemental in supplementalWorksheets)
                 {

@@ -54,7 +54,7 @@ namespace Lanvora.Tests.Tools
             Assert.Equal("FY2021,FY2022", string.Join(",", Periods(result.Model).Skip(9)));
             Assert.Equal("FY2021,FY2022", string.Join(",", Periods(result.SummaryPage).Skip(4)));
             Assert.Equal("=L6*1.1", result.Model.ColumnManager.GetHeaderCellByIdentifierString("FY2022").ChangeRows(6).Formula.ToString());
-            Assert.Equal("='Model'!M6", result.SummaryPage.ColumnManager.GetHeaderCellByIdentifierString("FY2022").ChangeRows(6).Formula.ToString());
+            Assert.Equal("=Model!M6", result.SummaryPage.ColumnManager.GetHeaderCellByIdentifierString("FY2022").ChangeRows(6).Formula.ToString());
         }
 
         [Fact]
