@@ -120,7 +120,7 @@ namespace Lanvora.Services
                 ["ticker"] = (string)tickers["Lanvora"] ?? (string)tickers["Bloomberg"],
                 ["tickers"] = tickers,
                 ["mostRecentFiscalPeriod"] = Name("MO.MRFP"),
-                ["earningsUpdateType"] = Name("AA.UpdateType"),
+                ["primarySectorDisplayName"] = "",
                 ["publishedAt"] = published,
                 ["modelUpdatedDatetime"] = published,
                 ["periodOrder"] = Name("AA.ModelColumnOrder") == "QQFYFY" ? "ANNUAL_GROUPED" : "CHRONOLOGICAL",

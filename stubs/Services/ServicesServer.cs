@@ -128,7 +128,7 @@ namespace Lanvora.Services
                     return Json(200, new JArray(data.Templates().Select(Template)));
                 case "flags":
                     var flag = Flag(s[2], data.User(email));
-                    return flag["value"] == null ? NotFound() : Json(200, flag);
+                    return flag["value"].Type == JTokenType.Null ? NotFound() : Json(200, flag);
                 case "api" when s[1] == "source-attribution" && s[2] == "get":
                     return Json(200, new JArray(data.Sources(s[3]).Where(i => (string)i["period"] == s[4]).Select(Source)));
                 case "api" when s[1] == "companies":
@@ -287,7 +287,11 @@ namespace Lanvora.Services
                 ["fileType"] = Path.GetExtension(file.RelativePath).TrimStart('.'),
                 ["worksheetMetadata"] = new JArray(sheets),
             };
-            template.Merge(file.Meta, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+            foreach (var key in new[] { "seriesId", "name", "version", "isCustom", "fileType", "worksheetMetadata" }.Where(k => file.Meta[k] != null))
+            {
+                template[key] = file.Meta[key];
+            }
+
             return template;
         }
 
