@@ -1,0 +1,31 @@
+using System.IO;
+using Lanvora.Tests.Fixtures;
+using Xunit;
+
+namespace Lanvora.Tests.Start
+{
+    [Collection("Aspose")]
+    public class StartTests
+    {
+        [Fact]
+        public void TheAddInStartsOnAModelAndSigningInShowsTheUser()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            var model = new ModelWorkbookBuilder().AddRow("IS_Revenue", "Revenue", 100, 110).Build(folder);
+            using (var started = new StartedAddIn(false))
+            {
+                Assert.Equal("Account", started.Control("accountMenu").Label);
+
+                started.Press("signInOutButton");
+                started.WaitForLog("Signed in from");
+                started.Excel.Workbooks.Open(model);
+
+                started.WaitForLog("is a Dravovo workbook");
+                Assert.True(started.Control("fullModelUpdateButton").Enabled);
+                Assert.False(started.Control("updateModelDataButton").Enabled);
+                Assert.Equal(StartedAddIn.UserName, started.Control("accountMenu").Label);
+                Assert.Equal("Sign Out", started.Control("signInOutButton").Label);
+            }
+        }
+    }
+}

@@ -1,0 +1,102 @@
+// Starts the add-in as the host example does (stubs/ExcelHost): the stand-in Excel application, ThisAddIn and its
+// Startup, the ribbon through Globals.Factory and its Load; opens workbooks, presses ribbon controls and waits for the
+// ribbon's log lines, pumping the WinForms messages its async handlers continue on. Behind the Aspose licence fixture.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Lanvora.Tests.Fixtures;
+using Microsoft.Office.Interop.Excel;
+using Microsoft.Office.Tools.Excel;
+using Microsoft.Office.Tools.Ribbon;
+using RalmeVel;
+using ToolkitUtilities;
+using ToolkitUtilities.Logging;
+
+namespace Lanvora.Tests.Start
+{
+    public sealed class StartedAddIn : IDisposable
+    {
+        public const string UserName = "Ada Analyst";
+
+        private readonly ThisAddIn addIn;
+
+        public StartedAddIn(bool signedIn, params string[] workbooks)
+        {
+            AsposeLicence.EnsureSet();
+            Directory.CreateDirectory(WellKnownPaths.LanvoraAppDataPath);
+            File.Delete(Path.Combine(WellKnownPaths.LanvoraAppDataPath, "toolkit.jwt"));
+            File.WriteAllText(Path.Combine(WellKnownPaths.LanvoraAppDataPath, "signin-profile.json"),
+                "{\"first_name\":\"Ada\",\"last_name\":\"Analyst\",\"email\":\"ada@example.com\",\"is_staff\":true}");
+
+            addIn = new ThisAddIn(new ApplicationFactoryClass(), new HostServices(Excel));
+            addIn.RunStartup();
+            Ribbon = addIn.GetRibbons().OfType<ToolkitRibbon>().Single();
+            Ribbon.OnLoad();
+            if (signedIn)
+            {
+                Press("signInOutButton");
+                WaitForLog("Signed in from");
+            }
+            foreach (var workbook in workbooks)
+            {
+                Excel.Workbooks.Open(workbook);
+            }
+        }
+
+        public ApplicationClass Excel { get; } = new ApplicationClass();
+
+        public ToolkitRibbon Ribbon { get; }
+
+        public IEnumerable<string> Logs =>
+            ((InMemorySink)typeof(ToolkitRibbon).GetProperty("InMemoryLogs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Ribbon))
+            .LogEvents.Select(e => e.RenderMessage() + (e.Exception == null ? "" : " " + e.Exception.Message)).ToList();
+
+        public RibbonControl Control(string name)
+        {
+            IEnumerable<RibbonControl> WithItems(RibbonControl control) =>
+                new[] { control }.Concat(control is RibbonMenu menu ? menu.Items.SelectMany(WithItems) : Enumerable.Empty<RibbonControl>());
+            return Ribbon.Tabs.SelectMany(t => t.Groups).SelectMany(g => g.Items).SelectMany(WithItems).Single(c => c.Name == name);
+        }
+
+        public void Press(string name) => Control(name).PerformClick();
+
+        /// <summary>Pumps messages until a log line contains the text; returns that line.</summary>
+        public string WaitForLog(string text, int seconds = 30)
+        {
+            var watch = Stopwatch.StartNew();
+            while (watch.Elapsed.TotalSeconds < seconds)
+            {
+                var line = Logs.FirstOrDefault(l => l.Contains(text));
+                if (line != null)
+                {
+                    return line;
+                }
+                System.Windows.Forms.Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            throw new TimeoutException($"No log line with \"{text}\":{Environment.NewLine}{string.Join(Environment.NewLine, Logs)}");
+        }
+
+        public void Dispose()
+        {
+            foreach (System.Windows.Forms.Form form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList())
+            {
+                form.Close();
+            }
+            addIn.RunShutdown();
+        }
+
+        private class HostServices : IServiceProvider
+        {
+            private readonly ApplicationClass excel;
+
+            public HostServices(ApplicationClass excel) => this.excel = excel;
+
+            public object GetService(Type serviceType) => serviceType == typeof(Application) ? excel : null;
+        }
+    }
+}
