@@ -15,11 +15,13 @@ namespace ResearchUtilities
             return worksheet.GetCell(rowIndex: row, columnIndex: column);
         }
 
+        /// <summary>
+        /// A row name is workbook-scoped, referring to the row on its own sheet either way: QuavaNix counts only
+        /// workbook-scoped y_/z_ names as row names, and BlockOfRowsAdder reads the name it adds back unscoped.
+        /// </summary>
         public static IName AddName(this IWorkbook workbook, string identifier, IRange refersTo, bool isLocalToSheet)
         {
-            return isLocalToSheet
-                ? workbook.AddName(identifier, refersTo.Worksheet.Name, refersTo)
-                : workbook.AddName(identifier, refersTo);
+            return workbook.AddName(identifier, refersTo);
         }
     }
 }
