@@ -1,26 +1,26 @@
+using System;
 using System.Collections.Generic;
+using System.IdentityModel.Tokens.Jwt;
 using System.IO;
 using System.Linq;
-using Lanvora.Tests.Fixtures;
-using Serilog;
+using System.Security.Claims;
+using MdsRequests.Auth.App;
+using QuavaNix;
+using ToolkitUtilities;
 using Updater;
-using Updater.CellResolutions;
-using Updater.Checker;
 using Updater.Constructs;
 using Updater.Constructs.UpdaterWorkbooks;
-using Updater.CustomWorkbookDiffer.Constructs;
 using ToolkitUtilities.Exceptions;
-using WorkbookDiffer;
-using WorkbookDiffer.Constructs;
+using XlInterface;
 using Xunit;
-using static Lanvora.Tests.Updater.UpdaterModels;
 
 namespace Lanvora.Tests.Updater
 {
     /// <summary>
-    /// The update of a custom model to the new model, through the steps UpdaterMain runs: diff the custom against the
-    /// original, check the workbooks, extrapolate into the result (a copy of the new model), save.
+    /// The staff "offline update": UpdaterMain run as UpdaterGraphicalWrapper runs it, on the custom workbook open in
+    /// Excel and the new and original model files the user picks; the result saved beside the custom workbook.
     /// Columns: C..F Q1-Q4 2020, G FY2020, H..K Q1-Q4 2021, L FY2021, M FY2022, N FY2023, O FY2024 (new model only).
+    /// Rows: 6 Revenue, 7 Cost (8 in the new model, after its Margin), then the user's row.
     /// </summary>
     [Collection("Aspose")]
     public class UpdaterTests : UpdaterModels
@@ -39,55 +39,49 @@ namespace Lanvora.Tests.Updater
             .AddRow(Cost, "Cost", 5, 5, 6, 6, "=SUM(C7:F7)", 7, 8, 8, 8, "=SUM(H7:K7)", 35, 44)
             .AddRow("a_user", "My row", 1).Without("a_user"));
 
-        // The new model: Q4-2021 reported, FY2024 added, Cost Q2-2021 restated.
+        // The new model: Q4-2021 reported, FY2024 added, a Margin row before Cost, Cost Q2-2021 restated.
         private string New() => Build(Model("Q4-2021.1", "Q4-2021", OriginalPeriods.Concat(new[] { "FY2024" }).ToList())
             .AddRow(Revenue, "Revenue", 10, 11, 12, 13, "=SUM(C6:F6)", 14, 15, 16, 18, "=SUM(H6:K6)", 75, 85, 95)
-            .AddRow(Cost, "Cost", 5, 5, 6, 6, "=SUM(C7:F7)", 7, 9, 8, 9, "=SUM(H7:K7)", 36, 41, 46));
+            .AddRow(Margin, "Margin", 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1)
+            .AddRow(Cost, "Cost", 5, 5, 6, 6, "=SUM(C8:F8)", 7, 9, 8, 9, "=SUM(H8:K8)", 36, 41, 46));
 
-        private static UpdaterWorkbookContainer Load(string custom, string original, string @new) =>
-            new UpdaterWorkbookContainer(new CustomUpdaterWorkbook(custom), new OriginalUpdaterWorkbook(original), new NewUpdaterWorkbook(@new));
-
-        private static CustomWorkbookDetectedChanges Diff(UpdaterWorkbookContainer container) =>
-            (CustomWorkbookDetectedChanges)new global::Updater.CustomWorkbookDiffer.CustomWorkbookDiffer(container, new WorkbookDiffingOptions(true,
-                new List<PeriodCellToDiff> { new PeriodCellToDiff(PeriodTypesToDiff.Dates, CellType.Inputs), new PeriodCellToDiff(PeriodTypesToDiff.Drivers, CellType.Inputs) },
-                new List<WorksheetDiffingOptions> { new WorksheetDiffingOptions("Model", "MO_Common_ColumnHeader", "MO_Section_ModelChecks", firstNamedRowsColumnNumber: 1, lastColumnSearchedNumber: -1) })).Diff();
-
-        [Fact]
-        public void UpdateCarriesTheUsersChangesIntoTheNewModel()
+        // As the ribbon's RunUpdaterAsync loads the active workbook and UpdaterGraphicalWrapper.RunUpdater runs UpdaterMain.
+        private static UpdaterResult RunOfflineUpdate(string customPath, string newPath, string originalPath)
         {
-            var container = Load(Custom(), Original(), New());
-            var options = new UpdaterOptions(true, autoConflictResolution: MergeConflictChoice.UseMyChange);
-            var logger = new LoggerConfiguration().CreateLogger();
-
-            var changes = Diff(container);
-            new UpdaterPropertiesCheck().Run(container, changes.StandardWorksheetsDiffed, true, logger);
-            var mrq = container.NewWorkbook.MrqPeriod;
-            var extrapolator = new MainExtrapolator(new CellResolutionFactory(mrq, container, options.PreserveDrivers), changes,
-                new ConflictCellFactory(mrq, container), options.ConflictResolutionGui, options.AutoConflictResolutionChoice,
-                container, options.PreserveDrivers, options.PreserveVbaModules, logger);
-            extrapolator.InitializeModelResolutions();
-            extrapolator.Extrapolate();
-            var path = Path.Combine(Folder, "result.xlsx");
-            container.ResultWorkbook.Workbook.SaveCopyAs(path);
-
-            var model = new global::Aspose.Workbook(path).GetWorksheet("Model");
-            Assert.Equal("=L6*1.1", model.GetCell(6, 13).Formula);
-            Assert.Equal("=N6*1.1", model.GetCell(6, 15).Formula);
-            Assert.Equal(18d, model.GetCell(6, 11).Value);
-            Assert.Equal(44d, model.GetCell(7, 14).Value);
-            Assert.Equal(8d, model.GetCell(7, 9).Value);
-            Assert.Equal("My row", model.GetCell(8, 1).Value);
-            Assert.Equal(1d, model.GetCell(8, 3).Value);
+            IWorkbook active = new global::Aspose.Workbook(customPath);
+            WorksheetNameMapper.ChangeToOriginalWorksheetNames(active);
+            var custom = new CustomUpdaterWorkbook(new LanvoraWorkbook(active));
+            var container = new UpdaterWorkbookContainer(custom, new OriginalUpdaterWorkbook(originalPath), new NewUpdaterWorkbook(newPath), null);
+            NamesHelper.DeleteDuplicateWorksheetScopedNames(container.CustomWorkbook.Workbook);
+            var staff = new UserProfile(new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(claims: new[] { new Claim("is_staff", "true", ClaimValueTypes.Boolean) })));
+            var options = new UpdaterOptions(true, false, false, false, MergeConflictChoice.UseMyChange, false, null, false, false, false);
+            return new UpdaterMain(container, staff, "1.0", options, Serilog.Core.Logger.None, Guid.NewGuid(), new StatusEventHandler()).Run();
         }
 
         [Fact]
-        public void CheckRefusesANewModelThatIsNotNewerThanTheCustom()
+        public void OfflineUpdateCarriesTheUsersChangesIntoTheNewModel()
+        {
+            var custom = Custom();
+            var result = RunOfflineUpdate(custom, New(), Original());
+            var path = ToolkitFileUtils.GetResultsWorkbookPath(custom);
+            result.ResultWorkbook.Workbook.SaveCopyAs(path);
+
+            var model = new LanvoraWorkbook(new global::Aspose.Workbook(path)).Model.Worksheet;
+            Assert.Equal("=L6*1.1", model.GetCell(6, 13).Formula);
+            Assert.Equal("=N6*1.1", model.GetCell(6, 15).Formula);
+            Assert.Equal(18d, model.GetCell(6, 11).Value);
+            Assert.Equal(44d, model.GetCell(8, 14).Value);
+            Assert.Equal(8d, model.GetCell(8, 9).Value);
+            Assert.Equal("My row", model.GetCell(9, 1).Value);
+            Assert.Equal(1d, model.GetCell(9, 3).Value);
+        }
+
+        [Fact]
+        public void RefusesANewModelThatIsNotNewerThanTheCustom()
         {
             var original = Original();
-            var container = Load(Custom(), original, original);
 
-            Assert.Throws<CustomIsMostRecentVersionException>(() =>
-                new UpdaterPropertiesCheck().Run(container, Diff(container).StandardWorksheetsDiffed, true, new LoggerConfiguration().CreateLogger()));
+            Assert.Throws<CustomIsMostRecentVersionException>(() => RunOfflineUpdate(Custom(), original, original));
         }
 
         [Fact]
@@ -98,7 +92,7 @@ namespace Lanvora.Tests.Updater
             workbook.GetWorksheets().First().GetCell(1, 1).Value = 1;
             workbook.SaveCopyAs(path);
 
-            Assert.Throws<global::QuavaNix.Exceptions.NotLanvoraWorkbookException>(() => new CustomUpdaterWorkbook(path));
+            Assert.Throws<global::QuavaNix.Exceptions.NotLanvoraWorkbookException>(() => RunOfflineUpdate(path, Original(), Original()));
         }
     }
 }
