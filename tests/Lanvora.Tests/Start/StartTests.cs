@@ -27,5 +27,18 @@ namespace Lanvora.Tests.Start
                 Assert.Equal("Sign Out", started.Control("signInOutButton").Label);
             }
         }
+
+        [Fact]
+        public void MyAccountShowsTheSignedInUsersDetails()
+        {
+            using (var started = new StartedAddIn(true))
+            {
+                started.Press("accountMenu");
+
+                var dialog = started.WaitForDialog("Logged in as");
+                Assert.Contains(StartedAddIn.UserName, dialog);
+                Assert.Contains("ada@example.com", dialog);
+            }
+        }
     }
 }

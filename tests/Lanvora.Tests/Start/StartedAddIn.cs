@@ -1,6 +1,7 @@
 // Starts the add-in as the host example does (stubs/ExcelHost): the stand-in Excel application, ThisAddIn and its
 // Startup, the ribbon through Globals.Factory and its Load; opens workbooks, presses ribbon controls and waits for the
-// ribbon's log lines, pumping the WinForms messages its async handlers continue on. Behind the Aspose licence fixture.
+// ribbon's log lines, pumping the WinForms messages its async handlers continue on. A modal dialog (a message box) is
+// recorded in Dialogs (its title and texts) and closed, as a user would. Behind the Aspose licence fixture.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -23,6 +24,7 @@ namespace Lanvora.Tests.Start
         public const string UserName = "Ada Analyst";
 
         private readonly ThisAddIn addIn;
+        private readonly System.Windows.Forms.Timer dialogCloser = new System.Windows.Forms.Timer { Interval = 100 };
 
         public StartedAddIn(bool signedIn, params string[] workbooks)
         {
@@ -32,6 +34,8 @@ namespace Lanvora.Tests.Start
             File.WriteAllText(Path.Combine(WellKnownPaths.LanvoraAppDataPath, "signin-profile.json"),
                 "{\"first_name\":\"Ada\",\"last_name\":\"Analyst\",\"email\":\"ada@example.com\",\"is_staff\":true}");
 
+            dialogCloser.Tick += (_, __) => CloseDialogs();
+            dialogCloser.Start();
             addIn = new ThisAddIn(new ApplicationFactoryClass(), new HostServices(Excel));
             addIn.RunStartup();
             Ribbon = addIn.GetRibbons().OfType<ToolkitRibbon>().Single();
@@ -54,6 +58,8 @@ namespace Lanvora.Tests.Start
         public IEnumerable<string> Logs =>
             ((InMemorySink)typeof(ToolkitRibbon).GetProperty("InMemoryLogs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Ribbon))
             .LogEvents.Select(e => e.RenderMessage() + (e.Exception == null ? "" : " " + e.Exception.Message)).ToList();
+
+        public List<string> Dialogs { get; } = new List<string>();
 
         public RibbonControl Control(string name)
         {
@@ -81,8 +87,37 @@ namespace Lanvora.Tests.Start
             throw new TimeoutException($"No log line with \"{text}\":{Environment.NewLine}{string.Join(Environment.NewLine, Logs)}");
         }
 
+        private void CloseDialogs()
+        {
+            foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Modal).ToList())
+            {
+                string Texts(System.Windows.Forms.Control c) => string.Join(" ", new[] { c.Text }.Concat(c.Controls.Cast<System.Windows.Forms.Control>().Select(Texts)).Where(t => !string.IsNullOrEmpty(t)));
+                var message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form);
+                Dialogs.Add(Texts(form) + " " + message);
+                form.Close();
+            }
+        }
+
+        /// <summary>Pumps messages until a dialog's texts contain the text; returns them.</summary>
+        public string WaitForDialog(string text, int seconds = 30)
+        {
+            var watch = Stopwatch.StartNew();
+            while (watch.Elapsed.TotalSeconds < seconds)
+            {
+                var dialog = Dialogs.FirstOrDefault(d => d.Contains(text));
+                if (dialog != null)
+                {
+                    return dialog;
+                }
+                System.Windows.Forms.Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            throw new TimeoutException($"No dialog with \"{text}\":{Environment.NewLine}{string.Join(Environment.NewLine, Dialogs)}");
+        }
+
         public void Dispose()
         {
+            dialogCloser.Dispose();
             foreach (System.Windows.Forms.Form form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList())
             {
                 form.Close();
