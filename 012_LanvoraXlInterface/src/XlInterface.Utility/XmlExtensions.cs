@@ -12,6 +12,10 @@ namespace XlInterface.Utility.Extensions
         /// <summary>The object the XML holds; default when the XML is of another kind.</summary>
         public static T FromXml<T>(this string xml)
         {
+            if (string.IsNullOrEmpty(xml))
+            {
+                return default;
+            }
             var serializer = new XmlSerializer(typeof(T));
             using (var reader = XmlReader.Create(new StringReader(xml)))
             {

@@ -129,8 +129,12 @@ namespace RalmeVel
                 }
 
                 var workbook = new Interop.Workbook(Globals.ThisAddIn.Application.ActiveWorkbook);
-                var functionsMapperClient = new FunctionsMapperClient(workbook, _logger, new MDSClient(_authenticationService.Jwt), ReadFunctionMappingXml(workbook));
-                var window = new DataBridgeWindow(await GetDefaults(functionsMapperClient, false), _logger);
+                var mdsClient = new MDSClient(_authenticationService.Jwt);
+                var functionsMapperClient = new FunctionsMapperClient(workbook, _logger, mdsClient, ReadFunctionMappingXml(workbook));
+                var defaults = await GetDefaults(functionsMapperClient, false);
+                var runner = new DataBridgeRunner(workbook, functionsMapperClient, mdsClient, _authenticationService.Jwt, _logger);
+                var client = new DataBridgeWebHostClient(runner, defaults, mdsClient, null, _logger, new DataBridgeHighlightManager(workbook, _logger, _authenticationService.Jwt));
+                var window = new DataBridgeWindow(defaults, client, _logger);
                 window.EnableDataBridgeWindow += DbWindow_EnableDataBridgeWindow;
                 _dataBridgeWindow[workbookFullName] = window;
                 window.Show();

@@ -1,0 +1,84 @@
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using ClosedXML.Excel;
+using DataBridge;
+using Lanvora.Tests.Fixtures;
+using Lanvora.Tests.Services;
+using Newtonsoft.Json.Linq;
+using ToolkitUtilities.FeatureFlags;
+using ToolkitUtilities.WorkbookFetcher;
+using Xunit;
+
+namespace Lanvora.Tests.Start
+{
+    // The ribbon's tools (Data Bridge, Insert Periods, templates, Audit Sources) through the started add-in, against
+    // the stand-in back-end on 127.0.0.1.
+    [Collection("Aspose")]
+    public class ToolsTests
+    {
+        private static readonly string[] Periods = { "Q1-2020", "Q2-2020", "Q3-2020", "Q4-2020", "Q1-2021", "Q2-2021", "Q3-2021" };
+
+        // Points the add-in's back-end addresses (settings read when a client is made, or once) at the services
+        private static void PointAt(ServicesData services)
+        {
+            // Mono's AppSettings is a copy of the appSettings section its configuration system keeps
+            _ = ConfigurationManager.AppSettings;
+            var system = typeof(ConfigurationManager).GetProperty("ConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var settings = ((Configuration)system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system)).AppSettings.Settings;
+            settings.Remove("mds_api_url");
+            settings.Add("mds_api_url", services.BaseUrl + "api/");
+            typeof(WpModelMetadataRepository).GetField("BaseUrl", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, services.BaseUrl + "model-workbooks");
+            typeof(FeatureFlagClient).GetField("FeatureFlagEndpoint", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, services.BaseUrl + "flags/toolkit");
+        }
+
+        // A custom model: TEST_US and periods in row 1, descriptions in column A, Q3-2021 (column H) to fill
+        private static string CustomModel(string folder)
+        {
+            var path = Path.Combine(folder, "Custom.xlsx");
+            using (var workbook = new XLWorkbook())
+            {
+                var sheet = workbook.AddWorksheet("Financials");
+                sheet.Cell(1, 1).Value = "TEST_US ($ in millions)";
+                for (var i = 0; i < Periods.Length; i++)
+                {
+                    sheet.Cell(1, 2 + i).Value = Periods[i];
+                }
+                sheet.Cell(2, 1).Value = "Revenue";
+                sheet.Cell(3, 1).Value = "Headcount";
+                for (var c = 0; c < 6; c++)
+                {
+                    sheet.Cell(2, 2 + c).Value = 10 + c;
+                    sheet.Cell(3, 2 + c).Value = 301 + c;
+                }
+                workbook.SaveAs(path);
+            }
+            return path;
+        }
+
+        [Fact]
+        public void DataBridgeRunWritesDravovoFunctionsIntoTheCustomModel()
+        {
+            using (var services = new ServicesData())
+            {
+                services.AddModel(new ModelWorkbookBuilder().AddRow("z_ABCDEF1234_Revenue", "Revenue, mm", 10, 11, 12, 13, 46, 14, 15, 16, 17, 62), 1,
+                    new JObject { ["tickers"] = new JObject { ["Lanvora"] = "TEST_US" } });
+                PointAt(services);
+                using (var started = new StartedAddIn(true, CustomModel(services.Root)))
+                {
+                    started.Press("updateModelDataButton");
+                    var window = Application.OpenForms.OfType<DataBridgeWindow>().Single();
+                    window.Controls.OfType<Button>().Single(b => b.Text == "Run").PerformClick();
+
+                    started.WaitForLog("[Data Bridge] Updated");
+                    var sheet = new global::Interop.Workbook(started.Excel.ActiveWorkbook).GetWorksheet("Financials");
+                    Assert.Equal("=_xldudf_DRAVOVO_CD(\"TEST_US\", \"z_ABCDEF1234_Revenue\", H$1,, 1000000)", sheet.GetCell(2, 8).Formula);
+                    Assert.False(sheet.GetCell(3, 8).HasFormula);
+                    Assert.True(window.IsDisposed);
+                }
+            }
+        }
+    }
+}
