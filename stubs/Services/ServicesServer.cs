@@ -53,7 +53,7 @@ namespace Lanvora.Services
             {
                 var body = new StreamReader(request.InputStream).ReadToEnd();
                 var segments = request.Url.AbsolutePath.Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
-                answer = Route(request.HttpMethod, segments, request.QueryString, body, Claims(request.Headers["Authorization"]));
+                answer = Route(segments, request.QueryString, body, Claims(request.Headers["Authorization"]));
             }
             catch (Exception e)
             {
@@ -83,7 +83,7 @@ namespace Lanvora.Services
             }
         }
 
-        private Answer Route(string method, string[] s, NameValueCollection query, string body, JObject claims)
+        private Answer Route(string[] s, NameValueCollection query, string body, JObject claims)
         {
             if (s[0] == "files")
             {
@@ -335,6 +335,11 @@ namespace Lanvora.Services
             if (s.Length > 7 && s[7] == "historical-data-points")
             {
                 return HistoricalDataPoints(s[2], s[4], s[6]);
+            }
+
+            if (s.Length > 3)
+            {
+                return NotFound();
             }
 
             if (s.Length > 2 && s[2] != "")
