@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using DataBridge;
 using DropInTemplateTool.DropInTemplateFetcher;
 using GraphQL.Client.Http;
 using GraphQL.Client.Serializer.Newtonsoft;
@@ -14,6 +15,7 @@ using ToolkitStorage;
 using ToolkitStorage.GraphQL;
 using ToolkitUtilities.MDS;
 using ToolkitUtilities.SourceFileAttributionDao;
+using ToolkitUtilities.WebHost;
 using Updater.VariantPreferenceFetcher;
 using Xunit;
 
@@ -108,6 +110,24 @@ namespace Lanvora.Tests.Services
             }
         }
 
+        // The Data Bridge page's request (operationName=...) as the add-in's web host receives it, answered by the client
+        private static async Task<WebHostResponse> DataBridgePage(DataBridgeWebHostClient client, string operation)
+        {
+            var url = $"http://127.0.0.1:{ServicesData.FreePort()}/";
+            using (var listener = new System.Net.HttpListener())
+            using (var http = new System.Net.Http.HttpClient())
+            {
+                listener.Prefixes.Add(url);
+                listener.Start();
+                var get = http.GetAsync(url + "?operationName=" + operation);
+                var context = await listener.GetContextAsync();
+                var response = await client.Execute(context.Request);
+                context.Response.Close();
+                await get;
+                return response;
+            }
+        }
+
         [Fact]
         public async Task TheDataBridgeAndAuditSourcesGetCompaniesSeriesAndRowNamesFromTheModels()
         {
@@ -117,12 +137,15 @@ namespace Lanvora.Tests.Services
                 services.AddModel(new ModelWorkbookBuilder { Csin = "OTHER00001", CompanyName = "Other, Inc" }, 2);
                 var client = new MDSClient(ServicesData.Jwt(Email));
                 typeof(MDSClient).GetField("baseUrl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(client, services.BaseUrl + "api/");
+                var dataBridge = new DataBridgeWebHostClient(null, null, client, null, Logger, null);
 
-                var companies = client.GetCompanies();
+                var companies = (string)(await DataBridgePage(dataBridge, "fetchCompanies")).Content;
+                var companyData = JObject.Parse((string)(await DataBridgePage(dataBridge, "fetchCompanyData&companyTicker=TEST_US")).Content);
                 var series = client.GetEquityModelSeries("TEST_US").Result.Results.Single();
                 var mappings = await client.GetNameMappings("ABCDEF1234");
 
                 Assert.Contains("\"OTHER00001\",\"Other, Inc\"", companies);
+                Assert.Equal("ABCDEF1234", (string)companyData["results"].Single()["csin"]);
                 Assert.Equal(("ABCDEF1234", "Test Company", "Q3-2021.2", "Q3-2021"), (series.Csin, series.Company.Name, series.LatestEquityModel.ModelVersion.Name, series.LatestEquityModel.MostRecentPeriod.PeriodName));
                 Assert.Equal("Cost of goods", mappings.Single(m => m.Names.Contains("z_cogs")).Description);
                 Assert.Equal(2, (await client.GetAllCompaniesEquityModelSeries()).Count);

@@ -15,11 +15,16 @@ namespace Lanvora.Tests.Services
         public ServicesData()
         {
             Directory.CreateDirectory(Path.Combine(Root, "models"));
+            Server = new ServicesServer(Root, FreePort());
+        }
+
+        public static int FreePort()
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Server = new ServicesServer(Root, port);
+            return port;
         }
 
         public string Root { get; } = Path.Combine(Path.GetTempPath(), "lanvora-services-" + Guid.NewGuid().ToString("N"));
