@@ -15,6 +15,11 @@ namespace ResearchUtilities
             return worksheet.GetCell(rowIndex: row, columnIndex: column);
         }
 
+        public static string GetAddress(this IRange range, bool addWorksheetName, bool isRowAbsolute)
+        {
+            return range.GetAddress(rowAbsolute: isRowAbsolute, includeWorksheetName: addWorksheetName);
+        }
+
         public static IName AddName(this IWorkbook workbook, string identifier, IRange refersTo, bool isLocalToSheet)
         {
             return isLocalToSheet

@@ -11,6 +11,7 @@ using XlInterface;
 using System.ComponentModel;
 using ResearchUtilities.TimeSeriesUnitsTool.Constructs;
 using MdsRequests.Auth;
+using App = MdsRequests.Auth.App;
 using MdsRequests.MdsPricing;
 using MdsRequests.MdsTimeSeriesDefaultUnitStrings;
 
@@ -1035,7 +1036,7 @@ namespace ResearchUtilities.RowCategorization
         /// <returns>Returns a boolean value depending on if the MRP is an interval or not</returns>
         private bool IsForecastPeriodAnInterval(IRange row, StandardWorksheet sheet)
         {
-            var periodCollectionOrganizer = new WorkingRangeFormulas.PeriodCollectionOrganizer(sheet);
+            var periodCollectionOrganizer = new ModelModification.WorkingRangeFormulas.PeriodCollectionOrganizer(sheet);
             var lastForecastFyWithSubPeriods = periodCollectionOrganizer.ForecastFyWithSubPeriods.LastOrDefault();
             if (lastForecastFyWithSubPeriods == null || !decimal.TryParse(lastForecastFyWithSubPeriods.GetRowCell(row.Row).Value?.ToString(), out var fyDecimal))
             {

@@ -7,7 +7,6 @@ using QuavaNix.Construct;
 using MdsRequests.MdsPricing;
 using ResearchUtilities.GuidanceBottomTable.Constructs;
 using ResearchUtilities.MiscUtilities.ExtensionMethods;
-using QuavaNix.ExtensionMethods;
 using ResearchUtilities.TimeSeriesUnitsTool;
 using ResearchUtilities.TimeSeriesUnitsTool.Constructs;
 using static Castle.Core.Internal.CollectionExtensions;

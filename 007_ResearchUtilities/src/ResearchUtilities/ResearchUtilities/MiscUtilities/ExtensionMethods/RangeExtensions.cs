@@ -5,14 +5,10 @@ namespace ResearchUtilities.MiscUtilities.ExtensionMethods
     using System.Linq;
     using QuavaNix.ColumnManagement.Construct;
     using QuavaNix.Construct;
-    using QuavaNix.DictionaryManagement;
-    using QuavaNix.Enum;
     using QuavaNix.MiscUtilities.Extension;
     using QuavaNix.NamesManagement;
-    using QuavaNix.NamesManagement.Constructs;
     using Enums;
     using XlInterface;
-    using XlInterface.Extension;
 
     public static class RangeExtensions
     {
@@ -227,7 +223,7 @@ namespace ResearchUtilities.MiscUtilities.ExtensionMethods
                 throw new ArgumentException("Range can only span over one row");
             }
 
-            var rowAddress = range.Worksheet.GetCell(row: range.Row, col: 1).EntireRow.GetAddress(addWorksheetName: true, isRowAbsolute: false);
+            var rowAddress = range.Worksheet.GetCell(row: range.Row, column: 1).EntireRow.GetAddress(addWorksheetName: true, isRowAbsolute: false);
 
             var names = range.Workbook.GetNames()
                 .Where(n => n.RefersTo == "=" + rowAddress)
