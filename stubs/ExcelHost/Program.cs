@@ -4,6 +4,7 @@
 // ribbon control, which raises that control's Click. For scripted runs:
 //   ExcelHost.exe [workbook.xlsx ...] [--press controlName]... [--exit-after seconds]
 // presses the named controls, in order, once the window is shown, and closes the host after the given seconds.
+// The host ends when the add-in quits Excel (Application.Quit).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -64,6 +65,9 @@ namespace ExcelHost
                         window.Press(name);
                     }
                 };
+                var quitWatch = new Timer { Interval = 500 };
+                quitWatch.Tick += (_, __) => { if (excel.HasQuit) window.Close(); };
+                quitWatch.Start();
                 if (exitAfterSeconds.HasValue)
                 {
                     var timer = new Timer { Interval = exitAfterSeconds.Value * 1000 };

@@ -83,7 +83,15 @@ namespace ExcelHost
                     return;
                 }
             }
-            control.PerformClick();
+            try
+            {
+                control.PerformClick();
+            }
+            catch (Exception ex)
+            {
+                // as Excel does with an exception out of an add-in's ribbon callback: the host goes on
+                Console.Error.WriteLine($"{control.Name}: the add-in's handler threw {ex.GetType().Name}: {ex.Message}");
+            }
         }
 
         private void RefreshButtons()

@@ -8,7 +8,7 @@ namespace Lanvora.Tests.Start
     public class StartTests
     {
         [Fact]
-        public void TheAddInStartsOnAModelAndSigningInShowsTheUser()
+        public void TheAddInStartsOnAModelAndSigningInAndOutShowsTheUser()
         {
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             var model = new ModelWorkbookBuilder().AddRow("IS_Revenue", "Revenue", 100, 110).Build(folder);
@@ -25,6 +25,9 @@ namespace Lanvora.Tests.Start
                 Assert.False(started.Control("updateModelDataButton").Enabled);
                 Assert.Equal(StartedAddIn.UserName, started.Control("accountMenu").Label);
                 Assert.Equal("Sign Out", started.Control("signInOutButton").Label);
+
+                started.Press("signInOutButton");
+                Assert.Equal("Account", started.Control("accountMenu").Label);
             }
         }
 
