@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Specialized;
 using System.Configuration;
+using System.Configuration.Internal;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -17,21 +20,37 @@ namespace Lanvora.Tests.Start
     // The ribbon's tools (Data Bridge, Insert Periods, templates, Audit Sources) through the started add-in, against
     // the stand-in back-end on 127.0.0.1.
     [Collection("Aspose")]
-    public class ToolsTests
+    public class ToolsTests : IDisposable
     {
         private static readonly string[] Periods = { "Q1-2020", "Q2-2020", "Q3-2020", "Q4-2020", "Q1-2021", "Q2-2021", "Q3-2021" };
 
+        private static readonly FieldInfo ConfigSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+        private readonly IInternalConfigSystem configuration = (IInternalConfigSystem)ConfigSystem.GetValue(null);
+
+        public void Dispose() => ConfigSystem.SetValue(null, configuration);
+
         // Points the add-in's back-end addresses (settings read when a client is made, or once) at the services
-        private static void PointAt(ServicesData services)
+        private void PointAt(ServicesData services)
         {
-            // Mono's AppSettings is a copy of the appSettings section its configuration system keeps
-            _ = ConfigurationManager.AppSettings;
-            var system = typeof(ConfigurationManager).GetProperty("ConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            var settings = ((Configuration)system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system)).AppSettings.Settings;
-            settings.Remove("mds_api_url");
-            settings.Add("mds_api_url", services.BaseUrl + "api/");
+            ConfigSystem.SetValue(null, new ServicesSettings(configuration, services.BaseUrl));
             typeof(WpModelMetadataRepository).GetField("BaseUrl", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, services.BaseUrl + "model-workbooks");
             typeof(FeatureFlagClient).GetField("FeatureFlagEndpoint", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, services.BaseUrl + "flags/toolkit");
+        }
+
+        // The configuration in place, with the market-data service's address at the services (Mono's ConfigurationManager asks it)
+        private class ServicesSettings : IInternalConfigSystem
+        {
+            private readonly IInternalConfigSystem inner;
+            private readonly string baseUrl;
+
+            public ServicesSettings(IInternalConfigSystem inner, string baseUrl) => (this.inner, this.baseUrl) = (inner, baseUrl);
+
+            public bool SupportsUserConfig => inner.SupportsUserConfig;
+
+            public object GetSection(string configKey) => configKey != "appSettings" ? inner.GetSection(configKey)
+                : new NameValueCollection((NameValueCollection)inner.GetSection(configKey) ?? new NameValueCollection()) { ["mds_api_url"] = baseUrl + "api/" };
+
+            public void RefreshConfig(string sectionName) => inner.RefreshConfig(sectionName);
         }
 
         // A custom model: TEST_US and periods in row 1, descriptions in column A, Q3-2021 (column H) to fill
