@@ -23,6 +23,7 @@ namespace RalmeVel
 
         private void ThisAddIn_Shutdown(object sender, EventArgs e)
         {
+            webSocketConnectionManager?.StopListener();
             Log.CloseAndFlush();
         }
 
