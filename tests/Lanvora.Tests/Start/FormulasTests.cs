@@ -1,0 +1,146 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using DocumentFormat.OpenXml.Packaging;
+using Lanvora.Tests.Fixtures;
+using Lanvora.Tests.Services;
+using Microsoft.Office.Tools.Ribbon;
+using RalmeVel;
+using ToolkitUtilities.FeatureFlags;
+using XlInterface.Utility.DataObjects;
+using XlInterface.Utility.Extensions;
+using Xunit;
+
+namespace Lanvora.Tests.Start
+{
+    // The Dravovo Formulas group and its check box, the flag tk_addin_communication served on 127.0.0.1. The formulas
+    // add-in is never connected here: under Mono the toolkit's HttpListener accepts no WebSockets.
+    [Collection("Aspose")]
+    public class FormulasTests : IDisposable
+    {
+        private readonly ServicesData services = new ServicesData();
+        private readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+
+        public FormulasTests()
+        {
+            services.Write("flags.json", "{\"tk_addin_communication\": true}");
+            ToolkitUtilities.Properties.Resources.toolkit_server_url_base = services.BaseUrl;
+            typeof(FeatureFlagClient).GetField("FeatureFlagEndpoint", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, services.BaseUrl + "flags/toolkit");
+        }
+
+        public void Dispose()
+        {
+            services.Dispose();
+        }
+
+        /// <summary>A model linked to Dravovo Formulas before: its CommunicationId in a custom XML part.</summary>
+        private string LinkedModel()
+        {
+            var path = new ModelWorkbookBuilder().AddRow("IS_Revenue", "Revenue", 100, 110).Build(folder);
+            using (var document = SpreadsheetDocument.Open(path, true))
+            using (var stream = document.WorkbookPart.AddCustomXmlPart(CustomXmlPartType.CustomXml).GetStream(FileMode.Create))
+            {
+                var xml = Encoding.UTF8.GetBytes(new CustomXMLObject { Name = "CommunicationId", Value = Guid.NewGuid().ToString() }.SerializeToXML());
+                stream.Write(xml, 0, xml.Length);
+            }
+            return path;
+        }
+
+        private static StartedAddIn Started(params string[] workbooks)
+        {
+            var started = new StartedAddIn(true, workbooks);
+            started.WaitForLog("Listener on port");
+            started.WaitForLog("Combined addins has been enabled");
+            return started;
+        }
+
+        [Fact]
+        public void InsertFormulasWithTheFormulasAddinNotRunningSendsNothingAndLogsIt()
+        {
+            using (var started = Started(LinkedModel()))
+            {
+                started.Press("insertFormulasButton");
+
+                Assert.Contains("was not present", started.WaitForLog("Exception occurred when trying to send message to functions addin"));
+                started.WaitForLog("Error while calling the build table button"); // (sic) the insert button's message
+            }
+        }
+
+        [Fact]
+        public void BuildTableWithNoWorkbookOpenHasNoWorkbookLinkToSendOn()
+        {
+            using (var started = Started())
+            {
+                started.Press("buildTableButton");
+
+                Assert.Contains("Value cannot be null", started.WaitForLog("Error while calling the build table button"));
+            }
+        }
+
+        [Fact]
+        public void RefreshFormulasWithTheFormulasAddinNotRunningSendsNothingAndLogsIt()
+        {
+            using (var started = Started(LinkedModel()))
+            {
+                started.Press("refreshFormulasButton");
+
+                Assert.Contains("was not present", started.WaitForLog("Error while calling the refresh button"));
+            }
+        }
+
+        [Fact]
+        public void WhenTheFormulasAddinIsNotDetectedTheButtonsOfferToInstallIt()
+        {
+            using (var started = Started(LinkedModel()))
+            {
+                var timerField = typeof(WebSocketConnectionManager).GetField("functionsAddinCheckTimer", BindingFlags.NonPublic | BindingFlags.Instance);
+                System.Timers.Timer timer;
+                while ((timer = (System.Timers.Timer)timerField.GetValue(Globals.ThisAddIn.webSocketConnectionManager)) == null)
+                {
+                    Thread.Sleep(10);
+                }
+                timer.Interval = 10; // the minute the toolkit waits for the add-in, shortened
+                started.WaitForLog("Functions addin not detected.");
+
+                Assert.True(started.Control("buildTableButton").Enabled);
+                // it opens the add-in's AppSource page; Mono opens links with xdg-open, which is not installed here
+                Assert.Throws<Win32Exception>(() => started.Press("buildTableButton"));
+                Assert.DoesNotContain(started.Logs, l => l.Contains("send message to functions addin"));
+            }
+        }
+
+        [Fact]
+        public void UncheckingConnectDravovoFormulasAsksForARestartAfterWhichTheFormulasButtonsAreHidden()
+        {
+            try
+            {
+                using (var started = Started())
+                {
+                    Assert.True(((RibbonCheckBox)started.Control("AddinsConnected")).Checked);
+                    started.Press("AddinsConnected");
+                    started.WaitForDialog("Please restart Excel to complete removing Dravovo Formulas connection");
+                }
+
+                using (var restarted = new StartedAddIn(true))
+                {
+                    for (var i = 0; i < 1500 && restarted.Control("insertFormulasButton").Visible; i++)
+                    {
+                        System.Windows.Forms.Application.DoEvents();
+                        Thread.Sleep(20);
+                    }
+                    Assert.False(restarted.Control("insertFormulasButton").Visible);
+                    Assert.False(((RibbonCheckBox)restarted.Control("AddinsConnected")).Checked);
+                    Assert.DoesNotContain(restarted.Logs, l => l.Contains("Listener on port"));
+                }
+            }
+            finally
+            {
+                RalmeVel.Properties.ToolkitAddin.Default.AddinsConnectionEnabled = true;
+                RalmeVel.Properties.ToolkitAddin.Default.Save();
+            }
+        }
+    }
+}
