@@ -53,7 +53,7 @@ namespace Lanvora.Services
             {
                 var body = new StreamReader(request.InputStream).ReadToEnd();
                 var segments = request.Url.AbsolutePath.Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
-                answer = Route(request.HttpMethod, segments, request.QueryString, body, Claims(request.Headers["Authorization"]));
+                answer = Route(segments, request.QueryString, body, Claims(request.Headers["Authorization"]));
             }
             catch (Exception e)
             {
@@ -83,7 +83,7 @@ namespace Lanvora.Services
             }
         }
 
-        private Answer Route(string method, string[] s, NameValueCollection query, string body, JObject claims)
+        private Answer Route(string[] s, NameValueCollection query, string body, JObject claims)
         {
             if (s[0] == "files")
             {
@@ -128,7 +128,7 @@ namespace Lanvora.Services
                     return Json(200, new JArray(data.Templates().Select(Template)));
                 case "flags":
                     var flag = Flag(s[2], data.User(email));
-                    return flag["value"] == null ? NotFound() : Json(200, flag);
+                    return flag["value"].Type == JTokenType.Null ? NotFound() : Json(200, flag);
                 case "api" when s[1] == "source-attribution" && s[2] == "get":
                     return Json(200, new JArray(data.Sources(s[3]).Where(i => (string)i["period"] == s[4]).Select(Source)));
                 case "api" when s[1] == "companies":
@@ -287,7 +287,11 @@ namespace Lanvora.Services
                 ["fileType"] = Path.GetExtension(file.RelativePath).TrimStart('.'),
                 ["worksheetMetadata"] = new JArray(sheets),
             };
-            template.Merge(file.Meta, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+            foreach (var key in new[] { "seriesId", "name", "version", "isCustom", "fileType", "worksheetMetadata" }.Where(k => file.Meta[k] != null))
+            {
+                template[key] = file.Meta[key];
+            }
+
             return template;
         }
 
@@ -331,6 +335,11 @@ namespace Lanvora.Services
             if (s.Length > 7 && s[7] == "historical-data-points")
             {
                 return HistoricalDataPoints(s[2], s[4], s[6]);
+            }
+
+            if (s.Length > 3)
+            {
+                return NotFound();
             }
 
             if (s.Length > 2 && s[2] != "")
