@@ -50,6 +50,7 @@ namespace Microsoft.Office.Interop.Excel
         public string Version => "16.0";
         public Core.CommandBars CommandBars { get; } = new Core.CommandBarsClass();
         public Core.COMAddIns COMAddIns { get; } = new Core.COMAddInsClass();
+        public ProtectedViewWindowsClass ProtectedViewWindows => new ProtectedViewWindowsClass(this);
 
         /// <summary>True once Quit was called: a host then ends.</summary>
         public bool HasQuit { get; private set; }
@@ -225,6 +226,13 @@ namespace Microsoft.Office.Interop.Excel
             if (EnableEvents) SheetBeforeDelete?.Invoke(sheet);
         }
 
+        internal void OnProtectedViewWindow(ProtectedViewWindow window, bool activate)
+        {
+            if (!EnableEvents) return;
+            if (activate) ProtectedViewWindowActivate?.Invoke(window);
+            else ProtectedViewWindowDeactivate?.Invoke(window);
+        }
+
         public event AppEvents_WorkbookOpenEventHandler WorkbookOpen;
         public event AppEvents_WorkbookActivateEventHandler WorkbookActivate;
         public event AppEvents_WorkbookDeactivateEventHandler WorkbookDeactivate;
@@ -238,9 +246,10 @@ namespace Microsoft.Office.Interop.Excel
         public event AppEvents_SheetSelectionChangeEventHandler SheetSelectionChange;
         public event AppEvents_SheetBeforeRightClickEventHandler SheetBeforeRightClick;
 
-        /// <summary>Never raised: the stand-in has no protected view and no calculation.</summary>
         public event AppEvents_ProtectedViewWindowActivateEventHandler ProtectedViewWindowActivate;
         public event AppEvents_ProtectedViewWindowDeactivateEventHandler ProtectedViewWindowDeactivate;
+
+        /// <summary>Never raised: the stand-in has no calculation.</summary>
         public event AppEvents_AfterCalculateEventHandler AfterCalculate;
     }
 }

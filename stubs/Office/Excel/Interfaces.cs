@@ -285,6 +285,8 @@ namespace Microsoft.Office.Interop.Excel
     {
         string Caption { get; }
         Workbook Workbook { get; }
+        Workbook Edit(object WriteResPassword = null, object UpdateLinks = null);
+        bool Close();
     }
 
     public interface Font

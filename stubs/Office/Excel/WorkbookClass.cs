@@ -39,6 +39,7 @@ namespace Microsoft.Office.Interop.Excel
         public string Path => System.IO.Path.GetDirectoryName(FullName) ?? "";
         public bool ReadOnly { get; internal set; }
         public bool Saved { get; set; } = true;
+        public bool ProtectStructure => _password != null;
 
         public string Author
         {

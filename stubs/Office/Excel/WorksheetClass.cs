@@ -160,7 +160,8 @@ namespace Microsoft.Office.Interop.Excel
 
         public void Select(object Replace = null) => Activate();
 
-        /// <summary>Raises SheetBeforeDelete; Excel keeps at least one visible sheet.</summary>
+        /// <summary>Raises SheetBeforeDelete; Excel keeps at least one visible sheet, deletes none from a workbook whose
+        /// structure is protected (also when a handler protects it), and activates another sheet for a deleted active one.</summary>
         public void Delete()
         {
             if (Book.SheetList.Count(s => s.Visible == XlSheetVisibility.xlSheetVisible && s != this) == 0)
@@ -168,11 +169,16 @@ namespace Microsoft.Office.Interop.Excel
                 throw A1.Error("A workbook must contain at least one visible worksheet.");
             }
             App.OnSheetBeforeDelete(this);
+            if (Book.ProtectStructure)
+            {
+                return;
+            }
             Book.NameList.RemoveAll(n => n.Scope == this);
             Book.SheetList.Remove(this);
             if (Book.ActiveSheetObject == this)
             {
                 Book.ActiveSheetObject = Book.SheetList.First(s => s.Visible == XlSheetVisibility.xlSheetVisible);
+                App.OnSheetActivate(Book.ActiveSheetObject);
             }
             Book.Saved = false;
         }

@@ -1,0 +1,155 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using ClosedXML.Excel;
+using Lanvora.Tests.Fixtures;
+using Microsoft.Office.Interop.Excel;
+using Microsoft.Office.Tools.Ribbon;
+using Xunit;
+
+namespace Lanvora.Tests.Start
+{
+    [Collection("Aspose")]
+    public class EventsTests
+    {
+        private readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+
+        [Fact]
+        public void OpeningAWorkbookRemovesTheWorksheetNamesOfACopiedWorksheet()
+        {
+            var path = new ModelWorkbookBuilder().AddSupplementalWorksheet("Segments", 2).Build(folder);
+            using (var book = new XLWorkbook(path))
+            {
+                var copy = book.AddWorksheet("Segments (2)");
+                copy.DefinedNames.Add("WS.LanvoraName", "\"Segments\"");
+                copy.DefinedNames.Add("WS.WorksheetType", "\"Supplemental\"");
+                copy.DefinedNames.Add("z_Units", "'Segments (2)'!$A$6");
+                book.Save();
+            }
+            using (var started = new StartedAddIn(true, path))
+            {
+                started.WaitForLog("opened and set as active workbook");
+                var names = started.Excel.ActiveWorkbook.Names.Cast<Name>().Select(n => n.Name).ToList();
+                Assert.DoesNotContain("'Segments (2)'!WS.LanvoraName", names);
+                Assert.Contains("Segments!WS.LanvoraName", names);
+            }
+        }
+
+        [Fact]
+        public void ActivatingAWorkbookEnablesTheUpdaterOnlyForAModel()
+        {
+            var model = new ModelWorkbookBuilder().Build(folder);
+            using (var started = new StartedAddIn(true, model, Plain()))
+            {
+                started.WaitForLog("plain.xlsx is NOT a Dravovo workbook");
+                Assert.False(started.Control("fullModelUpdateButton").Enabled);
+                Assert.True(started.Control("updateModelDataButton").Enabled);
+
+                started.Excel.Workbooks[Path.GetFileName(model)].Activate();
+
+                Assert.True(started.Control("fullModelUpdateButton").Enabled);
+                Assert.False(started.Control("updateModelDataButton").Enabled);
+            }
+        }
+
+        [Fact]
+        public void ClosingAWorkbookForgetsItsAuditSources()
+        {
+            var model = new ModelWorkbookBuilder().Build(folder);
+            using (var started = new StartedAddIn(true, model))
+            {
+                started.WaitForLog("Workbook initialized. Activating SFA button");
+                var manager = (SourceFileAttribution.SourceFileAttributionManager)typeof(RalmeVel.ToolkitRibbon)
+                    .GetField("_sourceFileAttributionManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(started.Ribbon);
+                Assert.True(manager.IsWorkbookInitialized(model));
+
+                started.Excel.ActiveWorkbook.Close(false);
+
+                Assert.False(manager.IsWorkbookInitialized(model));
+            }
+        }
+
+        [Fact]
+        public void EditingTheModelDuringAnUpdateWarnsOnce()
+        {
+            var model = new ModelWorkbookBuilder().Build(folder);
+            using (var started = new StartedAddIn(true, model))
+            {
+                started.Press("fullModelUpdateButton");
+                started.WaitForLog("Current updating workbook set to");
+
+                var sheet = (Worksheet)started.Excel.ActiveWorkbook.Worksheets["Model"];
+                sheet.Range["A20"].Value = "note";
+                sheet.Range["A21"].Value = "note";
+
+                started.WaitForDialog("Model Edited During Update");
+                Assert.Single(started.Dialogs, d => d.Contains("Model Edited During Update"));
+            }
+        }
+
+        [Fact]
+        public void AProtectedViewWindowDisablesTheToolsUntilEditingIsEnabled()
+        {
+            var model = new ModelWorkbookBuilder().Build(folder);
+            using (var started = new StartedAddIn(true))
+            {
+                Assert.True(started.Control("fullModelUpdateButton").Enabled);
+                var window = started.Excel.ProtectedViewWindows.Open(model);
+
+                Assert.False(started.Control("fullModelUpdateButton").Enabled);
+                Assert.False(Group(started, "dravovoToolsGroup").Visible);
+
+                window.Edit();
+
+                Assert.True(started.Control("fullModelUpdateButton").Enabled);
+            }
+        }
+
+        [Fact]
+        public void DeletingARequiredWorksheetWarns()
+        {
+            var model = new ModelWorkbookBuilder().AddWorksheet("Notes").Build(folder);
+            using (var started = new StartedAddIn(true, model))
+            {
+                var sheets = started.Excel.ActiveWorkbook.Worksheets;
+                ((Worksheet)sheets["Notes"]).Delete();
+                ((Worksheet)sheets["Model"]).Delete();
+
+                var dialog = started.WaitForDialog("Dravovo Updater");
+                Assert.Contains("Deleting this worksheet will make your model incompatible", dialog);
+                Assert.Single(started.Dialogs);
+            }
+        }
+
+        [Fact]
+        public void ActivatingASheetAfterTheDeletionWarningUnprotectsTheWorkbook()
+        {
+            var model = new ModelWorkbookBuilder().Build(folder);
+            using (var started = new StartedAddIn(true, model))
+            {
+                var workbook = started.Excel.ActiveWorkbook;
+                workbook.Protect();
+                started.Excel.DisplayAlerts = false;
+
+                ((Worksheet)workbook.Worksheets["Model"]).Activate();
+
+                Assert.False(((WorkbookClass)workbook).ProtectStructure);
+                Assert.True(started.Excel.DisplayAlerts);
+            }
+        }
+
+        private string Plain()
+        {
+            var path = Path.Combine(folder, "plain.xlsx");
+            using (var book = new XLWorkbook())
+            {
+                book.AddWorksheet("Data").Cell(1, 1).Value = "plain";
+                book.SaveAs(path);
+            }
+            return path;
+        }
+
+        private static RibbonGroup Group(StartedAddIn started, string name) =>
+            started.Ribbon.Tabs.SelectMany(t => t.Groups).Single(g => g.Name == name);
+    }
+}
