@@ -15,6 +15,11 @@ namespace ResearchUtilities
             return worksheet.GetCell(rowIndex: row, columnIndex: column);
         }
 
+        public static string GetAddress(this IRange range, bool addWorksheetName, bool isRowAbsolute)
+        {
+            return range.GetAddress(rowAbsolute: isRowAbsolute, includeWorksheetName: addWorksheetName);
+        }
+
         /// <summary>
         /// A row name is workbook-scoped, referring to the row on its own sheet either way: QuavaNix counts only
         /// workbook-scoped y_/z_ names as row names, and BlockOfRowsAdder reads the name it adds back unscoped.
