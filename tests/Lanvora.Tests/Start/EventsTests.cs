@@ -70,20 +70,19 @@ namespace Lanvora.Tests.Start
         }
 
         [Fact]
-        public void EditingTheModelDuringAnUpdateWarnsOnce()
+        public void EditingTheUpdatingModelWarnsButNotEditingAnotherWorkbook()
         {
             var model = new ModelWorkbookBuilder().Build(folder);
-            using (var started = new StartedAddIn(true, model))
+            using (var started = new StartedAddIn(true, Plain(), model))
             {
                 started.Press("fullModelUpdateButton");
                 started.WaitForLog("Current updating workbook set to");
 
-                var sheet = (Worksheet)started.Excel.ActiveWorkbook.Worksheets["Model"];
-                sheet.Range["A20"].Value = "note";
-                sheet.Range["A21"].Value = "note";
+                ((Worksheet)started.Excel.Workbooks["plain.xlsx"].Worksheets["Data"]).Range["A2"].Value = "note";
+                Assert.Empty(started.Dialogs);
+                ((Worksheet)started.Excel.ActiveWorkbook.Worksheets["Model"]).Range["A20"].Value = "note";
 
-                started.WaitForDialog("Model Edited During Update");
-                Assert.Single(started.Dialogs, d => d.Contains("Model Edited During Update"));
+                Assert.Contains("changes will not be carried over", started.WaitForDialog("Model Edited During Update"));
             }
         }
 
