@@ -21,7 +21,7 @@ namespace ResearchUtilities
         }
 
         /// <summary>The row's cells from the first working column to the column of the most recent period.</summary>
-        public static IRange GetHistoricalWorkingRange(IRange row, StandardWorksheet standardWorksheet)
+        public static IRange GetHistoricalWorkingRange(this IRange row, StandardWorksheet standardWorksheet)
         {
             return standardWorksheet.GetHistoricalWorkingRange().ChangeRows(row.Row);
         }
@@ -115,17 +115,23 @@ namespace ResearchUtilities
             return rows.EnumerableRows.LastOrDefault(r => BlankRow.IsBlankRow(r, standardWorksheet));
         }
 
-        public static bool IsQ1(IRange cell, int headerRowNumber) => PeriodInHeaderStartsWith(cell, headerRowNumber, "Q1");
+        public static bool IsQ(this IRange cell, int headerRowNumber) => PeriodInHeaderStartsWith(cell, headerRowNumber, "Q");
 
-        public static bool IsQ2(IRange cell, int headerRowNumber) => PeriodInHeaderStartsWith(cell, headerRowNumber, "Q2");
+        public static bool IsH(this IRange cell, int headerRowNumber) => PeriodInHeaderStartsWith(cell, headerRowNumber, "H");
 
-        public static bool IsQ3(IRange cell, int headerRowNumber) => PeriodInHeaderStartsWith(cell, headerRowNumber, "Q3");
+        public static bool IsFy(this IRange cell, int headerRowNumber) => PeriodInHeaderStartsWith(cell, headerRowNumber, "FY");
 
-        public static bool IsQ4(IRange cell, int headerRowNumber) => PeriodInHeaderStartsWith(cell, headerRowNumber, "Q4");
+        public static bool IsQ1(this IRange cell, int headerRowNumber) => PeriodInHeaderStartsWith(cell, headerRowNumber, "Q1");
 
-        public static bool IsH1(IRange cell, int headerRowNumber) => PeriodInHeaderStartsWith(cell, headerRowNumber, "H1");
+        public static bool IsQ2(this IRange cell, int headerRowNumber) => PeriodInHeaderStartsWith(cell, headerRowNumber, "Q2");
 
-        public static bool IsH2(IRange cell, int headerRowNumber) => PeriodInHeaderStartsWith(cell, headerRowNumber, "H2");
+        public static bool IsQ3(this IRange cell, int headerRowNumber) => PeriodInHeaderStartsWith(cell, headerRowNumber, "Q3");
+
+        public static bool IsQ4(this IRange cell, int headerRowNumber) => PeriodInHeaderStartsWith(cell, headerRowNumber, "Q4");
+
+        public static bool IsH1(this IRange cell, int headerRowNumber) => PeriodInHeaderStartsWith(cell, headerRowNumber, "H1");
+
+        public static bool IsH2(this IRange cell, int headerRowNumber) => PeriodInHeaderStartsWith(cell, headerRowNumber, "H2");
 
         /// <summary>Whether the period string in the header row of the cell's column (e.g. "Q1-2020") starts with the prefix.</summary>
         private static bool PeriodInHeaderStartsWith(IRange cell, int headerRowNumber, string prefix)

@@ -15,6 +15,22 @@ namespace ResearchUtilities
             return worksheet.GetCell(rowIndex: row, columnIndex: column);
         }
 
+        /// <summary>The worksheet's last row holding data.</summary>
+        public static int GetLastRowNumber(this IWorksheet worksheet)
+        {
+            return worksheet.GetLastDataCell().Row;
+        }
+
+        public static int GetLastRowNumber(this IWorksheet worksheet, int column, int? edgeRowsToCheck = null)
+        {
+            return worksheet.GetLastRowNumber(columnNumber: column, edgeRowsToCheck: edgeRowsToCheck ?? 0);
+        }
+
+        public static IName AddName(this IWorkbook workbook, string identifier, string worksheetName, string refersTo, bool overwrite)
+        {
+            return workbook.AddName(identifier, worksheetName, refersTo, overrideExistingName: overwrite);
+        }
+
         public static string GetAddress(this IRange range, bool addWorksheetName, bool isRowAbsolute)
         {
             return range.GetAddress(rowAbsolute: isRowAbsolute, includeWorksheetName: addWorksheetName);

@@ -11,6 +11,7 @@ using ResearchUtilities.WorkingRangeFormulas.Constructs;
 using ModelModification.Exceptions;
 using ModelModification.RowDefinitions;
 using ModelModification.WorkingRangeFormulas;
+using ModelModification.Utilities;
 using XlInterface;
 
 namespace ResearchUtilities.WorkingRangeFormulas {

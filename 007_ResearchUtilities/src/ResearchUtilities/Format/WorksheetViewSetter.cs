@@ -4,6 +4,7 @@ using QuavaNix.ColumnManagement;
 using QuavaNix.ColumnManagement.Construct;
 using QuavaNix.Construct;
 using ResearchUtilities.WorkingRangeFormulas;
+using ModelModification.WorkingRangeFormulas;
 using System;
 using System.Linq;
 using XlInterface;

@@ -4,6 +4,7 @@ using QuavaNix;
 using QuavaNix.Construct;
 using QuavaNix.ColumnManagement.Construct;
 using ResearchUtilities.WorkingRangeFormulas;
+using ModelModification.WorkingRangeFormulas;
 using XlInterface;
 
 namespace ResearchUtilities.MiscUtilities

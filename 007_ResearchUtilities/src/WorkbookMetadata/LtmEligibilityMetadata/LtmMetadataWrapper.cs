@@ -10,9 +10,12 @@ using ResearchUtilities.TimeSeriesUnitsTool.Constructs;
 using ResearchUtilities.WorkbookMetadata.Constructs;
 using ResearchUtilities.WorkbookMetadata.LtmEligibilityMetadata.Constructs;
 using ResearchUtilities.WorkbookMetadata.LtmEligibilityMetadata.LtmMetadataBuilder;
+using RowMetaData = QuavaNix.Constructs.RowMetaData;
+using CellMetaData = QuavaNix.Constructs.CellMetaData;
 
 namespace ResearchUtilities.WorkbookMetadata.LtmEligibilityMetadata
 {
+    using MdsRequests = global::MdsRequests;
     public class LtmMetadataWrapper : IWorkbookMetadataWrapper<List<LtmTimeSeries>>
     {
         private const string Interval = "interval";

@@ -3,11 +3,9 @@ namespace ResearchUtilities.MiscUtilities.ExtensionMethods
     using System;
     using System.Globalization;
     using System.Linq;
-    using QuavaNix.Construct.Adapter;
     using QuavaNix.MiscUtilities;
     using QuavaNix.MiscUtilities.Extension;
     using Enums;
-    using GlobalUtility;
     using Irony.Parsing;
     using XlInterface;
     public static class StringExtensions

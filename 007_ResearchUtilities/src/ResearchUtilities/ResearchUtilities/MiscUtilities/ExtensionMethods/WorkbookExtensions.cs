@@ -2,11 +2,7 @@ namespace ResearchUtilities.MiscUtilities.ExtensionMethods
 {
     using System;
     using Aspose;
-    using QuavaNix.DictionaryManagement;
-    using QuavaNix.Enum;
-    using QuavaNix.Enum.Annotation;
     using QuavaNix.NamesManagement;
-    using QuavaNix.NamesManagement.Constructs;
     using Enums;
     using XlInterface;
 
