@@ -47,6 +47,10 @@ namespace ResearchUtilities.Operations.Constructs
         {
         }
 
+        public OpResult(bool success) : this(success, new OpResult[0])
+        {
+        }
+
         public OpResult(bool operationReachedCompletion, params OpResult[] opResults)
         {
             OperationReachedCompletion = operationReachedCompletion;
