@@ -10,6 +10,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Security.Cryptography;
 using System.Text;
@@ -35,13 +37,16 @@ namespace Dravovo.Formulas
         }
 
         private readonly CancellationTokenSource stop = new CancellationTokenSource();
-        private readonly List<ClientWebSocket> sockets = new List<ClientWebSocket>();
+        private readonly List<WebSocket> sockets = new List<WebSocket>();
         private readonly string sessionId = Guid.NewGuid().ToString();
 
         /// <summary>Each message received, as "CommunicationId MessageType".</summary>
         public ConcurrentQueue<string> Received { get; } = new ConcurrentQueue<string>();
 
         public event Action<string> MessageReceived;
+
+        /// <summary>Why the last connection failed.</summary>
+        public string LastError { get; private set; }
 
         /// <summary>The user's token the toolkit shared (LoginRequest), null after a LogoutRequest.</summary>
         public string Jwt { get; private set; }
@@ -66,16 +71,36 @@ namespace Dravovo.Formulas
         /// <summary>Connects the workbook to the toolkit on the port: true once the toolkit answered the detection request.</summary>
         public async Task<bool> ConnectAsync(string communicationId, int port)
         {
-            var ws = new ClientWebSocket();
+            var tcp = new TcpClient();
             try
             {
-                await ws.ConnectAsync(new Uri($"ws://localhost:{port}/"), stop.Token);
+                // the toolkit listens on http://localhost:port/: its listener matches the Host header
+                await tcp.ConnectAsync(IPAddress.Loopback, port);
+                var stream = tcp.GetStream();
+                var request = Encoding.ASCII.GetBytes($"GET / HTTP/1.1\r\nHost: localhost:{port}\r\nConnection: Upgrade\r\nUpgrade: websocket\r\n" +
+                    $"Sec-WebSocket-Version: 13\r\nSec-WebSocket-Key: {Convert.ToBase64String(Guid.NewGuid().ToByteArray())}\r\n\r\n");
+                await stream.WriteAsync(request, 0, request.Length);
+                var response = new StringBuilder();
+                while (!response.ToString().EndsWith("\r\n\r\n"))
+                {
+                    var b = stream.ReadByte();
+                    if (b < 0)
+                    {
+                        throw new IOException("The toolkit closed the connection.");
+                    }
+                    response.Append((char)b);
+                }
+                if (!response.ToString().StartsWith("HTTP/1.1 101"))
+                {
+                    throw new IOException(response.ToString().Split('\r')[0]);
+                }
+
+                var ws = WebSocketProtocol.CreateFromStream(stream, false, null, TimeSpan.FromSeconds(30));
                 await SendAsync(ws, Message(MessageType.AddinDetectionConnectionRequest, communicationId, AddinDetectionCode), null);
                 var answer = JObject.Parse(await ReceiveAsync(ws));
                 if ((MessageType)(int)answer["Type"] != MessageType.AddinDetectionConnectionResponse || (string)answer["MessageContent"]["MessageString"] != AddinDetectionCode)
                 {
-                    ws.Dispose();
-                    return false;
+                    throw new IOException("The toolkit did not answer the detection request.");
                 }
                 lock (sockets)
                 {
@@ -84,14 +109,15 @@ namespace Dravovo.Formulas
                 _ = Task.Run(() => Listen(ws, communicationId, (string)answer["MessageContent"]["EncryptionKey"]));
                 return true;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                ws.Dispose();
+                LastError = $"{communicationId} not connected on port {port}: {e.Message}";
+                tcp.Close();
                 return false;
             }
         }
 
-        private async Task Listen(ClientWebSocket ws, string communicationId, string key)
+        private async Task Listen(WebSocket ws, string communicationId, string key)
         {
             try
             {

@@ -2,6 +2,7 @@
 // Connects each workbook that has a CommunicationId to the toolkit (on the port, else the first of 55000-55019 that
 // answers; it tries again each second until one does) and prints each message it receives, until stopped.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
@@ -29,11 +30,23 @@ namespace Dravovo.Formulas
                     continue;
                 }
 
-                int? connectedPort;
-                while ((connectedPort = (port.HasValue ? new[] { port.Value } : Enumerable.Range(FormulasAddin.FirstPort, 20))
-                    .Cast<int?>().FirstOrDefault(p => addin.ConnectAsync(id, p.Value).Result)) == null)
+                var printed = new HashSet<string>();
+                int? connectedPort = null;
+                while (connectedPort == null)
                 {
-                    Thread.Sleep(1000);
+                    foreach (var p in port.HasValue ? new[] { port.Value } : Enumerable.Range(FormulasAddin.FirstPort, 20))
+                    {
+                        if (addin.ConnectAsync(id, p).Result)
+                        {
+                            connectedPort = p;
+                            break;
+                        }
+                        if (printed.Add(addin.LastError))
+                        {
+                            Console.WriteLine(addin.LastError);
+                        }
+                    }
+                    Thread.Sleep(connectedPort == null ? 1000 : 0);
                 }
                 Console.WriteLine($"{args[i]}: {id} connected to the toolkit on port {connectedPort}");
             }
