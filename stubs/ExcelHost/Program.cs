@@ -2,8 +2,9 @@
 // the add-in as the VSTO runtime does (ThisAddIn, its Startup, the ribbon through Globals.Factory and the ribbon's
 // Load), opens the workbook files given on the command line, and shows the ribbon as a window with one button per
 // ribbon control, which raises that control's Click. For scripted runs:
-//   ExcelHost.exe [workbook.xlsx ...] [--press controlName]... [--exit-after seconds]
-// presses the named controls, in order, once the window is shown, and closes the host after the given seconds.
+//   ExcelHost.exe [workbook.xlsx ...] [--press controlName | --wait seconds]... [--exit-after seconds]
+// presses the named controls, in order (waiting where asked), once the window is shown, and closes the host after the
+// given seconds.
 // The host ends when the add-in quits Excel (Application.Quit).
 using System;
 using System.Collections.Generic;
@@ -29,7 +30,8 @@ namespace ExcelHost
                 switch (args[i])
                 {
                     case "--press":
-                        presses.Add(args[++i]);
+                    case "--wait":
+                        presses.Add(args[i] + " " + args[++i]);
                         break;
                     case "--exit-after":
                         exitAfterSeconds = int.Parse(args[++i]);
@@ -57,12 +59,17 @@ namespace ExcelHost
 
             using (var window = new RibbonWindow(ribbons))
             {
-                window.Shown += (_, __) =>
+                window.Shown += async (_, __) =>
                 {
-                    foreach (var name in presses)
+                    foreach (var step in presses.Select(p => p.Split(' ')))
                     {
-                        Console.WriteLine($"Pressing {name}");
-                        window.Press(name);
+                        if (step[0] == "--wait")
+                        {
+                            await System.Threading.Tasks.Task.Delay(int.Parse(step[1]) * 1000);
+                            continue;
+                        }
+                        Console.WriteLine($"Pressing {step[1]}");
+                        window.Press(step[1]);
                     }
                 };
                 var quitWatch = new Timer { Interval = 500 };

@@ -10,6 +10,7 @@ using ToolkitStorage;
 using ToolkitUtilities;
 using ToolkitUtilities.Exceptions.ToolkitErrorCodeExceptions;
 using ToolkitUtilities.WorkbookFetcher;
+using Updater.VariantPreferenceFetcher;
 
 namespace SearchAndDownloadUI
 {
@@ -19,7 +20,6 @@ namespace SearchAndDownloadUI
     /// </summary>
     public class SearchAndDownloadWindow : Form
     {
-        private const string DefaultPeriodOrderType = "QFY";
 
         private readonly ILogger logger;
         private readonly string jwt;
@@ -27,7 +27,7 @@ namespace SearchAndDownloadUI
         private readonly TextBox searchBox = new TextBox { Dock = DockStyle.Top };
         private readonly ListBox resultsBox = new ListBox { Dock = DockStyle.Fill };
         private readonly Button downloadButton = new Button { Text = "Download", Dock = DockStyle.Bottom };
-        private readonly DispatcherTimer messagePump;
+        private readonly System.Threading.Timer messagePump;
 
         /// <summary>False when a download was refused for the user's sign-in, so that the user signs in again.</summary>
         public bool isSuccess = true;
@@ -49,9 +49,9 @@ namespace SearchAndDownloadUI
             ShowResults();
 
             // The window's thread runs a dispatcher loop (Dispatcher.Run) rather than a Windows Forms one: pump the
-            // form's messages from it.
-            messagePump = new DispatcherTimer(TimeSpan.FromMilliseconds(50), DispatcherPriority.Background, (_, __) => Application.DoEvents(), Dispatcher);
-            Closed += (_, __) => messagePump.Stop();
+            // form's messages from it (posted to it: Mono's dispatcher runs no DispatcherTimer).
+            messagePump = new System.Threading.Timer(_ => Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(Application.DoEvents)), null, 50, 50);
+            Closed += (_, __) => messagePump.Dispose();
         }
 
         /// <summary>The dispatcher of the thread the window was created on.</summary>
@@ -87,7 +87,8 @@ namespace SearchAndDownloadUI
             try
             {
                 downloadButton.Enabled = false;
-                var response = await new WorkbookFetcher(jwt, logger).GetNewExcelFileBytes(item.Model.CSIN, DefaultPeriodOrderType, true, null);
+                var preference = await new VariantPreferenceFetcher(jwt).GetVariantPreferenceAsync();
+                var response = await new WorkbookFetcher(jwt, logger).GetNewExcelFileBytes(item.Model.CSIN, preference.PeriodOrderType, preference.IncludesDriversWorksheet, preference.ModelColorScheme);
                 var folder = Path.Combine(WellKnownPaths.LanvoraAppDataPath, "Downloads");
                 Directory.CreateDirectory(folder);
                 var path = FileManagement.FileNameUtils.BuildLegalFilePath(folder, response.ModelName);

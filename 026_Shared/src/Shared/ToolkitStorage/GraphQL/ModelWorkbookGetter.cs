@@ -1,11 +1,14 @@
 using System.Collections.Generic;
 using System.Configuration;
+using System.Linq;
 using System.Threading.Tasks;
 using GraphQL;
 using GraphQL.Client.Abstractions;
 using GraphQL.Client.Http;
 using GraphQL.Client.Serializer.Newtonsoft;
 using Serilog;
+using ToolkitUtilities.Exceptions;
+using ToolkitUtilities.Exceptions.ToolkitErrorCodeExceptions;
 
 namespace ToolkitStorage.GraphQL
 {
@@ -51,6 +54,14 @@ namespace ToolkitStorage.GraphQL
          {
             var request = new GraphQLRequest { Query = LatestModelsQuery, Variables = new { cursor, limit = PageSize } };
             var response = await graphQLClient.SendQueryAsync<ModelWorkbookTypes.Query>(request);
+            if (response.Errors?.Length > 0)
+            {
+               var message = string.Join("; ", response.Errors.Select(err => err.Message));
+               throw response.Errors.Any(err => err.Extensions?.ContainsValue("UNAUTHENTICATED") == true)
+                  ? new AuthenticationErrorException(response.Errors, message)
+                  : new BaseWpErrorException(response.Errors, message);
+            }
+
             var connection = response.Data.modelWorkbooks;
             logger.Debug("Received {Count} model workbooks", connection.edges.Count);
             foreach (var edge in connection.edges)
