@@ -3,8 +3,11 @@ using System.Linq;
 using System.Reflection;
 using ClosedXML.Excel;
 using Lanvora.Tests.Fixtures;
+using Lanvora.Tests.Services;
 using Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Tools.Ribbon;
+using ToolkitUtilities.FeatureFlags;
+using ToolkitUtilities.WorkbookFetcher;
 using Xunit;
 
 namespace Lanvora.Tests.Start
@@ -32,6 +35,32 @@ namespace Lanvora.Tests.Start
                 var names = started.Excel.ActiveWorkbook.Names.Cast<Name>().Select(n => n.Name).ToList();
                 Assert.DoesNotContain("'Segments (2)'!WS.LanvoraName", names);
                 Assert.Contains("Segments!WS.LanvoraName", names);
+            }
+        }
+
+        [Fact]
+        public void OpeningAModelWithANewerVersionPublishedNotifiesTheUser()
+        {
+            using (var services = new ServicesData())
+            {
+                services.Write("flags.json", "{\"tk_workbook_activation_notification\": true}");
+                services.AddModel(new ModelWorkbookBuilder { ModelVersion = "Q4-2021.1" }, 2);
+                typeof(FeatureFlagClient).GetField("FeatureFlagEndpoint", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, services.BaseUrl + "flags/toolkit");
+                typeof(WpModelMetadataRepository).GetField("BaseUrl", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, services.BaseUrl + "model-workbooks");
+                using (var started = new StartedAddIn(true, new ModelWorkbookBuilder().Build(folder)))
+                {
+                    started.WaitForLog("Query for fetching latest model metadata");
+                    var notifyIcon = (System.Windows.Forms.NotifyIcon)typeof(RalmeVel.ToolkitRibbon)
+                        .GetField("notifyIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(started.Ribbon);
+                    for (var i = 0; i < 500 && notifyIcon.BalloonTipText == ""; i++)
+                    {
+                        System.Windows.Forms.Application.DoEvents();
+                        System.Threading.Thread.Sleep(20);
+                    }
+
+                    Assert.Equal("Updated Model is available!", notifyIcon.BalloonTipTitle);
+                    Assert.Contains("version Q4-2021.1 is available, current Model version is Q3-2021.2", notifyIcon.BalloonTipText);
+                }
             }
         }
 
