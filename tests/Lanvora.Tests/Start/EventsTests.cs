@@ -150,6 +150,18 @@ namespace Lanvora.Tests.Start
         }
 
         [Fact]
+        public void DeletingAStandardSupplementalWorksheetWarns()
+        {
+            var model = new ModelWorkbookBuilder().AddSupplementalWorksheet("Segments", 2).Build(folder);
+            using (var started = new StartedAddIn(true, model))
+            {
+                ((Worksheet)started.Excel.ActiveWorkbook.Worksheets["Segments"]).Delete();
+
+                started.WaitForDialog("Deleting this worksheet will make your model incompatible");
+            }
+        }
+
+        [Fact]
         public void ActivatingASheetAfterTheDeletionWarningUnprotectsTheWorkbook()
         {
             var model = new ModelWorkbookBuilder().Build(folder);
