@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Lanvora.Tests.Fixtures;
+using Lanvora.Tests.Services;
+using Lanvora.Tests.Updater;
+using ToolkitUtilities.FeatureFlags;
+using ToolkitUtilities.WorkbookFetcher;
+using Updater.VariantPreferenceFetcher;
+using Xunit;
+
+namespace Lanvora.Tests.Start
+{
+    /// <summary>The ribbon's model update group (Update Full Model, Cancel, Updater Settings, Remove Highlights), the
+    /// staff offline update and the workbook events of the updater, on models served by the back-end stand-in.</summary>
+    [Collection("Aspose")]
+    public class UpdateTests : UpdaterModels, IDisposable
+    {
+        private readonly ServicesData services = new ServicesData();
+
+        // not under <temp>/lanvora…, which the add-in takes for its own temporary workbooks
+        private readonly string userFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "user-" + Guid.NewGuid().ToString("N"))).FullName;
+
+        public UpdateTests()
+        {
+            services.Write("users.json", "{\"ada@example.com\": {\"variantPreference\": {\"periodOrder\": \"CHRONOLOGICAL\", \"driversWorksheets\": \"NULL\", \"theme\": \"LANVORA\"}}}");
+            services.Write("flags.json", "{\"tk_workbook_activation_notification\": true}");
+            // the clients read their addresses once, when first used: point them at this test's back-end
+            void Point(Type type, string field, string url) => type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, url);
+            Point(typeof(WpModelMetadataRepository), "BaseUrl", services.BaseUrl + "model-workbooks");
+            Point(typeof(VariantPreferenceFetcher), "BaseGraphQLUrl", services.BaseUrl + "graphql");
+            Point(typeof(FeatureFlagClient), "FeatureFlagEndpoint", services.BaseUrl + "flags/toolkit");
+        }
+
+        public new void Dispose()
+        {
+            services.Dispose();
+            Directory.Delete(userFolder, true);
+            base.Dispose();
+        }
+
+        private static readonly List<string> Periods = new List<string>
+            { "Q1-2020", "Q2-2020", "Q3-2020", "Q4-2020", "FY2020", "Q1-2021", "Q2-2021", "Q3-2021", "Q4-2021", "FY2021", "FY2022", "FY2023", "FY2024" };
+
+        private ModelWorkbookBuilder Version(string version, string mrq, params object[] revenue) =>
+            Model(version, mrq, Periods.Take(revenue.Length).ToList()).AddRow(Revenue, "Revenue", revenue);
+
+        /// <summary>Publishes the model (Q3-2021.2) and its next version on the back-end; returns the user's copy of the first.</summary>
+        private string PublishedModelAndCustomCopy()
+        {
+            Publish(Build(Version("Q3-2021.2", "Q3-2021", 10, 11, 12, 13, "=SUM(C6:F6)", 14, 15, 16, 17, "=SUM(H6:K6)", 70, 80)), 1);
+            Publish(Build(Version("Q4-2021.1", "Q4-2021", 10, 11, 12, 13, "=SUM(C6:F6)", 14, 15, 16, 18, "=SUM(H6:K6)", 75, 85, 95)), 2);
+            var custom = Build(Version("Q3-2021.2", "Q3-2021", 10, 11, 12, 13, "=SUM(C6:F6)", 14, 15, 16, 17, "=SUM(H6:K6)", "=L6*1.1", "=M6*1.1"));
+            File.Move(custom, Path.Combine(userFolder, "My model.xlsx"));
+            return Path.Combine(userFolder, "My model.xlsx");
+        }
+
+        private void Publish(string path, int day)
+        {
+            var published = Path.Combine(services.Root, "models", Path.GetFileName(path));
+            File.Copy(path, published);
+            File.SetLastWriteTimeUtc(published, new DateTime(2024, 1, day));
+        }
+
+        [Fact]
+        public void UpdateFullModelFetchesTheNewestModelAndWritesTheResultBesideTheWorkbook()
+        {
+            var custom = PublishedModelAndCustomCopy();
+            using (var started = new StartedAddIn(true, custom))
+            {
+                started.WaitForLog("is a Dravovo workbook");
+                started.Press("fullModelUpdateButton");
+
+                started.WaitForLog("Updater Completed Successfully", 60);
+                var opened = started.WaitForLog("Opening file from file path");
+                Assert.True(File.Exists(opened.Substring(opened.IndexOf(userFolder))), opened);
+            }
+        }
+
+        [Fact]
+        public void CancelStopsTheRunningUpdate()
+        {
+            var custom = PublishedModelAndCustomCopy();
+            using (var started = new StartedAddIn(true, custom))
+            {
+                started.WaitForLog("is a Dravovo workbook");
+                started.Press("fullModelUpdateButton");
+                Assert.True(started.Control("cancelFullModelUpdateButton").Visible);
+                started.Press("cancelFullModelUpdateButton");
+
+                started.WaitForLog("Update Cancelled");
+                Assert.Single(Directory.GetFiles(userFolder));
+            }
+        }
+
+        [Fact]
+        public void UpdaterSettingsShowsTheSettingsDialog()
+        {
+            using (var started = new StartedAddIn(true))
+            {
+                started.Press("fullModelUpdateSettingsButton");
+
+                Assert.Contains("Preserve row groupings", started.WaitForDialog("Dravovo Updater Settings"));
+            }
+        }
+
+        [Fact]
+        public void OpeningAModelWithANewerVersionOnTheServerNotifiesTheUser()
+        {
+            var custom = PublishedModelAndCustomCopy();
+            using (var started = new StartedAddIn(true, custom))
+            {
+                var icon = (System.Windows.Forms.NotifyIcon)typeof(RalmeVel.ToolkitRibbon).GetField("notifyIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(started.Ribbon);
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                while (icon.BalloonTipText == "" && watch.Elapsed.TotalSeconds < 30)
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
+
+                Assert.Equal("Updated Model is available!", icon.BalloonTipTitle);
+                Assert.Equal("New Model with version Q4-2021.1 is available, current Model version is Q3-2021.2", icon.BalloonTipText);
+            }
+        }
+
+        [Fact]
+        public void RemoveHighlightsWritesACopyWithoutTheUpdatersHighlights()
+        {
+            var custom = PublishedModelAndCustomCopy();
+            var workbook = new global::Aspose.Workbook(custom);
+            workbook.GetWorksheet("Model").GetCell(6, 11).InteriorColor = GardaNia.ColorLibrary.LanvoraDefaultInterior.HighlightOrange;
+            workbook.Save();
+            using (var started = new StartedAddIn(true, custom))
+            {
+                started.WaitForLog("is a Dravovo workbook");
+                started.Press("removeHighlightsButton");
+
+                started.WaitForDialog("Highlights Removed");
+                var result = Directory.GetFiles(userFolder, "* - Highlights Removed *").Single();
+                Assert.NotEqual(GardaNia.ColorLibrary.LanvoraDefaultInterior.HighlightOrange, new global::Aspose.Workbook(result).GetWorksheet("Model").GetCell(6, 11).InteriorColor);
+            }
+        }
+
+        [Fact]
+        public void OfflineUpdateAsksForTheNewAndOriginalModelsAndWritesTheResult()
+        {
+            var custom = PublishedModelAndCustomCopy();
+            var models = Directory.GetFiles(Path.Combine(services.Root, "models")).OrderBy(File.GetLastWriteTimeUtc).ToList();
+            using (var started = new StartedAddIn(true, custom))
+            {
+                started.WaitForLog("is a Dravovo workbook");
+                // the user picks the two files in the dialog (the harness would close it unanswered)
+                var closer = (System.Windows.Forms.Timer)typeof(StartedAddIn).GetField("dialogCloser", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(started);
+                closer.Stop();
+                var user = new System.Windows.Forms.Timer { Interval = 50 };
+                user.Tick += (_, __) =>
+                {
+                    var form = System.Windows.Forms.Application.OpenForms.OfType<LandeZo.UIService.WorkbookOverrideForm>().SingleOrDefault();
+                    if (form != null)
+                    {
+                        user.Stop();
+                        var boxes = form.Controls[0].Controls.OfType<System.Windows.Forms.TextBox>().ToList();
+                        boxes[0].Text = models[1];
+                        boxes[1].Text = models[0];
+                        ((System.Windows.Forms.Button)form.AcceptButton).PerformClick();
+                        closer.Start();
+                    }
+                };
+                user.Start();
+                started.Press("staffOfflineUpdateButton");
+
+                started.WaitForLog("Updater Completed Successfully", 60);
+                var opened = started.WaitForLog("Opening file from file path");
+                Assert.True(File.Exists(opened.Substring(opened.IndexOf(userFolder))), opened);
+            }
+        }
+    }
+}
