@@ -378,6 +378,7 @@ namespace ResearchUtilities.WebPortal.Constructs
         {
             LANVORA,
             CLASSIC,
+            LIGHT,
         }
 
         public enum PeriodOrderKind

@@ -18,6 +18,10 @@ using static ResearchUtilities.WebPortal.Constructs.ModelWorkbookTypes;
 using RestSharp;
 using Serilog;
 using Method = RestSharp.Method;
+using Task = System.Threading.Tasks.Task;
+using PeriodOrderKind = ResearchUtilities.WebPortal.Constructs.GraphqlTypes.PeriodOrderKind;
+using ThemeKind = ResearchUtilities.WebPortal.Constructs.GraphqlTypes.ThemeKind;
+using DriversWorksheetsKind = ResearchUtilities.WebPortal.Constructs.GraphqlTypes.DriversWorksheetsKind;
 
 namespace ResearchUtilities.ModelDownload
 {
