@@ -91,7 +91,7 @@ namespace SearchAndDownloadUI
                 var response = await new WorkbookFetcher(jwt, logger).GetNewExcelFileBytes(item.Model.CSIN, preference.PeriodOrderType, preference.IncludesDriversWorksheet, preference.ModelColorScheme);
                 var folder = Path.Combine(WellKnownPaths.LanvoraAppDataPath, "Downloads");
                 Directory.CreateDirectory(folder);
-                var path = FileManagement.FileNameUtils.BuildLegalFilePath(folder, response.ModelName);
+                var path = FileManagement.FileNameUtils.BuildLegalFilePath(folder, WorkbookFetcher.GetModelFileName(response.ModelName));
                 File.WriteAllBytes(path, response.DownloadResponse.RawBytes);
                 logger.Information($"Downloaded {item.Model.Name} to {path}");
                 RalmeVel.Globals.ThisAddIn.Application.Workbooks.Open(path);

@@ -70,6 +70,21 @@ namespace Lanvora.Tests.Start
 
         public void Press(string name) => Control(name).PerformClick();
 
+        /// <summary>Pumps messages until the condition holds.</summary>
+        public void WaitFor(Func<bool> condition, string what, int seconds = 30)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.Elapsed.TotalSeconds > seconds)
+                {
+                    throw new TimeoutException($"Not {what}:{Environment.NewLine}{string.Join(Environment.NewLine, Logs)}");
+                }
+                System.Windows.Forms.Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+
         /// <summary>Pumps messages until a log line contains the text; returns that line.</summary>
         public string WaitForLog(string text, int seconds = 30)
         {

@@ -45,8 +45,7 @@ namespace Lanvora.Tests.Start
                 try
                 {
                     started.Press("staffCheckForAddinUpdatesButton");
-                    started.WaitForLog("99.1.0");
-                    Assert.True(started.Control("newVersionFlagButton").Visible);
+                    started.WaitFor(() => started.Control("newVersionFlagButton").Visible, "offering the new version");
                 }
                 finally
                 {
