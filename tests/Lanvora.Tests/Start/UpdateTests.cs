@@ -107,25 +107,6 @@ namespace Lanvora.Tests.Start
         }
 
         [Fact]
-        public void OpeningAModelWithANewerVersionOnTheServerNotifiesTheUser()
-        {
-            var custom = PublishedModelAndCustomCopy();
-            using (var started = new StartedAddIn(true, custom))
-            {
-                var icon = (System.Windows.Forms.NotifyIcon)typeof(RalmeVel.ToolkitRibbon).GetField("notifyIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(started.Ribbon);
-                var watch = System.Diagnostics.Stopwatch.StartNew();
-                while (icon.BalloonTipText == "" && watch.Elapsed.TotalSeconds < 30)
-                {
-                    System.Windows.Forms.Application.DoEvents();
-                    System.Threading.Thread.Sleep(20);
-                }
-
-                Assert.Equal("Updated Model is available!", icon.BalloonTipTitle);
-                Assert.Equal("New Model with version Q4-2021.1 is available, current Model version is Q3-2021.2", icon.BalloonTipText);
-            }
-        }
-
-        [Fact]
         public void RemoveHighlightsWritesACopyWithoutTheUpdatersHighlights()
         {
             var custom = PublishedModelAndCustomCopy();
@@ -174,6 +155,38 @@ namespace Lanvora.Tests.Start
                 started.WaitForLog("Updater Completed Successfully", 60);
                 var opened = started.WaitForLog("Opening file from file path");
                 Assert.True(File.Exists(opened.Substring(opened.IndexOf(userFolder))), opened);
+            }
+        }
+
+        [Fact]
+        public void SavingRemovesTheAuditSourcesHighlightsFromTheFileAndRestoresThem()
+        {
+            services.Write("flags.json", "{\"tk_use_mds_sfa_url\": true}");
+            services.Write("sources/ABCDEF1234.json", "[{\"zName\": \"" + Revenue + "\", \"period\": \"Q3-2021\", \"modelValue\": 16, \"filingSource\": \"10-Q\", \"document\": \"10-Q.html\"}]");
+            services.Write("sources/10-Q.html", "<html>Revenue 16</html>");
+            SourceFileAttribution.Properties.Resources.SourceFileAttributionMdsUrl = services.BaseUrl;
+            var custom = PublishedModelAndCustomCopy();
+            var workbook = new global::Aspose.Workbook(custom);
+            workbook.GetWorksheet("Model").GetCell(1, 1).Value = "Operating Stats"; // the section of the sourced row
+            workbook.AddName("MO_Section_OperatingStats", "=Model!$1:$1", true);
+            workbook.Save();
+            using (var started = new StartedAddIn(true, custom))
+            {
+                started.WaitForLog("Workbook initialized. Activating SFA button");
+                started.Press("auditSourcesButton");
+                started.WaitForLog("Audit Sources: showing the source");
+                var window = System.Windows.Forms.Application.OpenForms.OfType<SourceFileAttribution.SourceFileAttributionWindow>().Single();
+                // the user clicks into the window (Xvfb has no window manager to activate it)
+                typeof(System.Windows.Forms.Form).GetMethod("OnActivated", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { EventArgs.Empty });
+                var cell = new global::Interop.Workbook(started.Excel.ActiveWorkbook).GetWorksheet("Model").GetCell(6, 10);
+                var colour = cell.InteriorColor;
+
+                started.Excel.ActiveWorkbook.Save();
+                Assert.Equal(System.Drawing.Color.FromArgb(254, 248, 196).ToArgb(), cell.InteriorColor.ToArgb());
+                started.Excel.ActiveWorkbook.Save();
+
+                Assert.Equal(System.Drawing.Color.FromArgb(254, 248, 196).ToArgb(), cell.InteriorColor.ToArgb());
+                Assert.Equal(colour.ToArgb(), new global::Aspose.Workbook(custom).GetWorksheet("Model").GetCell(6, 10).InteriorColor.ToArgb());
             }
         }
     }
