@@ -31,7 +31,7 @@ namespace RalmeVel
         private static int GetTaskPaneWidth(CustomTaskPane taskPane)
         {
             var taskPaneWidthFactor = 0.6; // percentage of dpi-scaled width that the default width can be multiplied by
-            return (int)(taskPane.Control.AutoScaleDimensions.Width * taskPane.Control.DeviceDpi * taskPaneWidthFactor);
+            return (int)(taskPane.Control.AutoScaleDimensions.Width * taskPane.Control.CreateGraphics().DpiX * taskPaneWidthFactor);
         }
     }
 

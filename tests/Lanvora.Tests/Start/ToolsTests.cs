@@ -99,5 +99,37 @@ namespace Lanvora.Tests.Start
                 }
             }
         }
+
+        private static void WhileLoading(Control control)
+        {
+            while (!control.Enabled)
+            {
+                Application.DoEvents();
+            }
+        }
+
+        [Fact]
+        public void InsertPeriodsAddsTheFiscalYearToACopyOfTheModelFromTheTaskPane()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            var model = new ModelWorkbookBuilder().AddRow("IS_Revenue", "Revenue", 1, 1, 1, 1, 4, 2, 2, 2, 2, 8).Build(folder);
+            using (var started = new StartedAddIn(true, model))
+            {
+                started.WaitForLog("has been successfully activated");
+                started.Press("insertPeriodsButton");
+                var pane = ((RalmeVel.PeriodInserterUserControlHost)RalmeVel.TaskPaneManager.GetPeriodInserterTaskPaneForCurrentHwnd().Control).UserControl;
+                WhileLoading(pane);
+
+                pane.Controls.OfType<Button>().Single(b => b.Text == "Add Periods").PerformClick();
+
+                WhileLoading(pane);
+                started.WaitForLog("Succesfully Completed Period Insertion");
+                var result = Directory.GetFiles(folder, "* - Periods Inserted *").Single();
+                using (var workbook = new XLWorkbook(result))
+                {
+                    Assert.Equal("FY2022", workbook.Worksheet("Model").Cell(ModelWorkbookBuilder.HeaderRow, ModelWorkbookBuilder.FirstPeriodColumn + 10).GetString());
+                }
+            }
+        }
     }
 }
