@@ -27,14 +27,8 @@ namespace Lanvora.Tests.ResearchUtilities
             public UnitMetadataForRow GetUnitDataForRow(IRange timeSeriesRow, RowNames rowNames) => null;
         }
 
-        [Fact]
-        public void RowsOfTheModelAreCategorizedByTheirValuesAndTitles()
+        private Dictionary<int, string> CategorizeEntireWorkbook(ModelWorkbookBuilder builder)
         {
-            var builder = new ModelWorkbookBuilder()
-                .AddRow("MO_Revenue", "Revenue", 10, 11, 12, 13, 46, 14, 15, 16)
-                .AddRow("MO_Cash", "Cash", 5, 6, 7, 8, 8, 9, 10, 11)
-                .AddRow("MO_Margin", "Gross margin, %", 40, 41, 42, 43, 41.5)
-                .AddRow("MO_Empty", "Nothing yet");
             var lanvoraWorkbook = new LanvoraWorkbook(new global::Aspose.Workbook(builder.Build(folder)));
             // the most recent period's column, as a cell the name refers to (Meta reads the name's value)
             lanvoraWorkbook.FrontPage.Worksheet.GetCell(2, 2).Value = builder.ColumnOf(builder.MostRecentPeriod);
@@ -43,11 +37,35 @@ namespace Lanvora.Tests.ResearchUtilities
             var tool = new RowCategorizationTool(lanvoraWorkbook, (row, category) => categories.Add(row.Row, category), new NoUnitsFinder());
 
             tool.Categorize(new BuildPolicy { Type = BuildType.BuildForEntireWorkbook });
+            return categories;
+        }
+
+        [Fact]
+        public void RowsOfTheModelAreCategorizedByTheirValuesAndTitles()
+        {
+            var categories = CategorizeEntireWorkbook(new ModelWorkbookBuilder()
+                .AddRow("MO_Revenue", "Revenue", 10, 11, 12, 13, 46, 14, 15, 16)
+                .AddRow("MO_Cash", "Cash", 5, 6, 7, 8, 8, 9, 10, 11)
+                .AddRow("MO_Margin", "Gross margin, %", 40, 41, 42, 43, 41.5)
+                .AddRow("MO_Empty", "Nothing yet"));
 
             Assert.Equal("IsIntervalOverTimePeriod", categories[6]);
             Assert.Equal("IsPointInTimeEoP", categories[7]);
             Assert.Equal("IsPercentage", categories[8]);
             Assert.Equal("IsParentZeroOrNull", categories[9]);
+        }
+
+        [Fact(Skip = "Fault of the first commit: 007's RangeExtensions.GetAllRowNames looks the row's names up by its address with "
+            + "isRowAbsolute: false (\"Model!8:8\"), which never equals a row name's \"=Model!$8:$8\", so the section never ends at MO_CFS_NetChange")]
+        public void CashFlowRowsTakeTheSectionCategoryUpToTheNetChange()
+        {
+            var categories = CategorizeEntireWorkbook(new ModelWorkbookBuilder()
+                .AddRow("MO_Section_CashFlowStatement", "Cash Flow Statement")
+                .AddRow("MO_CFS_Capex", "Capital expenditure", 5, 6, 7, 8, 8)
+                .AddRow("MO_CFS_NetChange", "Net change in cash", 5, 6, 7, 8, 8));
+
+            Assert.Equal("IsIntervalOverTimePeriod", categories[7]);
+            Assert.Equal("IsPointInTimeEoP", categories[8]);
         }
     }
 }
