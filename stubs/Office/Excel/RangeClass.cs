@@ -415,14 +415,12 @@ namespace Microsoft.Office.Interop.Excel
                 var used = Sheet.CellMap.Where(k => !k.Value.IsEmpty || k.Value.Comment != null).Select(k => k.Key).ToList();
                 return used.Count == 0 ? Cell(1, 1) : Cell(used.Max(k => k.row), used.Max(k => k.column));
             }
-            if (!Indexed<object>.IsMissing(Value))
-            {
-                throw A1.Unsupported("Range.SpecialCells by value type");
-            }
+            // by value type: the kinds of the constants' values or of the formulas' kept results
+            var kinds = Indexed<object>.IsMissing(Value) ? (XlSpecialCellsValue)23 : (XlSpecialCellsValue)Convert.ToInt32(Value);
             Func<CellData, bool> match = Type switch
             {
-                XlCellType.xlCellTypeConstants => c => c != null && c.Formula == null && c.Value != null,
-                XlCellType.xlCellTypeFormulas => c => c?.Formula != null,
+                XlCellType.xlCellTypeConstants => c => c != null && c.Formula == null && c.Value != null && (kinds & KindOf(c.Value)) != 0,
+                XlCellType.xlCellTypeFormulas => c => c?.Formula != null && (kinds & KindOf(c.Value)) != 0,
                 XlCellType.xlCellTypeComments => c => c?.Comment != null,
                 XlCellType.xlCellTypeBlanks => c => c == null || c.IsEmpty,
                 _ => throw A1.Unsupported("Range.SpecialCells(" + Type + ")")
@@ -431,6 +429,15 @@ namespace Microsoft.Office.Interop.Excel
             var cells = source.Where(a => match(Sheet.Get(a.row, a.column))).Select(a => Cell(a.row, a.column)).ToList();
             return cells.Count == 0 ? throw A1.Error("No cells were found.") : Union(cells);
         }
+
+        private static XlSpecialCellsValue KindOf(object value) => value switch
+        {
+            null => XlSpecialCellsValue.xlNumbers,
+            int code when code >= -2146826288 && code <= -2146826246 => XlSpecialCellsValue.xlErrors,
+            bool _ => XlSpecialCellsValue.xlLogical,
+            string _ => XlSpecialCellsValue.xlTextValues,
+            _ => XlSpecialCellsValue.xlNumbers
+        };
 
         private (string what, XlFindLookIn lookIn, bool byColumns, bool previous, bool matchCase) _find;
 

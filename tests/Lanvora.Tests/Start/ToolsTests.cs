@@ -8,8 +8,10 @@ using System.Reflection;
 using System.Windows.Forms;
 using ClosedXML.Excel;
 using DataBridge;
+using DropInTemplateTool.DropInTemplateFetcher;
 using Lanvora.Tests.Fixtures;
 using Lanvora.Tests.Services;
+using Microsoft.Office.Tools.Ribbon;
 using Newtonsoft.Json.Linq;
 using ToolkitUtilities.FeatureFlags;
 using ToolkitUtilities.WorkbookFetcher;
@@ -34,6 +36,7 @@ namespace Lanvora.Tests.Start
         {
             ConfigSystem.SetValue(null, new ServicesSettings(configuration, services.BaseUrl));
             typeof(WpModelMetadataRepository).GetField("BaseUrl", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, services.BaseUrl + "model-workbooks");
+            typeof(WpDropInTemplateFetcher).GetField("DropInTemplatesUrl", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, services.BaseUrl + "drop-in-templates");
             typeof(FeatureFlagClient).GetField("FeatureFlagEndpoint", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, services.BaseUrl + "flags/toolkit");
         }
 
@@ -128,6 +131,53 @@ namespace Lanvora.Tests.Start
                 using (var workbook = new XLWorkbook(result))
                 {
                     Assert.Equal("FY2022", workbook.Worksheet("Model").Cell(ModelWorkbookBuilder.HeaderRow, ModelWorkbookBuilder.FirstPeriodColumn + 10).GetString());
+                }
+            }
+        }
+
+        // Answers Yes to the next question box, as the user would (the harness closes dialogs unanswered)
+        private static void AnswerYes(StartedAddIn started)
+        {
+            var closer = (Timer)typeof(StartedAddIn).GetField("dialogCloser", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(started);
+            closer.Stop();
+            var user = new Timer { Interval = 50 };
+            user.Tick += (_, __) =>
+            {
+                var yes = Application.OpenForms.Cast<Form>().Where(f => f.Modal).SelectMany(f => f.Controls.OfType<Button>()).FirstOrDefault(b => b.Text.Contains("Yes"));
+                if (yes != null)
+                {
+                    user.Stop();
+                    yes.PerformClick();
+                    closer.Start();
+                }
+            };
+            user.Start();
+        }
+
+        [Fact]
+        public void MyTemplatesListsTheUsersTemplateAndInsertsItsWorksheetIntoTheModel()
+        {
+            using (var services = new ServicesData())
+            {
+                services.Write("templates/Segments.xlsx.json", "{\"name\": \"My segment\", \"isCustom\": true, \"reportingFrequency\": \"QQFY,QFY,Q\", \"periodOrder\": \"CHRONOLOGICAL\"}");
+                using (var template = new XLWorkbook())
+                {
+                    template.AddWorksheet("Segments").Cell(1, 1).Value = "Segment revenue";
+                    template.SaveAs(Path.Combine(services.Root, "templates", "Segments.xlsx"));
+                }
+                PointAt(services);
+                using (var started = new StartedAddIn(true, new ModelWorkbookBuilder().Build(services.Root)))
+                {
+                    started.WaitForLog("Fetched drop-in template metadatas");
+                    ((RibbonMenu)started.Control("insertTemplateMenu")).Open();
+                    var myTemplate = ((RibbonMenu)started.Control("insertCustomTemplateSubMenu")).Items.Single();
+                    Assert.Equal("My segment", myTemplate.Label);
+
+                    AnswerYes(started);
+                    myTemplate.PerformClick();
+
+                    started.WaitForDialog("My segment template was added to the workbook");
+                    Assert.Equal("Segment revenue", new global::Interop.Workbook(started.Excel.ActiveWorkbook).GetWorksheet("Segments").GetCell(1, 1).Value);
                 }
             }
         }
