@@ -59,6 +59,9 @@ namespace System.Windows
 
         public event EventHandler Closed;
 
+        /// <summary>WPF's Invoke(Action) and Invoke&lt;T&gt;(Func&lt;T&gt;) of the window's dispatcher, which Mono's WindowsBase lacks.</summary>
+        public new WindowDispatcher Dispatcher => new WindowDispatcher(base.Dispatcher);
+
         public string Title { get; set; }
         public double Top { get; set; } = double.NaN;
         public double Left { get; set; } = double.NaN;
@@ -93,6 +96,28 @@ namespace System.Windows
             _closed = true;
             base.Visibility = Visibility.Collapsed;
             Closed?.Invoke(this, EventArgs.Empty);
+        }
+    }
+
+    /// <summary>
+    /// A window's dispatcher. Mono's Dispatcher runs no queue (its Invoke waits for ever), so a call runs at once on the
+    /// window's own thread, as WPF runs it there; from another thread it throws as WPF's access check does.
+    /// </summary>
+    public class WindowDispatcher
+    {
+        private readonly System.Windows.Threading.Dispatcher _dispatcher;
+
+        public WindowDispatcher(System.Windows.Threading.Dispatcher dispatcher)
+        {
+            _dispatcher = dispatcher;
+        }
+
+        public void Invoke(Action callback) => Invoke(() => { callback(); return 0; });
+
+        public TResult Invoke<TResult>(Func<TResult> callback)
+        {
+            _dispatcher.VerifyAccess();
+            return callback();
         }
     }
 

@@ -76,6 +76,8 @@ namespace Lanvora.Tests.Start
                 started.WaitForLog("Updater Completed Successfully", 60);
                 var opened = started.WaitForLog("Opening file from file path");
                 Assert.True(File.Exists(opened.Substring(opened.IndexOf(userFolder))), opened);
+                // then the "update finished" popup, and no error
+                Assert.Throws<TimeoutException>(() => started.WaitForLog("HandleToolkitException", 3));
             }
         }
 
