@@ -82,6 +82,20 @@ namespace Lanvora.Tests.Start
         }
 
         [Fact]
+        public void AnUnsavedWorkbookIsNotUpdatedUnlessTheUserSavesIt()
+        {
+            using (var started = new StartedAddIn(true, PublishedModelAndCustomCopy()))
+            {
+                started.WaitForLog("is a Dravovo workbook");
+                started.Excel.ActiveWorkbook.Saved = false;
+                started.Press("fullModelUpdateButton");
+
+                started.WaitForDialog("Would you like to save before updating?"); // closed: the user cancels
+                Assert.Throws<TimeoutException>(() => started.WaitForLog("Starting update", 1));
+            }
+        }
+
+        [Fact]
         public void CancelStopsTheRunningUpdate()
         {
             var custom = PublishedModelAndCustomCopy();
@@ -123,6 +137,19 @@ namespace Lanvora.Tests.Start
                 started.WaitForDialog("Highlights Removed");
                 var result = Directory.GetFiles(userFolder, "* - Highlights Removed *").Single();
                 Assert.NotEqual(GardaNia.ColorLibrary.LanvoraDefaultInterior.HighlightOrange, new global::Aspose.Workbook(result).GetWorksheet("Model").GetCell(6, 11).InteriorColor);
+            }
+        }
+
+        [Fact]
+        public void RemoveHighlightsWritesNothingWhenThereAreNone()
+        {
+            using (var started = new StartedAddIn(true, PublishedModelAndCustomCopy()))
+            {
+                started.WaitForLog("is a Dravovo workbook");
+                started.Press("removeHighlightsButton");
+
+                started.WaitForDialog("No Highlights to Remove");
+                Assert.Single(Directory.GetFiles(userFolder));
             }
         }
 
