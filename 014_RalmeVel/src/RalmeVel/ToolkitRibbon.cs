@@ -881,7 +881,7 @@ namespace RalmeVel
                 return;
             }
 
-            if (string.IsNullOrEmpty(_activeWorkbookFullName))
+            if (!string.IsNullOrEmpty(_activeWorkbookFullName))
             {
                 ResetCellMenu();
                 rightClickedCell = target.Cells;

@@ -181,5 +181,34 @@ namespace Lanvora.Tests.Start
                 }
             }
         }
+
+        [Fact]
+        public void RightClickOnASourcedCellOffersItsSourceReferenceToCopy()
+        {
+            using (var services = new ServicesData())
+            {
+                services.Write("flags.json", "{\"tk_use_mds_sfa_url\": true}");
+                services.Write("sources/ABCDEF1234.json", "[{\"zName\": \"z_ABCDEF1234_Revenue\", \"period\": \"Q3-2021\", \"modelValue\": 16, \"filingSource\": \"10-Q\", \"document\": \"10-Q.html\"}]");
+                services.Write("sources/10-Q.html", "<html>Revenue 16</html>");
+                SourceFileAttribution.Properties.Resources.SourceFileAttributionMdsUrl = services.BaseUrl;
+                PointAt(services);
+                var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "user-" + Path.GetRandomFileName())).FullName;
+                var model = new ModelWorkbookBuilder().AddRow("z_ABCDEF1234_Revenue", "Revenue", 10, 11, 12, 13, 46, 14, 15, 16, 17, 62).Build(folder);
+                var workbook = new global::Aspose.Workbook(model);
+                workbook.GetWorksheet("Model").GetCell(1, 1).Value = "Operating Stats";
+                workbook.AddName("MO_Section_OperatingStats", "=Model!$1:$1", true);
+                workbook.Save();
+                using (var started = new StartedAddIn(true, model))
+                {
+                    started.WaitForLog("Workbook initialized. Activating SFA button");
+                    started.Excel.RightClick(((Microsoft.Office.Interop.Excel.Worksheet)started.Excel.ActiveWorkbook.Worksheets["Model"]).Range["J6"]);
+
+                    var menu = (Microsoft.Office.Core.CommandBarPopup)started.Excel.CommandBars["Cell"].FindControl(Tag: "SFAMenu");
+                    Assert.True(menu.Enabled, menu.TooltipText);
+                    ((Microsoft.Office.Core.CommandBarButton)menu.Controls[2]).Execute();
+                    Assert.Contains("10-Q", Clipboard.GetText());
+                }
+            }
+        }
     }
 }
