@@ -43,6 +43,8 @@ namespace ExcelHost
             }
 
             System.Windows.Forms.Application.EnableVisualStyles();
+            // as Excel does with an exception out of an add-in's (async) handler: the host goes on
+            System.Windows.Forms.Application.ThreadException += (_, e) => Console.Error.WriteLine($"The add-in threw {e.Exception.GetType().Name}: {e.Exception.Message}");
             var excel = new ApplicationClass();
             var addIn = new ThisAddIn(new ApplicationFactoryClass(), new HostServices(excel));
             addIn.RunStartup();

@@ -39,11 +39,16 @@ namespace ExcelHost
             RefreshButtons();
         }
 
-        /// <summary>Presses the control with that name (as a user's click on it).</summary>
+        /// <summary>Presses the control with that name (as a user's click on it; a disabled control is not pressed).</summary>
         public void Press(string controlName)
         {
             var control = AllControls().FirstOrDefault(c => c.Name == controlName)
                 ?? throw new ArgumentException($"The ribbon has no control named {controlName}");
+            if (!control.Enabled)
+            {
+                Console.WriteLine($"{controlName} is disabled: not pressed");
+                return;
+            }
             Click(control);
         }
 
