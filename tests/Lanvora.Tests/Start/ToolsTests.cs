@@ -56,10 +56,13 @@ namespace Lanvora.Tests.Start
             public void RefreshConfig(string sectionName) => inner.RefreshConfig(sectionName);
         }
 
+        // A user's folder: not under <temp>/lanvora…, which the add-in takes for its own temporary workbooks
+        private static string UserFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "user-" + Path.GetRandomFileName())).FullName;
+
         // A custom model: TEST_US and periods in row 1, descriptions in column A, Q3-2021 (column H) to fill
-        private static string CustomModel(string folder)
+        private static string CustomModel()
         {
-            var path = Path.Combine(folder, "Custom.xlsx");
+            var path = Path.Combine(UserFolder(), "Custom.xlsx");
             using (var workbook = new XLWorkbook())
             {
                 var sheet = workbook.AddWorksheet("Financials");
@@ -88,7 +91,7 @@ namespace Lanvora.Tests.Start
                 services.AddModel(new ModelWorkbookBuilder().AddRow("z_ABCDEF1234_Revenue", "Revenue, mm", 10, 11, 12, 13, 46, 14, 15, 16, 17, 62), 1,
                     new JObject { ["tickers"] = new JObject { ["Lanvora"] = "TEST_US" } });
                 PointAt(services);
-                using (var started = new StartedAddIn(true, CustomModel(services.Root)))
+                using (var started = new StartedAddIn(true, CustomModel()))
                 {
                     started.Press("updateModelDataButton");
                     var window = Application.OpenForms.OfType<DataBridgeWindow>().Single();
@@ -99,6 +102,25 @@ namespace Lanvora.Tests.Start
                     Assert.Equal("=_xldudf_DRAVOVO_CD(\"TEST_US\", \"z_ABCDEF1234_Revenue\", H$1,, 1000000)", sheet.GetCell(2, 8).Formula);
                     Assert.False(sheet.GetCell(3, 8).HasFormula);
                     Assert.True(window.IsDisposed);
+                }
+            }
+        }
+
+        [Fact]
+        public void DataBridgeRunOnACompanyWithoutAServedModelSaysSoAndKeepsTheWindow()
+        {
+            using (var services = new ServicesData())
+            {
+                PointAt(services);
+                using (var started = new StartedAddIn(true, CustomModel()))
+                {
+                    started.Press("updateModelDataButton");
+                    var window = Application.OpenForms.OfType<DataBridgeWindow>().Single();
+                    window.Controls.OfType<Button>().Single(b => b.Text == "Run").PerformClick();
+
+                    started.WaitForDialog("No Lanvora model was found");
+                    Assert.False(window.IsDisposed);
+                    Assert.True(started.Control("updateModelDataButton").Enabled);
                 }
             }
         }
@@ -114,7 +136,7 @@ namespace Lanvora.Tests.Start
         [Fact]
         public void InsertPeriodsAddsTheFiscalYearToACopyOfTheModelFromTheTaskPane()
         {
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            var folder = UserFolder();
             var model = new ModelWorkbookBuilder().AddRow("IS_Revenue", "Revenue", 1, 1, 1, 1, 4, 2, 2, 2, 2, 8).Build(folder);
             using (var started = new StartedAddIn(true, model))
             {
@@ -166,7 +188,7 @@ namespace Lanvora.Tests.Start
                     template.SaveAs(Path.Combine(services.Root, "templates", "Segments.xlsx"));
                 }
                 PointAt(services);
-                using (var started = new StartedAddIn(true, new ModelWorkbookBuilder().Build(services.Root)))
+                using (var started = new StartedAddIn(true, new ModelWorkbookBuilder().Build(UserFolder())))
                 {
                     started.WaitForLog("Fetched drop-in template metadatas");
                     ((RibbonMenu)started.Control("insertTemplateMenu")).Open();
@@ -192,8 +214,7 @@ namespace Lanvora.Tests.Start
                 services.Write("sources/10-Q.html", "<html>Revenue 16</html>");
                 SourceFileAttribution.Properties.Resources.SourceFileAttributionMdsUrl = services.BaseUrl;
                 PointAt(services);
-                var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "user-" + Path.GetRandomFileName())).FullName;
-                var model = new ModelWorkbookBuilder().AddRow("z_ABCDEF1234_Revenue", "Revenue", 10, 11, 12, 13, 46, 14, 15, 16, 17, 62).Build(folder);
+                var model = new ModelWorkbookBuilder().AddRow("z_ABCDEF1234_Revenue", "Revenue", 10, 11, 12, 13, 46, 14, 15, 16, 17, 62).Build(UserFolder());
                 var workbook = new global::Aspose.Workbook(model);
                 workbook.GetWorksheet("Model").GetCell(1, 1).Value = "Operating Stats";
                 workbook.AddName("MO_Section_OperatingStats", "=Model!$1:$1", true);
