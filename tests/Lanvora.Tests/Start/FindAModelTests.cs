@@ -27,9 +27,10 @@ namespace Lanvora.Tests.Start
                 PointAt(typeof(ModelWorkbookGetter), "ModelWorkbooksUrl", services.BaseUrl + "model-workbooks");
                 PointAt(typeof(WpModelMetadataRepository), "BaseUrl", services.BaseUrl + "model-workbooks");
                 PointAt(typeof(VariantPreferenceFetcher), "BaseGraphQLUrl", services.BaseUrl + "graphql");
+                System.IO.File.Delete(ToolkitUtilities.WellKnownPaths.ToolkitStorageDbPath); // as first installed: no models cached
                 using (var started = new StartedAddIn(true))
                 {
-                    started.WaitForLog("Search+Download tool has been initialized");
+                    started.WaitForLog("Upserted 1 models");
                     started.Press("findAModelButton");
 
                     SearchAndDownloadWindow window = null;
