@@ -71,12 +71,13 @@ namespace RalmeVel.Properties
             set => this[nameof(PreserveRowGroupings)] = value;
         }
 
-        /// <summary>The add-in's update feed (JSON: version, installer); empty: no update check.</summary>
+        /// <summary>The add-in's update feed (JSON: version, installer); when not set, the host's appSettings key
+        /// addin_update_feed_url; neither: no update check.</summary>
         [UserScopedSetting]
         [DefaultSettingValue("")]
         public string AddinUpdateFeedUrl
         {
-            get => (string)this[nameof(AddinUpdateFeedUrl)];
+            get => string.IsNullOrEmpty((string)this[nameof(AddinUpdateFeedUrl)]) ? ConfigurationManager.AppSettings["addin_update_feed_url"] : (string)this[nameof(AddinUpdateFeedUrl)];
             set => this[nameof(AddinUpdateFeedUrl)] = value;
         }
     }
