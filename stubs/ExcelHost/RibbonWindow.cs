@@ -83,6 +83,10 @@ namespace ExcelHost
                 {
                     strip.Show(menuButton, new Point(0, menuButton.Height));
                 }
+                else
+                {
+                    strip.Show(Cursor.Position); // a menu inside a menu
+                }
                 if (!(menu is RibbonSplitButton))
                 {
                     return;
