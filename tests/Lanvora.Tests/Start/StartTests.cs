@@ -16,8 +16,7 @@ namespace Lanvora.Tests.Start
             {
                 Assert.Equal("Account", started.Control("accountMenu").Label);
 
-                started.Press("signInOutButton");
-                started.WaitForLog("Signed in from");
+                started.SignIn();
                 started.Excel.Workbooks.Open(model);
 
                 started.WaitForLog("is a Dravovo workbook");

@@ -42,8 +42,7 @@ namespace Lanvora.Tests.Start
             Ribbon.OnLoad();
             if (signedIn)
             {
-                Press("signInOutButton");
-                WaitForLog("Signed in from");
+                SignIn();
             }
             foreach (var workbook in workbooks)
             {
@@ -69,6 +68,13 @@ namespace Lanvora.Tests.Start
         }
 
         public void Press(string name) => Control(name).PerformClick();
+
+        /// <summary>Signs the example user in, as a user does: Sign In on the account menu.</summary>
+        public void SignIn()
+        {
+            Press("signInOutButton");
+            WaitForLog("Signed in from");
+        }
 
         /// <summary>Pumps messages until the condition holds.</summary>
         public void WaitFor(Func<bool> condition, string what, int seconds = 30)
