@@ -46,6 +46,7 @@ namespace RalmeVel
                 }
             };
 
+            _authenticationManager.LoggedInEvent += ActivateWorkbookAfterLogin;
             _authenticationManager.LoggedInEvent += InitializeSentrySdk;
             _authenticationManager.LoggedInEvent += InitializeSearchAndDownload;
             _authenticationManager.LoggedInEvent += InitializeDropInTemplateTool;
@@ -81,15 +82,23 @@ namespace RalmeVel
                 if (await _authenticationManager.LoadUserProfileFromJwtAndSendSegmentStartupEvent())
                 {
                     _authenticationManager.RefreshUI();
-                    if (Globals.ThisAddIn.Application.ActiveWorkbook != null)
-                    {
-                        Application_WorkbookActivateHandler(Globals.ThisAddIn.Application.ActiveWorkbook);
-                    }
                 }
             }
             catch (Exception ex)
             {
                 _logger.Error(ex, "Failed to sign in when the ribbon loaded");
+            }
+        }
+
+        /// <summary>
+        /// Runs the activation of the workbook that was activated before the user signed in (from disk or by Sign In),
+        /// first, so that the other sign-in handlers find the active workbook's name set.
+        /// </summary>
+        private void ActivateWorkbookAfterLogin(object sender, EventArgs e)
+        {
+            if (Globals.ThisAddIn.Application.ActiveWorkbook != null)
+            {
+                Application_WorkbookActivateHandler(Globals.ThisAddIn.Application.ActiveWorkbook);
             }
         }
 

@@ -82,6 +82,20 @@ namespace Lanvora.Tests.Start
         }
 
         [Fact]
+        public void SigningInWithAPlainWorkbookOpenDisablesTheModelTools()
+        {
+            using (var started = new StartedAddIn(false, Plain()))
+            {
+                started.SignIn();
+
+                started.WaitForLog("plain.xlsx is NOT a Dravovo workbook");
+                Assert.False(started.Control("insertPeriodsButton").Enabled);
+                Assert.False(started.Control("insertTemplateMenu").Enabled);
+                Assert.False(started.Control("fullModelUpdateButton").Enabled);
+            }
+        }
+
+        [Fact]
         public void ClosingAWorkbookForgetsItsAuditSources()
         {
             var model = new ModelWorkbookBuilder().Build(folder);
@@ -130,6 +144,7 @@ namespace Lanvora.Tests.Start
                 window.Edit();
 
                 Assert.True(started.Control("fullModelUpdateButton").Enabled);
+                Assert.True(Group(started, "dravovoToolsGroup").Visible);
             }
         }
 
