@@ -24,9 +24,11 @@ namespace Lanvora.Tests.Start
                 Assert.False(started.Control("updateModelDataButton").Enabled);
                 Assert.Equal(StartedAddIn.UserName, started.Control("accountMenu").Label);
                 Assert.Equal("Sign Out", started.Control("signInOutButton").Label);
+                Assert.True(started.Control("staffMenu").Visible); // the user is staff
 
                 started.Press("signInOutButton");
                 Assert.Equal("Account", started.Control("accountMenu").Label);
+                Assert.False(started.Control("staffMenu").Visible);
             }
         }
 
