@@ -67,6 +67,15 @@ namespace Lanvora.Tests.Tools
         }
 
         [Fact]
+        public void FiscalYearsAddedWithQuartersSumTheirQuarters()
+        {
+            var model = new ModelWorkbookBuilder().AddRow("IS_Revenue", "Revenue", 1, 1, 1, 1, "=SUM(C6:F6)", 2, 2, 2, 2, "=SUM(H6:K6)").Build(folder);
+            var result = new PeriodInserterMain(new global::Aspose.Workbook(model), Logger.None, null).InsertPeriods(2023, 2023);
+
+            Assert.Equal("=SUM(R6:U6)", result.Model.ColumnManager.GetHeaderCellByIdentifierString("FY2023").ChangeRows(6).Formula.ToString());
+        }
+
+        [Fact]
         public void NoTargetYearIsRefused()
         {
             Assert.Throws<ArgumentException>(() => new PeriodInserterMain(Model().Workbook, Logger.None, null).InsertPeriods(null, null));

@@ -45,6 +45,13 @@ namespace PeriodInserterTool.Inserters
                         AddSubyearColumn(columnManager, newPeriod);
                         addedPeriods.Add(newPeriod.PeriodString);
                     }
+
+                    // A fiscal year added before its subyears (AnnualInserter) sums them only now that they are there
+                    var fiscalYear = new Period(year, "FY").PeriodString;
+                    if (columnManager.GetPeriodByIdentifierString(fiscalYear) != null && OriginalWorkbook.GetColumnManagerByWorksheet(worksheetName).GetPeriodByIdentifierString(fiscalYear) == null)
+                    {
+                        addedPeriods.Add(fiscalYear);
+                    }
                 }
 
                 foreach (var periodString in addedPeriods)
