@@ -16,7 +16,7 @@ namespace FileManagement
 
 		public TempFileManager()
 		{
-			InstanceTempDir = Path.Combine(Path.GetTempPath(), "Lanvora", FileNameUtils.BuildLegalDir("Instance"));
+			InstanceTempDir = Path.Combine(Path.GetTempPath(), "lanvora", FileNameUtils.BuildLegalDir("Instance"));
 			Directory.CreateDirectory(InstanceTempDir);
 		}
 

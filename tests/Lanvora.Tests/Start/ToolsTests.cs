@@ -182,6 +182,7 @@ namespace Lanvora.Tests.Start
             using (var services = new ServicesData())
             {
                 services.Write("templates/Segments.xlsx.json", "{\"name\": \"My segment\", \"isCustom\": true, \"reportingFrequency\": \"QQFY,QFY,Q\", \"periodOrder\": \"CHRONOLOGICAL\"}");
+                services.Write("flags.json", "{\"tk_dropin_templates_insert_all_at_once\": true}");
                 using (var template = new XLWorkbook())
                 {
                     template.AddWorksheet("Segments").Cell(1, 1).Value = "Segment revenue";
@@ -200,6 +201,8 @@ namespace Lanvora.Tests.Start
 
                     started.WaitForDialog("My segment template was added to the workbook");
                     Assert.Equal("Segment revenue", new global::Interop.Workbook(started.Excel.ActiveWorkbook).GetWorksheet("Segments").GetCell(1, 1).Value);
+                    // the downloaded template, a temporary workbook, leaves the menu as it was for a second insert
+                    Assert.True(started.Control("insertTemplateMenu").Enabled);
                 }
             }
         }
