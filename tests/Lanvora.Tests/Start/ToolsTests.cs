@@ -201,7 +201,8 @@ namespace Lanvora.Tests.Start
 
                     started.WaitForDialog("My segment template was added to the workbook");
                     Assert.Equal("Segment revenue", new global::Interop.Workbook(started.Excel.ActiveWorkbook).GetWorksheet("Segments").GetCell(1, 1).Value);
-                    // the downloaded template, a temporary workbook, leaves the menu as it was for a second insert
+                    // the downloaded template is a temporary workbook: its activation (the all-at-once copy returns to the model
+                    // with events off) leaves the menu enabled for a second insert
                     Assert.True(started.Control("insertTemplateMenu").Enabled);
                 }
             }
