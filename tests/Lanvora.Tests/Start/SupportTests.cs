@@ -53,7 +53,8 @@ namespace Lanvora.Tests.Start
                 }
 
                 started.Press("staffChangeLogButton");
-                Assert.Contains(Application.OpenForms.Cast<Form>(), f => f.Text.Contains("Change Log"));
+                var changeLog = Application.OpenForms.Cast<Form>().Single(f => f.Text.Contains("Change Log")).Controls.OfType<TextBox>().Single().Text;
+                Assert.Contains("## " + typeof(RalmeVel.ToolkitRibbon).Assembly.GetName().Version, changeLog);
 
                 started.Press("restartButton");
                 Assert.True(started.Excel.HasQuit);
