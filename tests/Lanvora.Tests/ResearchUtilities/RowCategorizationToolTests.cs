@@ -55,8 +55,7 @@ namespace Lanvora.Tests.ResearchUtilities
             Assert.Equal("IsParentZeroOrNull", categories[9]);
         }
 
-        [Fact(Skip = "Fault of the first commit: 007's RangeExtensions.GetAllRowNames looks the row's names up by its address with "
-            + "isRowAbsolute: false (\"Model!8:8\"), which never equals a row name's \"=Model!$8:$8\", so the section never ends at MO_CFS_NetChange")]
+        [Fact]
         public void CashFlowRowsTakeTheSectionCategoryUpToTheNetChange()
         {
             var categories = CategorizeEntireWorkbook(new ModelWorkbookBuilder()

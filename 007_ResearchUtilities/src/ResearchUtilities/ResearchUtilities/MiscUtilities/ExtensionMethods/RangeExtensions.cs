@@ -223,7 +223,7 @@ namespace ResearchUtilities.MiscUtilities.ExtensionMethods
                 throw new ArgumentException("Range can only span over one row");
             }
 
-            var rowAddress = range.Worksheet.GetCell(row: range.Row, column: 1).EntireRow.GetAddress(addWorksheetName: true, isRowAbsolute: false);
+            var rowAddress = range.Worksheet.GetCell(row: range.Row, column: 1).EntireRow.GetAddress(addWorksheetName: true, isRowAbsolute: true);
 
             var names = range.Workbook.GetNames()
                 .Where(n => n.RefersTo == "=" + rowAddress)
