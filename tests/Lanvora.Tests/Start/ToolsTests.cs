@@ -204,6 +204,12 @@ namespace Lanvora.Tests.Start
                     // the downloaded template is a temporary workbook: its activation (the all-at-once copy returns to the model
                     // with events off) leaves the menu enabled for a second insert
                     Assert.True(started.Control("insertTemplateMenu").Enabled);
+
+                    // inserted again, the copy takes a free name
+                    AnswerYes(started);
+                    myTemplate.PerformClick();
+                    started.WaitFor(() => started.Dialogs.Count(d => d.Contains("My segment template was added")) == 2, "inserted twice");
+                    Assert.Equal("Segment revenue", new global::Interop.Workbook(started.Excel.ActiveWorkbook).GetWorksheet("Segments (1)").GetCell(1, 1).Value);
                 }
             }
         }

@@ -233,10 +233,11 @@ namespace DropInTemplateTool
       public void InsertDropInTemplateWorksheets(IList<string> templateWorksheetNames, IWorkbook activeWorkbook, IWorkbook templateWorkbook,
          Dictionary<string, object> properties)
       {
-         foreach (var worksheetName in templateWorksheetNames)
+         for (var i = 0; i < templateWorksheetNames.Count; i++)
          {
-            var templateWorksheet = templateWorkbook.GetWorksheet(worksheetName);
+            var templateWorksheet = templateWorkbook.GetWorksheet(templateWorksheetNames[i]);
             HandleDuplicateWorksheetName(activeWorkbook, templateWorksheet);
+            templateWorksheetNames[i] = templateWorksheet.Name;
          }
 
          logger.Information($"Insering all sheets at once");
