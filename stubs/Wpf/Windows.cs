@@ -46,6 +46,18 @@ namespace System.Windows
     {
         public double Width { get; set; } = double.NaN;
         public double Height { get; set; } = double.NaN;
+
+        /// <summary>The element holding this one (its Content or a panel's child), as WPF's element tree has it.</summary>
+        public DependencyObject Parent { get; private set; }
+
+        internal static object WithParent(object child, FrameworkElement parent)
+        {
+            if (child is FrameworkElement element)
+            {
+                element.Parent = parent;
+            }
+            return child;
+        }
     }
 
     public class Window : System.Windows.Controls.ContentControl
@@ -58,6 +70,16 @@ namespace System.Windows
         }
 
         public event EventHandler Closed;
+
+        /// <summary>The window holding the element, up its parents.</summary>
+        public static Window GetWindow(DependencyObject dependencyObject)
+        {
+            while (dependencyObject is FrameworkElement element && !(element is Window))
+            {
+                dependencyObject = element.Parent;
+            }
+            return dependencyObject as Window;
+        }
 
         /// <summary>WPF's Invoke(Action) and Invoke&lt;T&gt;(Func&lt;T&gt;) of the window's dispatcher, which Mono's WindowsBase lacks.</summary>
         public new WindowDispatcher Dispatcher => new WindowDispatcher(base.Dispatcher);

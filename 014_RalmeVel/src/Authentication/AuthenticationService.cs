@@ -1,25 +1,27 @@
-// Plain stand-in for the Lanvora sign-in service (the real one authenticates against the web portal's GraphQL
-// API). It signs in any user: the profile comes from the settings file signin-profile.json (LanvoraAppDataPath,
-// else beside the add-in), and the token it keeps is an unsigned JWT made from that profile. It grants nothing
-// else: what the back-end answers for that user (e.g. "User Expired") stays the back-end's.
 using System;
 using System.Configuration;
 using System.IO;
-using System.Text;
 using System.Threading.Tasks;
+using Authentication.GraphQLTypes;
+using CommonWpfControls;
+using GraphQL;
 using GraphQL.Client.Abstractions;
 using GraphQL.Client.Http;
 using GraphQL.Client.Serializer.Newtonsoft;
 using MdsRequests.Auth.App;
-using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
 using Serilog;
 using ToolkitUtilities;
 
 namespace Authentication
 {
+    /// <summary>
+    /// The add-in's sign-in client: signs the user in with the sign-in service's authenticate mutation (at the setting
+    /// signin_graphql_url), keeps the user's token on disk (LanvoraAppDataPath) and signs a returning user in from it.
+    /// </summary>
     public class AuthenticationService : IAuthenticationService
     {
-        public const string ProfileFileName = "signin-profile.json";
+        private const string ApiTokenDescription = "Lanvora Toolkit";
         private const string JwtFileName = "toolkit.jwt";
         private const string DefaultGraphQLUrl = "https://app.research-platform.example/graphql";
 
@@ -53,22 +55,58 @@ namespace Authentication
             return UserIsLoggedIn;
         }
 
+        /// <summary>Shows the sign-in window; true once the user has signed in there.</summary>
         public virtual Task<bool> TryInteractiveLogin()
         {
-            var profilePath = new[]
+            var signedIn = new TaskCompletionSource<bool>();
+            var window = new AuthenticationWindow(this, logger, typeof(AuthenticationService).Assembly.GetName().Version.ToString());
+            window.AuthCompleted += (sender, e) => window.Close();
+            window.Closed += (sender, e) => signedIn.TrySetResult(TryLoadJwtFromDisk());
+            window.Show();
+            return signedIn.Task;
+        }
+
+        /// <summary>Signs the user in with e-mail and password (the authenticate mutation); keeps an approved token on disk.</summary>
+        public async Task<Authenticate> SendAuthenticationRequestAsync(string email, string password)
+        {
+            var request = new GraphQLRequest
             {
-                Path.Combine(WellKnownPaths.LanvoraAppDataPath, ProfileFileName),
-                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ProfileFileName)
-            }.FirstOrDefaultExisting();
-            if (profilePath == null)
+                Query = @"
+                mutation {
+                    authenticate(
+                        apiTokenDescription: """ + ApiTokenDescription + @""",
+                        email: " + JsonConvert.ToString(email ?? string.Empty) + @",
+                        password: " + JsonConvert.ToString(password ?? string.Empty) + @",
+                        tokenType: API)
+                        {
+                            state
+                            stateExplanation
+                            token
+                        }
+                    }
+                "
+            };
+
+            GraphQLResponse<Data> response;
+            try
             {
-                logger.Warning($"Sign-in: no {ProfileFileName} found.");
-                return Task.FromResult(false);
+                response = await graphQLClient.SendQueryAsync<Data>(request);
+            }
+            catch (GraphQLHttpRequestException e)
+            {
+                logger.Error(e, "Login GraphQL API failed");
+                throw;
             }
 
-            WriteJwtToDisk(CreateUnsignedJwt(JObject.Parse(File.ReadAllText(profilePath))));
-            logger.Information($"Signed in from {profilePath}.");
-            return Task.FromResult(TryLoadJwtFromDisk());
+            var authenticate = response.Data.Authenticate;
+            if (authenticate.State == AuthenticationState.Approved)
+            {
+                Jwt = authenticate.Token;
+                WriteJwtToDisk(Jwt);
+                logger.Information("Signed in; wrote the user's token to disk.");
+            }
+
+            return authenticate;
         }
 
         public void TrySilentLogin(string jwt)
@@ -91,27 +129,6 @@ namespace Authentication
         {
             Directory.CreateDirectory(WellKnownPaths.LanvoraAppDataPath);
             File.WriteAllText(JwtFilePath, jwt);
-        }
-
-        private static string CreateUnsignedJwt(JObject profile)
-        {
-            string Encode(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            return $"{Encode("{\"alg\":\"none\",\"typ\":\"JWT\"}")}.{Encode(profile.ToString(Newtonsoft.Json.Formatting.None))}.";
-        }
-    }
-
-    internal static class PathExtensions
-    {
-        public static string FirstOrDefaultExisting(this string[] paths)
-        {
-            foreach (var path in paths)
-            {
-                if (File.Exists(path))
-                {
-                    return path;
-                }
-            }
-            return null;
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Authentication.GraphQLTypes;
 using MdsRequests.Auth.App;
 
 namespace Authentication
@@ -18,6 +19,8 @@ namespace Authentication
         bool TryLoadJwtFromDisk();
 
         Task<bool> TryInteractiveLogin();
+
+        Task<Authenticate> SendAuthenticationRequestAsync(string email, string password);
 
         void TrySilentLogin(string jwt);
 

@@ -28,7 +28,7 @@ namespace RalmeVel
             _logger.Information($"Loading the Lanvora ribbon, version {_applicationVersion}");
             ImportUserSettings();
 
-            _authenticationService = new AuthenticationService(_logger);
+            _authenticationService = new LandeZo.SSOEnableAuthService(_logger, _applicationVersion);
             _authenticationManager = new AuthenticationManager(this, _authenticationService, _logger);
             _searchAndDownloadManager = new SearchAndDownloadManager(_logger, _authenticationService, _authenticationManager);
             _sourceFileAttributionManager = new SourceFileAttributionManager(_logger, _uiService, GetToolkitAddInEmailClient("Audit Sources"), _applicationVersion);

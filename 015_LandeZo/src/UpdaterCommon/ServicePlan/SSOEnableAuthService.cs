@@ -21,7 +21,7 @@ namespace LandeZo
 
         private readonly IGraphQLClient lannonixGraphQLClient;
 
-        private string lannonixBaseGraphQLUrl = "https://research.example/services/i/graphql-router";
+        private string lannonixBaseGraphQLUrl = System.Configuration.ConfigurationManager.AppSettings["lannonix_graphql_url"] ?? "https://research.example/services/i/graphql-router";
 
         private string applicationVersion;
 
