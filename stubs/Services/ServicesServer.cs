@@ -1,4 +1,4 @@
-// Stands in for the Lanvora back-end services (web portal GraphQL API and downloads, feature flags, the market-data
+// Stands in for the Lanvora back-end services (sign-in, web portal GraphQL API and downloads, feature flags, the market-data
 // service's REST endpoints the add-in calls, the source-file-attribution API, the add-in update feed): an HttpListener
 // on 127.0.0.1 answering from the data folder (DataFolder).
 using System;
@@ -107,6 +107,11 @@ namespace Lanvora.Services
                 var user = data.User(s[2]);
                 return Json(200, new JArray(data.Flags().Properties().Select(p => p.Name).Union(Flags(user).Properties().Select(p => p.Name))
                     .Select(key => Flag(key, user))));
+            }
+
+            if (s[0] == "graphql" && SignIn.Fields(body) is List<GqlField> signIn)
+            {
+                return Json(200, new JObject { ["data"] = GraphQL.Execute(f => SignIn.Resolve(f, data), signIn) });
             }
 
             // the rest answers signed-in users only
