@@ -34,10 +34,13 @@ namespace Lanvora.Tests.Services
         public string BaseUrl => Server.BaseUrl;
 
         /// <summary>An unsigned JWT of the user, as the sign-in stand-in makes them.</summary>
-        public static string Jwt(string email)
+        public static string Jwt(string email) => Jwt(new JObject { ["email"] = email });
+
+        /// <summary>An unsigned JWT of the user's claims.</summary>
+        public static string Jwt(JObject claims)
         {
             string Encode(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            return Encode("{\"alg\":\"none\"}") + "." + Encode(new JObject { ["email"] = email }.ToString()) + ".";
+            return Encode("{\"alg\":\"none\"}") + "." + Encode(claims.ToString()) + ".";
         }
 
         /// <summary>Puts a model workbook in models/, published at the given day, with optional metadata JSON beside it.</summary>

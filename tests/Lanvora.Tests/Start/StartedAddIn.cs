@@ -1,7 +1,9 @@
 // Starts the add-in as the host example does (stubs/ExcelHost): the stand-in Excel application, ThisAddIn and its
 // Startup, the ribbon through Globals.Factory and its Load; opens workbooks, presses ribbon controls and waits for the
 // ribbon's log lines, pumping the WinForms messages its async handlers continue on. A modal dialog (a message box) is
-// recorded in Dialogs (its title and texts) and closed, as a user would. Behind the Aspose licence fixture.
+// recorded in Dialogs (its title and texts) and closed, as a user would; the sign-in form after (Try)SignIn is first
+// filled in and its Sign In pressed. Signed in at start: a returning user, whose token the sign-in kept on disk. Behind
+// the Aspose licence fixture.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -9,10 +11,13 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using LandeZo;
 using Lanvora.Tests.Fixtures;
+using Lanvora.Tests.Services;
 using Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Tools.Excel;
 using Microsoft.Office.Tools.Ribbon;
+using Newtonsoft.Json.Linq;
 using RalmeVel;
 using ToolkitUtilities;
 using ToolkitUtilities.Logging;
@@ -22,17 +27,28 @@ namespace Lanvora.Tests.Start
     public sealed class StartedAddIn : IDisposable
     {
         public const string UserName = "Ada Analyst";
+        public const string Email = "ada@example.com";
+        public const string Password = "ada-pass";
+
+        /// <summary>The example user's claims, as the sign-in service puts them in the user's token.</summary>
+        public static JObject Claims => new JObject
+        {
+            ["first_name"] = "Ada", ["last_name"] = "Analyst", ["email"] = Email, ["company_name"] = "Example Capital", ["is_staff"] = true,
+        };
 
         private readonly ThisAddIn addIn;
         private readonly System.Windows.Forms.Timer dialogCloser = new System.Windows.Forms.Timer { Interval = 100 };
+        private string typedPassword;
 
         public StartedAddIn(bool signedIn, params string[] workbooks)
         {
             AsposeLicence.EnsureSet();
             Directory.CreateDirectory(WellKnownPaths.LanvoraAppDataPath);
             File.Delete(Path.Combine(WellKnownPaths.LanvoraAppDataPath, "toolkit.jwt"));
-            File.WriteAllText(Path.Combine(WellKnownPaths.LanvoraAppDataPath, "signin-profile.json"),
-                "{\"first_name\":\"Ada\",\"last_name\":\"Analyst\",\"email\":\"ada@example.com\",\"is_staff\":true}");
+            if (signedIn)
+            {
+                File.WriteAllText(Path.Combine(WellKnownPaths.LanvoraAppDataPath, "toolkit.jwt"), ServicesData.Jwt(Claims));
+            }
 
             dialogCloser.Tick += (_, __) => CloseDialogs();
             dialogCloser.Start();
@@ -42,7 +58,7 @@ namespace Lanvora.Tests.Start
             Ribbon.OnLoad();
             if (signedIn)
             {
-                SignIn();
+                WaitFor(() => Control("accountMenu").Label == UserName, "signed in from the token on disk");
             }
             foreach (var workbook in workbooks)
             {
@@ -69,11 +85,19 @@ namespace Lanvora.Tests.Start
 
         public void Press(string name) => Control(name).PerformClick();
 
-        /// <summary>Signs the example user in, as a user does: Sign In on the account menu.</summary>
+        /// <summary>Signs the example user in, as a user does: Sign In on the account menu, then the e-mail and password in
+        /// the sign-in form and its Sign In button (against the sign-in service the add-in is pointed at: SignInService).</summary>
         public void SignIn()
         {
+            TrySignIn(Password);
+            WaitFor(() => Control("accountMenu").Label == UserName, "signed in");
+        }
+
+        /// <summary>Presses Sign In and types the example user's e-mail and this password in the sign-in form.</summary>
+        public void TrySignIn(string password)
+        {
+            typedPassword = password;
             Press("signInOutButton");
-            WaitForLog("Signed in from");
         }
 
         /// <summary>Pumps messages until the condition holds.</summary>
@@ -112,6 +136,19 @@ namespace Lanvora.Tests.Start
         {
             foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Modal).ToList())
             {
+                System.Windows.Forms.Control Find(string name) => form.Controls.Find(name, true).Single();
+                if (form is SSOEnabledAuthenticationForm && !Find("signInButton").Enabled)
+                {
+                    continue; // signing in
+                }
+                if (form is SSOEnabledAuthenticationForm && typedPassword != null)
+                {
+                    Find("emailBox").Text = Email;
+                    Find("passwordBox").Text = typedPassword;
+                    typedPassword = null;
+                    ((System.Windows.Forms.Button)Find("signInButton")).PerformClick();
+                    continue;
+                }
                 string Texts(System.Windows.Forms.Control c) => string.Join(" ", new[] { c.Text }.Concat(c.Controls.Cast<System.Windows.Forms.Control>().Select(Texts)).Where(t => !string.IsNullOrEmpty(t)));
                 var message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form);
                 Dialogs.Add(Texts(form) + " " + message);
