@@ -84,6 +84,7 @@ namespace Lanvora.Tests.Start
         [Fact]
         public void SigningInWithAPlainWorkbookOpenDisablesTheModelTools()
         {
+            using (new SignInService())
             using (var started = new StartedAddIn(false, Plain()))
             {
                 started.SignIn();
