@@ -1,6 +1,7 @@
 // Part of the Excel stand-in: reads a workbook file into a WorkbookClass and writes one back, through ClosedXML
 // (cells' values and formulas, number formats, fonts, fills, comments, hidden rows/columns, sheets' visibility and
-// tab colours, defined names, document properties) and the package's custom XML parts.
+// tab colours, defined names, document properties; read: the active sheet and its selected cell) and the package's
+// custom XML parts.
 using System;
 using System.Drawing;
 using System.Globalization;
@@ -18,8 +19,13 @@ namespace Microsoft.Office.Interop.Excel
     {
         public static void Load(WorkbookClass book, string path)
         {
+            string savedSheet;
+            IXLAddress savedCell;
             using (var xl = new XLWorkbook(path))
             {
+                // as Excel, the workbook opens on the sheet and cell it was saved with
+                var saved = xl.Worksheets.FirstOrDefault(w => w.TabActive && w.Visibility == XLWorksheetVisibility.Visible);
+                (savedSheet, savedCell) = (saved?.Name, saved?.ActiveCell?.Address);
                 foreach (var ws in xl.Worksheets)
                 {
                     var sheet = book.AddSheet(ws.Name);
@@ -102,7 +108,12 @@ namespace Microsoft.Office.Interop.Excel
                     }
                 }
             }
-            book.ActiveSheetObject = book.SheetList.FirstOrDefault(s => s.Visible == XlSheetVisibility.xlSheetVisible) ?? book.ActiveSheetObject;
+            book.ActiveSheetObject = book.SheetList.FirstOrDefault(s => s.Name == savedSheet)
+                ?? book.SheetList.FirstOrDefault(s => s.Visible == XlSheetVisibility.xlSheetVisible) ?? book.ActiveSheetObject;
+            if (savedCell != null)
+            {
+                book.ActiveSheetObject.Selection = new RangeClass(book.ActiveSheetObject, savedCell.RowNumber, savedCell.ColumnNumber, savedCell.RowNumber, savedCell.ColumnNumber);
+            }
         }
 
         private static object Read(XLCellValue value) => value.Type switch
