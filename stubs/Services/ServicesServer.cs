@@ -130,7 +130,7 @@ namespace Lanvora.Services
                     var flag = Flag(s[2], data.User(email));
                     return flag["value"].Type == JTokenType.Null ? NotFound() : Json(200, flag);
                 case "api" when s[1] == "source-attribution" && s[2] == "get":
-                    return Json(200, new JArray(data.Sources(s[3]).Where(i => (string)i["period"] == s[4]).Select(Source)));
+                    return Json(200, new JArray(data.Sources(s[3]).Where(i => (string)i["period"] == s[4]).Select(i => Source(i, s[3]))));
                 case "api" when s[1] == "companies":
                     return Companies();
                 case "api" when s[1] == "equity-model-series":
@@ -299,14 +299,18 @@ namespace Lanvora.Services
 
         private JObject Flag(string key, JObject user) => new JObject { ["key"] = key, ["value"] = Flags(user)[key] ?? data.Flags()[key] };
 
-        /// <summary>A source-file attribution of sources/CSIN.json; "document" names its source document in sources/.</summary>
-        private JToken Source(JToken item)
+        /// <summary>A source-file attribution of sources/CSIN.json; "document" names its source document in sources/. Unless the
+        /// item gives them, its CSIN is the file's and its value in currency format is the model value's ($1,234.5, -$64).</summary>
+        private JToken Source(JToken item, string csin)
         {
             if (item["document"] != null && item["valueURL"] == null)
             {
                 item["valueURL"] = BaseUrl + "files/sources/" + Uri.EscapeDataString((string)item["document"]);
             }
 
+            item["csin"] = item["csin"] ?? csin;
+            item["valueInCurrencyOrDateFormat"] = item["valueInCurrencyOrDateFormat"]
+                ?? ((double)item["modelValue"]).ToString("$#,##0.###;-$#,##0.###", System.Globalization.CultureInfo.InvariantCulture);
             return item;
         }
 

@@ -49,7 +49,7 @@ namespace SourceFileAttribution
                 ? $"{cell.GetAddress(false, false)}: no source. {result.screenTipMessage}"
                 : string.Join(Environment.NewLine,
                     $"{source.MetricName} - {source.Period}: {source.ValueInCurrencyOrDateFormat}",
-                    $"Document: {source.FileTitle} ({source.FilingSource})",
+                    $"Document: {source.FileTitle}",
                     $"Section: {source.SectionHeader}",
                     $"Value link: {source.ValueURL}",
                     $"Filing link: {source.FilingURL}");
