@@ -27,11 +27,16 @@ namespace Lanvora.Tests.Start
         {
             services.Write("users.json", "{\"ada@example.com\": {\"variantPreference\": {\"periodOrder\": \"CHRONOLOGICAL\", \"driversWorksheets\": \"NULL\", \"theme\": \"LANVORA\"}}}");
             services.Write("flags.json", "{\"tk_workbook_activation_notification\": true}");
-            // the clients read their addresses once, when first used: point them at this test's back-end
+            PointAt(services.BaseUrl);
+        }
+
+        // the clients read their addresses once, when first used: point them at this test's back-end
+        private static void PointAt(string baseUrl)
+        {
             void Point(Type type, string field, string url) => type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, url);
-            Point(typeof(WpModelMetadataRepository), "BaseUrl", services.BaseUrl + "model-workbooks");
-            Point(typeof(VariantPreferenceFetcher), "BaseGraphQLUrl", services.BaseUrl + "graphql");
-            Point(typeof(FeatureFlagClient), "FeatureFlagEndpoint", services.BaseUrl + "flags/toolkit");
+            Point(typeof(WpModelMetadataRepository), "BaseUrl", baseUrl + "model-workbooks");
+            Point(typeof(VariantPreferenceFetcher), "BaseGraphQLUrl", baseUrl + "graphql");
+            Point(typeof(FeatureFlagClient), "FeatureFlagEndpoint", baseUrl + "flags/toolkit");
         }
 
         public new void Dispose()
@@ -78,6 +83,30 @@ namespace Lanvora.Tests.Start
                 Assert.True(File.Exists(opened.Substring(opened.IndexOf(userFolder))), opened);
                 // then the "update finished" popup, and no error
                 Assert.Throws<TimeoutException>(() => started.WaitForLog("HandleToolkitException", 3));
+            }
+        }
+
+        [Fact]
+        public void UpdateFullModelOfTheShippedExampleGivesTheNextVersionWithTheUsersCellKept()
+        {
+            var examples = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Examples");
+            using (var server = new Lanvora.Services.ServicesServer(Path.Combine(examples, "Services"), ServicesData.FreePort()))
+            {
+                PointAt(server.BaseUrl);
+                var custom = Path.Combine(userFolder, "model.xlsx");
+                File.Copy(Path.Combine(examples, "model.xlsx"), custom);
+                using (var started = new StartedAddIn(true, custom))
+                {
+                    started.WaitForLog("is a Dravovo workbook");
+                    started.Press("fullModelUpdateButton");
+
+                    started.WaitForLog("Updater Completed Successfully", 60);
+                    var model = new global::Aspose.Workbook(Directory.GetFiles(userFolder, "model - Result *").Single()).GetWorksheet("Model");
+                    Assert.Equal(152d, model.GetCell(7, 9).Value); // Q2-2021 revenue restated
+                    Assert.Equal("=J7+15", model.GetCell(7, 11).Formula); // Q4-2021 forecast changed
+                    Assert.Equal(700d, model.GetCell(7, 13).Value); // the user's FY2022 revenue
+                    Assert.DoesNotContain(started.Logs, l => l.Contains("Notification Error!"));
+                }
             }
         }
 
@@ -202,11 +231,15 @@ namespace Lanvora.Tests.Start
             using (var started = new StartedAddIn(true, custom))
             {
                 started.WaitForLog("Workbook initialized. Activating SFA button");
+                ((Microsoft.Office.Interop.Excel.Worksheet)started.Excel.ActiveWorkbook.Worksheets["Model"]).Range["J6"].Select();
                 started.Press("auditSourcesButton");
                 started.WaitForLog("Audit Sources: showing the source");
                 var window = System.Windows.Forms.Application.OpenForms.OfType<SourceFileAttribution.SourceFileAttributionWindow>().Single();
                 // the user clicks into the window (Xvfb has no window manager to activate it)
                 typeof(System.Windows.Forms.Form).GetMethod("OnActivated", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { EventArgs.Empty });
+                var shown = window.Controls.OfType<System.Windows.Forms.TextBox>().Single().Text;
+                Assert.Contains("Revenue - Q3-2021: $16", shown);
+                Assert.Contains("Document: Test Company - 10-Q" + Environment.NewLine, shown);
                 var cell = new global::Interop.Workbook(started.Excel.ActiveWorkbook).GetWorksheet("Model").GetCell(6, 10);
                 var colour = cell.InteriorColor;
 
