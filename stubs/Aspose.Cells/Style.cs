@@ -87,8 +87,9 @@ namespace Aspose.Cells
                 }
                 else if (pattern == BackgroundType.Solid)
                 {
-                    x.Fill.BackgroundColor = Colors.ToXL(foregroundColor != old.foregroundColor || backgroundColor == old.backgroundColor ? foregroundColor : backgroundColor);
-                    x.Fill.PatternType = XLFillPatternValues.Solid;
+                    var color = foregroundColor != old.foregroundColor || backgroundColor == old.backgroundColor ? foregroundColor : backgroundColor;
+                    x.Fill.BackgroundColor = Colors.ToXL(color);
+                    x.Fill.PatternType = color.IsEmpty ? XLFillPatternValues.None : XLFillPatternValues.Solid; // an empty colour is no fill
                 }
                 else
                 {

@@ -70,6 +70,7 @@ namespace Lanvora.Tests.Updater
             Assert.Equal("=L6*1.1", model.GetCell(6, 13).Formula);
             Assert.Equal("=N6*1.1", model.GetCell(6, 15).Formula);
             Assert.Equal(18d, model.GetCell(6, 11).Value);
+            Assert.True(model.GetCell(6, 11).IsInteriorColorNoFill()); // the outdated forecast takes the new model's (no) fill
             Assert.Equal(44d, model.GetCell(8, 14).Value);
             Assert.Equal(8d, model.GetCell(8, 9).Value);
             Assert.Equal("My row", model.GetCell(9, 1).Value);
