@@ -307,6 +307,7 @@ namespace RalmeVel
                     insertFormulasButton.ScreenTip = "";
                     insertFormulasButton.Visible = true;
                     insertFormulasButton.Click -= installFormulasButton_Click;
+                    insertFormulasButton.Click -= insertFormulasButton_Click;
                     insertFormulasButton.Click += insertFormulasButton_Click;
                     insertFormulasButton.Image = Properties.Resources.insert_function_64;
 
@@ -314,6 +315,7 @@ namespace RalmeVel
                     refreshFormulasButton.ScreenTip = "";
                     refreshFormulasButton.Visible = true;
                     refreshFormulasButton.Click -= installFormulasButton_Click;
+                    refreshFormulasButton.Click -= refreshFormulasButton_Click;
                     refreshFormulasButton.Click += refreshFormulasButton_Click;
                     refreshFormulasButton.Image = Properties.Resources.RefreshFormulas;
 
@@ -321,6 +323,7 @@ namespace RalmeVel
                     buildTableButton.ScreenTip = "";
                     buildTableButton.Visible = true;
                     buildTableButton.Click -= installFormulasButton_Click;
+                    buildTableButton.Click -= buildTableButton_Click;
                     buildTableButton.Click += buildTableButton_Click;
                     buildTableButton.Image = Properties.Resources.build_table_64;
                 }

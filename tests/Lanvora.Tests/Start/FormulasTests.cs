@@ -1,10 +1,16 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Net.WebSockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using DocumentFormat.OpenXml.Packaging;
+using Dravovo.Formulas;
 using Lanvora.Tests.Fixtures;
 using Lanvora.Tests.Services;
 using Microsoft.Office.Tools.Ribbon;
@@ -16,8 +22,8 @@ using Xunit;
 
 namespace Lanvora.Tests.Start
 {
-    // The Dravovo Formulas group and its check box, the flag tk_addin_communication served on 127.0.0.1. The formulas
-    // add-in is never connected here: under Mono the toolkit's HttpListener accepts no WebSockets.
+    // The Dravovo Formulas group and its check box, the flag tk_addin_communication served on 127.0.0.1. Under Mono the
+    // toolkit's HttpListener accepts no WebSockets: the formulas add-in is linked only by the test's hand (Linked).
     [Collection("Aspose")]
     public class FormulasTests : IDisposable
     {
@@ -66,6 +72,45 @@ namespace Lanvora.Tests.Start
 
                 Assert.Contains("was not present", started.WaitForLog("Exception occurred when trying to send message to functions addin"));
                 started.WaitForLog("Error while calling the build table button"); // (sic) the insert button's message
+            }
+        }
+
+        // The formulas add-in (stubs/FormulasAddin) linked to the workbook: Mono's HttpListener can't accept its WebSocket,
+        // so the test answers the handshake and hands the socket over as the toolkit's listener does (HandleWebSocketRequests).
+        private static FormulasAddin Linked(StartedAddIn started, string communicationId)
+        {
+            var formulas = new FormulasAddin();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var connected = Task.Run(() => formulas.ConnectAsync(communicationId, ((IPEndPoint)listener.LocalEndpoint).Port));
+            var stream = listener.AcceptTcpClient().GetStream();
+            listener.Stop();
+            var handshake = new StreamReader(stream);
+            while (handshake.ReadLine() != "")
+            {
+            }
+            var upgraded = Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nConnection: Upgrade\r\nUpgrade: websocket\r\n\r\n");
+            stream.Write(upgraded, 0, upgraded.Length);
+            var socket = WebSocketProtocol.CreateFromStream(stream, true, null, TimeSpan.FromSeconds(30));
+            typeof(WebSocketConnectionManager).GetMethod("HandleWebSocketRequests", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Globals.ThisAddIn.webSocketConnectionManager, new object[] { socket, CancellationToken.None });
+            started.WaitFor(() => connected.IsCompleted && formulas.Received.Count > 0, "linked (the toolkit's LoginRequest)");
+            return formulas;
+        }
+
+        [Fact]
+        public void EachPressOfTheFormulasButtonsSendsOneRequestToTheLinkedFormulasAddin()
+        {
+            var model = LinkedModel();
+            using (var started = Started(model))
+            using (var formulas = Linked(started, FormulasAddin.ReadCommunicationId(model)))
+            {
+                started.Press("insertFormulasButton");
+                started.Press("buildTableButton");
+                started.Press("refreshFormulasButton");
+
+                started.WaitFor(() => formulas.Received.Any(r => r.EndsWith("RecalculateCells")), "refreshed");
+                Assert.Equal(new[] { "LoginRequest", "OpenCompanyData", "OpenDashboardBuilder", "RecalculateCells" }, formulas.Received.Select(r => r.Split(' ')[1]));
             }
         }
 
