@@ -1,6 +1,6 @@
 // Part of the Excel stand-in: Microsoft.Office.Interop.Excel.Range over the cells a WorksheetClass keeps.
-// Values, formulas (as text, not calculated), formats, comments, names, find and addressing are real; what needs
-// a calculation engine, the clipboard or rendering raises NotSupportedException.
+// Values, formulas (as text, calculated by Calculate through ClosedXML), formats, comments, names, find and addressing
+// are real; what needs Excel's calculation engine, the clipboard or rendering raises NotSupportedException.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -371,7 +371,12 @@ namespace Microsoft.Office.Interop.Excel
             return true;
         }
 
-        public dynamic Calculate() => throw A1.Unsupported("Range.Calculate");
+        /// <summary>Calculates the range's formulas (through ClosedXML, XlsxFile.Calculate).</summary>
+        public dynamic Calculate()
+        {
+            XlsxFile.Calculate(Sheet, UsedAddresses().Where(a => Sheet.Get(a.row, a.column).Formula != null).ToList());
+            return true;
+        }
         public void Merge(object Across = null) => throw A1.Unsupported("Range.Merge");
         public void UnMerge() => throw A1.Unsupported("Range.UnMerge");
         public dynamic Group(object Start = null, object End = null, object By = null, object Periods = null) => throw A1.Unsupported("Range.Group");

@@ -2,6 +2,7 @@
 // (cells' values and formulas, number formats, fonts, fills, comments, hidden rows/columns, sheets' visibility and
 // tab colours, defined names, document properties) and the package's custom XML parts.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
@@ -167,11 +168,7 @@ namespace Microsoft.Office.Interop.Excel
                     foreach (var row in sheet.HiddenRows) ws.Row(row).Hide();
                     foreach (var column in sheet.HiddenColumns) ws.Column(column).Hide();
                 }
-                foreach (var name in book.NameList)
-                {
-                    var names = name.Scope == null ? xl.DefinedNames : xl.Worksheet(name.Scope.Name).DefinedNames;
-                    names.Add(name.LocalName, ((string)name.RefersTo).Substring(1)).Visible = name.Visible;
-                }
+                AddNames(book, xl);
                 foreach (var (key, set) in new (string, Action<string>)[] { ("Title", v => xl.Properties.Title = v), ("Subject", v => xl.Properties.Subject = v),
                              ("Author", v => xl.Properties.Author = v), ("Keywords", v => xl.Properties.Keywords = v), ("Comments", v => xl.Properties.Comments = v),
                              ("Category", v => xl.Properties.Category = v), ("Manager", v => xl.Properties.Manager = v),
@@ -210,6 +207,39 @@ namespace Microsoft.Office.Interop.Excel
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.Copy(temp, path, true);
             File.Delete(temp);
+        }
+
+        private static void AddNames(WorkbookClass book, XLWorkbook xl)
+        {
+            foreach (var name in book.NameList)
+            {
+                var names = name.Scope == null ? xl.DefinedNames : xl.Worksheet(name.Scope.Name).DefinedNames;
+                names.Add(name.LocalName, ((string)name.RefersTo).Substring(1)).Visible = name.Visible;
+            }
+        }
+
+        /// <summary>Calculates the given cells of the sheet with ClosedXML over the workbook's values, formulas and names;
+        /// each keeps its result as its value (an error as Excel's error number).</summary>
+        public static void Calculate(WorksheetClass sheet, IEnumerable<(int row, int column)> cells)
+        {
+            using (var xl = new XLWorkbook())
+            {
+                foreach (var s in sheet.Book.SheetList)
+                {
+                    var ws = xl.AddWorksheet(s.Name);
+                    foreach (var pair in s.CellMap)
+                    {
+                        var c = ws.Cell(pair.Key.row, pair.Key.column);
+                        if (pair.Value.Formula != null) c.FormulaA1 = pair.Value.Formula.Substring(1);
+                        else c.Value = Write(pair.Value.Value);
+                    }
+                }
+                AddNames(sheet.Book, xl);
+                foreach (var (row, column) in cells)
+                {
+                    sheet.Get(row, column).Value = Read(xl.Worksheet(sheet.Name).Cell(row, column).Value);
+                }
+            }
         }
 
         private static XLCellValue Write(object value) => value switch

@@ -75,6 +75,17 @@ namespace Lanvora.Tests.Start
             }
         }
 
+        [Fact]
+        public void AWorkbookNeverLinkedGetsACommunicationIdOnItsFirstActivation()
+        {
+            using (var started = Started(new ModelWorkbookBuilder().Build(folder)))
+            {
+                var workbook = started.Excel.ActiveWorkbook;
+                Assert.True(Globals.ThisAddIn.webSocketConnectionManager.IsAddinCommunicationInitializedForWorkbook(workbook.FullName).checkPointTracked);
+                Assert.NotEmpty(new global::Interop.Workbook(workbook).GetCustomXMLData("CommunicationId"));
+            }
+        }
+
         // The formulas add-in (stubs/FormulasAddin) linked to the workbook: Mono's HttpListener can't accept its WebSocket,
         // so the test answers the handshake and hands the socket over as the toolkit's listener does (HandleWebSocketRequests).
         private static FormulasAddin Linked(StartedAddIn started, string communicationId)
