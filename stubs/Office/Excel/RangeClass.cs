@@ -44,9 +44,14 @@ namespace Microsoft.Office.Interop.Excel
                 .SelectMany(r => Enumerable.Range(a.c1, a.c2 - a.c1 + 1).Select(c => (r, c))));
 
         /// <summary>The cells holding something, without walking an entire row or column.</summary>
-        internal IEnumerable<(int row, int column)> UsedAddresses() =>
-            Sheet.CellMap.Keys.Where(k => AreaList.Any(a => k.row >= a.r1 && k.row <= a.r2 && k.column >= a.c1 && k.column <= a.c2))
-                .OrderBy(k => k.row).ThenBy(k => k.column);
+        internal IEnumerable<(int row, int column)> UsedAddresses()
+        {
+            lock (Sheet.CellMap)
+            {
+                return Sheet.CellMap.Keys.Where(k => AreaList.Any(a => k.row >= a.r1 && k.row <= a.r2 && k.column >= a.c1 && k.column <= a.c2))
+                    .OrderBy(k => k.row).ThenBy(k => k.column).ToList();
+            }
+        }
 
         private RangeClass Cell(int row, int column) => new RangeClass(Sheet, row, column, row, column);
 

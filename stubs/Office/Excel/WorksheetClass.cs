@@ -31,15 +31,25 @@ namespace Microsoft.Office.Interop.Excel
         internal Range Selection { get; set; }
         internal bool DisplayGridlines { get; set; } = true;
 
-        internal CellData Get(int row, int column) => CellMap.TryGetValue((row, column), out var cell) ? cell : null;
+        // Excel runs calls from other threads one at a time (COM marshals them to its main thread): so does the cell store
+        internal CellData Get(int row, int column)
+        {
+            lock (CellMap)
+            {
+                return CellMap.TryGetValue((row, column), out var cell) ? cell : null;
+            }
+        }
 
         internal CellData GetOrAdd(int row, int column)
         {
-            if (!CellMap.TryGetValue((row, column), out var cell))
+            lock (CellMap)
             {
-                CellMap[(row, column)] = cell = new CellData();
+                if (!CellMap.TryGetValue((row, column), out var cell))
+                {
+                    CellMap[(row, column)] = cell = new CellData();
+                }
+                return cell;
             }
-            return cell;
         }
 
         internal void RaiseChange(Range target)
