@@ -15,10 +15,13 @@ namespace Microsoft.Office.Tools
         msoCTPDockPositionBottom = 3, msoCTPDockPositionFloating = 4
     }
 
-    /// <summary>A task pane holding a user control; the stand-in keeps its state, a host may show the control.</summary>
+    /// <summary>A task pane holding a user control. Excel shows a pane beside the workbook; the stand-in shows the control
+    /// docked in a window of its own, titled as the pane, while Visible is true (closing the window hides the pane, as
+    /// Excel's close button does).</summary>
     public class CustomTaskPane : IDisposable
     {
         private bool _visible;
+        private Form _window;
 
         public CustomTaskPane(UserControl control, string title)
         {
@@ -39,13 +42,38 @@ namespace Microsoft.Office.Tools
             {
                 if (_visible == value) return;
                 _visible = value;
+                ShowOrHide();
                 VisibleChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
         public event EventHandler VisibleChanged;
 
-        public void Dispose() => Control.Dispose();
+        private void ShowOrHide()
+        {
+            if (_window == null)
+            {
+                // a right-docked pane is as tall as Excel's window; the stand-in gives it a usable size when none was set
+                _window = new Form { Text = Title, ClientSize = new System.Drawing.Size(Math.Max(Width, 300), Math.Max(Height, 400)) };
+                Control.Dock = DockStyle.Fill;
+                _window.Controls.Add(Control);
+                _window.FormClosing += (_, e) =>
+                {
+                    if (e.CloseReason == CloseReason.UserClosing)
+                    {
+                        e.Cancel = true;
+                        Visible = false;
+                    }
+                };
+            }
+            _window.Visible = _visible;
+        }
+
+        public void Dispose()
+        {
+            _window?.Dispose();
+            Control.Dispose();
+        }
     }
 
     public class CustomTaskPaneCollection : Collection<CustomTaskPane>, IDisposable

@@ -142,7 +142,8 @@ namespace Lanvora.Tests.Start
             {
                 started.WaitForLog("has been successfully activated");
                 started.Press("insertPeriodsButton");
-                var pane = ((RalmeVel.PeriodInserterUserControlHost)RalmeVel.TaskPaneManager.GetPeriodInserterTaskPaneForCurrentHwnd().Control).UserControl;
+                var window = Application.OpenForms.Cast<Form>().Single(f => f.Text == "Dravovo" && f.Visible); // the pane, as the user sees it
+                var pane = ((RalmeVel.PeriodInserterUserControlHost)window.Controls[0]).UserControl;
                 WhileLoading(pane);
 
                 pane.Controls.OfType<Button>().Single(b => b.Text == "Add Periods").PerformClick();
