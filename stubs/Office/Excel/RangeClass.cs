@@ -1,6 +1,6 @@
 // Part of the Excel stand-in: Microsoft.Office.Interop.Excel.Range over the cells a WorksheetClass keeps.
-// Values, formulas (as text, not calculated), formats, comments, names, find and addressing are real; what needs
-// a calculation engine, the clipboard or rendering raises NotSupportedException.
+// Values, formulas (as text, calculated by Calculate through ClosedXML), formats, comments, names, find and addressing
+// are real; what needs Excel's calculation engine, the clipboard or rendering raises NotSupportedException.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -44,9 +44,14 @@ namespace Microsoft.Office.Interop.Excel
                 .SelectMany(r => Enumerable.Range(a.c1, a.c2 - a.c1 + 1).Select(c => (r, c))));
 
         /// <summary>The cells holding something, without walking an entire row or column.</summary>
-        internal IEnumerable<(int row, int column)> UsedAddresses() =>
-            Sheet.CellMap.Keys.Where(k => AreaList.Any(a => k.row >= a.r1 && k.row <= a.r2 && k.column >= a.c1 && k.column <= a.c2))
-                .OrderBy(k => k.row).ThenBy(k => k.column);
+        internal IEnumerable<(int row, int column)> UsedAddresses()
+        {
+            lock (Sheet.CellMap)
+            {
+                return Sheet.CellMap.Keys.Where(k => AreaList.Any(a => k.row >= a.r1 && k.row <= a.r2 && k.column >= a.c1 && k.column <= a.c2))
+                    .OrderBy(k => k.row).ThenBy(k => k.column).ToList();
+            }
+        }
 
         private RangeClass Cell(int row, int column) => new RangeClass(Sheet, row, column, row, column);
 
@@ -371,7 +376,12 @@ namespace Microsoft.Office.Interop.Excel
             return true;
         }
 
-        public dynamic Calculate() => throw A1.Unsupported("Range.Calculate");
+        /// <summary>Calculates the range's formulas (through ClosedXML, XlsxFile.Calculate).</summary>
+        public dynamic Calculate()
+        {
+            XlsxFile.Calculate(Sheet, UsedAddresses().Where(a => Sheet.Get(a.row, a.column).Formula != null).ToList());
+            return true;
+        }
         public void Merge(object Across = null) => throw A1.Unsupported("Range.Merge");
         public void UnMerge() => throw A1.Unsupported("Range.UnMerge");
         public dynamic Group(object Start = null, object End = null, object By = null, object Periods = null) => throw A1.Unsupported("Range.Group");
