@@ -48,7 +48,7 @@ namespace Lanvora.Services
             };
         }
 
-        private static string UnsignedJwt(JObject claims)
+        public static string UnsignedJwt(JObject claims)
         {
             string Encode(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
             return Encode("{\"alg\":\"none\",\"typ\":\"JWT\"}") + "." + Encode(claims.ToString(Newtonsoft.Json.Formatting.None)) + ".";

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using Lanvora.Services;
 using Lanvora.Tests.Fixtures;
 using Newtonsoft.Json.Linq;
@@ -36,12 +35,8 @@ namespace Lanvora.Tests.Services
         /// <summary>An unsigned JWT of the user, as the sign-in stand-in makes them.</summary>
         public static string Jwt(string email) => Jwt(new JObject { ["email"] = email });
 
-        /// <summary>An unsigned JWT of the user's claims.</summary>
-        public static string Jwt(JObject claims)
-        {
-            string Encode(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            return Encode("{\"alg\":\"none\"}") + "." + Encode(claims.ToString()) + ".";
-        }
+        /// <summary>An unsigned JWT of the user's claims, as the sign-in service stand-in approves a sign-in with.</summary>
+        public static string Jwt(JObject claims) => SignIn.UnsignedJwt(claims);
 
         /// <summary>Puts a model workbook in models/, published at the given day, with optional metadata JSON beside it.</summary>
         public string AddModel(ModelWorkbookBuilder builder, int publishedDay, JObject meta = null)
