@@ -194,13 +194,31 @@ namespace Lanvora.Tests.Start
                 var closer = (System.Windows.Forms.Timer)typeof(StartedAddIn).GetField("dialogCloser", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(started);
                 closer.Stop();
                 var user = new System.Windows.Forms.Timer { Interval = 50 };
+                string warning = null;
                 user.Tick += (_, __) =>
                 {
                     var form = System.Windows.Forms.Application.OpenForms.OfType<LandeZo.UIService.WorkbookOverrideForm>().SingleOrDefault();
-                    if (form != null)
+                    var boxes = form?.Controls[0].Controls.OfType<System.Windows.Forms.TextBox>().ToList();
+                    if (form != null && warning == null)
+                    {
+                        // first OK with no new workbook: the warning, closed as the user would; the form stays open
+                        var warningCloser = new System.Windows.Forms.Timer { Interval = 50 };
+                        warningCloser.Tick += (___, ____) =>
+                        {
+                            foreach (var box in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Modal && f != form).ToList())
+                            {
+                                warning = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(box);
+                                box.Close();
+                                warningCloser.Dispose();
+                            }
+                        };
+                        warningCloser.Start();
+                        boxes[0].Text = "";
+                        ((System.Windows.Forms.Button)form.AcceptButton).PerformClick();
+                    }
+                    else if (form != null)
                     {
                         user.Stop();
-                        var boxes = form.Controls[0].Controls.OfType<System.Windows.Forms.TextBox>().ToList();
                         boxes[0].Text = models[1];
                         boxes[1].Text = models[0];
                         ((System.Windows.Forms.Button)form.AcceptButton).PerformClick();
@@ -211,6 +229,7 @@ namespace Lanvora.Tests.Start
                 started.Press("staffOfflineUpdateButton");
 
                 started.WaitForLog("Updater Completed Successfully", 60);
+                Assert.Equal("Please choose two existing workbook files.", warning);
                 var opened = started.WaitForLog("Opening file from file path");
                 Assert.True(File.Exists(opened.Substring(opened.IndexOf(userFolder))), opened);
             }
@@ -240,6 +259,7 @@ namespace Lanvora.Tests.Start
                 var shown = window.Controls.OfType<System.Windows.Forms.TextBox>().Single().Text;
                 Assert.Contains("Revenue - Q3-2021: $16", shown);
                 Assert.Contains("Document: Test Company - 10-Q" + Environment.NewLine, shown);
+                Assert.Contains("Section: Operating Stats" + Environment.NewLine, shown);
                 var cell = new global::Interop.Workbook(started.Excel.ActiveWorkbook).GetWorksheet("Model").GetCell(6, 10);
                 var colour = cell.InteriorColor;
 

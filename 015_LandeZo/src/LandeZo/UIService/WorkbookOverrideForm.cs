@@ -27,15 +27,17 @@ namespace LandeZo.UIService
             newFileTextBox = AddFileRow(layout, 0, "New workbook:", newFileName);
             originalFileTextBox = AddFileRow(layout, 1, "Original workbook:", originalFileName);
 
-            var okButton = new Button { Text = "OK", DialogResult = DialogResult.OK };
+            var okButton = new Button { Text = "OK" };
             var cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
             okButton.Click += (sender, e) =>
             {
                 if (!File.Exists(NewFileName) || !File.Exists(OriginalFileName))
                 {
                     MessageBox.Show("Please choose two existing workbook files.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                    DialogResult = DialogResult.None;
+                    return;
                 }
+
+                DialogResult = DialogResult.OK;
             };
             var buttons = new FlowLayoutPanel { AutoSize = true, FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Fill };
             buttons.Controls.Add(cancelButton);

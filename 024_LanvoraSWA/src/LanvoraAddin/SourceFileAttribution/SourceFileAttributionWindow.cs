@@ -35,6 +35,8 @@ namespace SourceFileAttribution
             if (activeCell != null)
             {
                 SetAndShowSelectedCell(activeCell);
+                // shown again once the window is shown: the sources' sections are filled between building and showing it
+                Shown += (_, __) => SetAndShowSelectedCell(activeCell);
             }
         }
 
