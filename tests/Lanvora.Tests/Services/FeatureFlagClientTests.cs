@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Lanvora.Tests.Services
 {
-    [Collection("FeatureFlags")]
+    [Collection("Aspose")]
     public class FeatureFlagClientTests
     {
         [Fact]

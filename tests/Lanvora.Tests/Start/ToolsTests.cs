@@ -60,13 +60,13 @@ namespace Lanvora.Tests.Start
         private static string UserFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "user-" + Path.GetRandomFileName())).FullName;
 
         // A custom model: TEST_US and periods in row 1, descriptions in column A, Q3-2021 (column H) to fill
-        private static string CustomModel()
+        private static string CustomModel(string title = "TEST_US ($ in millions)")
         {
             var path = Path.Combine(UserFolder(), "Custom.xlsx");
             using (var workbook = new XLWorkbook())
             {
                 var sheet = workbook.AddWorksheet("Financials");
-                sheet.Cell(1, 1).Value = "TEST_US ($ in millions)";
+                sheet.Cell(1, 1).Value = title;
                 for (var i = 0; i < Periods.Length; i++)
                 {
                     sheet.Cell(1, 2 + i).Value = Periods[i];
@@ -84,23 +84,45 @@ namespace Lanvora.Tests.Start
         }
 
         [Fact]
-        public void DataBridgeRunWritesDravovoFunctionsIntoTheCustomModel()
+        public void DataBridgeWindowHighlightsTheInputsAndRunsThemAsEditedForThePickedCompany()
         {
             using (var services = new ServicesData())
             {
                 services.AddModel(new ModelWorkbookBuilder().AddRow("z_ABCDEF1234_Revenue", "Revenue, mm", 10, 11, 12, 13, 46, 14, 15, 16, 17, 62), 1,
-                    new JObject { ["tickers"] = new JObject { ["Lanvora"] = "TEST_US" } });
+                    new JObject { ["ticker"] = "TEST_US", ["tickers"] = new JObject { ["Lanvora"] = "TEST_US" } });
+                services.Write("flags.json", "{\"tk_enable_data_bridge\": true, \"tk_enable_data_bridge_highlights\": true}");
                 PointAt(services);
-                using (var started = new StartedAddIn(true, CustomModel()))
+                using (var started = new StartedAddIn(true, CustomModel("($ in millions)")))
                 {
                     started.Press("updateModelDataButton");
                     var window = Application.OpenForms.OfType<DataBridgeWindow>().Single();
+                    var inputs = window.Controls.OfType<TableLayoutPanel>().Single().Controls;
+                    var sheet = new global::Interop.Workbook(started.Excel.ActiveWorkbook).GetWorksheet("Financials");
+                    started.WaitForLog("Highlight metricColumn A in worksheet Financials");
+                    Assert.Equal(System.Drawing.Color.LightYellow.ToArgb(), sheet.GetCell(1, 8).InteriorColor.ToArgb());
+                    Assert.Equal(System.Drawing.Color.LightYellow.ToArgb(), sheet.GetCell(2, 1).InteriorColor.ToArgb());
+
+                    // the workbook names no ticker: the user picks the company, and places its most recent period in G, then H
+                    var companies = inputs.OfType<ComboBox>().Single();
+                    started.WaitFor(() => companies.Items.Count > 0, "the covered companies");
+                    companies.SelectedIndex = 0;
+                    typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(companies, new object[] { EventArgs.Empty });
+                    started.WaitFor(() => inputs.OfType<Label>().Any(l => l.Text == "Q3-2021 in:"), "the company's most recent period");
+                    var q3 = inputs.OfType<TextBox>().Last();
+                    q3.Text = "G";
+                    started.WaitForLog("Highlight Q3-2021 G in worksheet Financials");
+                    Assert.Equal(System.Drawing.Color.LightBlue.ToArgb(), sheet.GetCell(2, 7).InteriorColor.ToArgb());
+                    q3.Text = "H";
+                    started.WaitForLog("Highlight Q3-2021 H in worksheet Financials");
+                    Assert.True(sheet.GetCell(2, 7).IsInteriorColorNoFill());
+                    Assert.Equal(System.Drawing.Color.LightBlue.ToArgb(), sheet.GetCell(2, 8).InteriorColor.ToArgb());
                     window.Controls.OfType<Button>().Single(b => b.Text == "Run").PerformClick();
 
                     started.WaitForLog("[Data Bridge] Updated");
-                    var sheet = new global::Interop.Workbook(started.Excel.ActiveWorkbook).GetWorksheet("Financials");
                     Assert.Equal("=_xldudf_DRAVOVO_CD(\"TEST_US\", \"z_ABCDEF1234_Revenue\", H$1,, 1000000)", sheet.GetCell(2, 8).Formula);
                     Assert.False(sheet.GetCell(3, 8).HasFormula);
+                    Assert.True(sheet.GetCell(3, 8).IsInteriorColorNoFill());
+                    Assert.True(sheet.GetCell(1, 8).IsInteriorColorNoFill());
                     Assert.True(window.IsDisposed);
                 }
             }

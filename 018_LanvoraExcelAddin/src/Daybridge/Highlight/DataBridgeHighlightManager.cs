@@ -375,15 +375,9 @@ namespace DataBridge
             var startingIndex = GetStartingIndex(worksheet, isRow);
             var endingIndex = GetEndIndex(worksheet, isRow);
 
-            var range1 = isRow ? 
-                worksheet.GetRange(selectedIndex, startingIndex, selectedIndex, endingIndex/3) : 
-                worksheet.GetRange(startingIndex, selectedIndex, endingIndex/3, selectedIndex);
-            var range2 = isRow ? 
-                worksheet.GetRange(selectedIndex, endingIndex/3+1, selectedIndex, endingIndex/3*2) :
-                worksheet.GetRange(endingIndex/3+1, selectedIndex, endingIndex/3*2, selectedIndex);
-            var range3 = isRow ?
-                worksheet.GetRange(selectedIndex, endingIndex/3*2+1, selectedIndex, endingIndex) : 
-                worksheet.GetRange(endingIndex/3*2+1, selectedIndex, endingIndex, selectedIndex);
+            var cells = (isRow ? 
+                worksheet.GetRange(selectedIndex, startingIndex, selectedIndex, endingIndex) : 
+                worksheet.GetRange(startingIndex, selectedIndex, endingIndex, selectedIndex)).GetCells().ToList();
 
             if (!worksheetToCellAddressToFormattedCellmap.ContainsKey(worksheet.Name))
             {
@@ -391,24 +385,21 @@ namespace DataBridge
             }
             
             //Splits the column/row in 3 and executes the changes in parallel for better performance
-            Task<List<string>> cells1ColorChanged = Task.Run(() => FormatCells(highlightColor, range1));
-            Task<List<string>> cells2ColorChanged = Task.Run(() => FormatCells(highlightColor, range2));
-            Task<List<string>> cells3ColorChanged = Task.Run(() => FormatCells(highlightColor, range3));
+            var cellsColorChanged = cells.ChunkBy(cells.Count/3+1).Select(chunk => Task.Run(() => FormatCells(highlightColor, chunk))).ToArray();
             
             workbook.Application.TurnUpdatingOff();
-            Task.WaitAll(new Task[]{cells1ColorChanged, cells2ColorChanged, cells3ColorChanged});
+            Task.WaitAll(cellsColorChanged);
             workbook.Application.TurnUpdatingOn();
 
-            worksheetToIdentifierToCellsAddressesMap[worksheet.Name][identifier] = cells1ColorChanged.Result
-                .Concat(cells2ColorChanged.Result).Concat(cells3ColorChanged.Result).ToList();
+            worksheetToIdentifierToCellsAddressesMap[worksheet.Name][identifier] = cellsColorChanged.SelectMany(t => t.Result).ToList();
         }
 
         private List<string> FormatCells(
             Color highlightColor, 
-            IRange range)
+            IEnumerable<IRange> cells)
         {
             var cellAddresses = new List<string>();
-            foreach (var cell in range.GetCells())
+            foreach (var cell in cells)
             {
                 var cellAddress = cell.GetAddress(true, true, false, false);
                 var interiorColor = cell.IsInteriorColorNoFill() ? Color.Empty : cell.InteriorColor;
@@ -416,11 +407,14 @@ namespace DataBridge
                 cellAddresses.Add(cellAddress);
                 cell.InteriorColor = highlightColor;
 
-                if (!worksheetToCellAddressToFormattedCellmap[cell.Worksheet.Name].ContainsKey(cellAddress))
+                lock (worksheetToCellAddressToFormattedCellmap)
                 {
-                    worksheetToCellAddressToFormattedCellmap[cell.Worksheet.Name].Add(cellAddress, null);
+                    if (!worksheetToCellAddressToFormattedCellmap[cell.Worksheet.Name].ContainsKey(cellAddress))
+                    {
+                        worksheetToCellAddressToFormattedCellmap[cell.Worksheet.Name].Add(cellAddress, null);
+                    }
+                    worksheetToCellAddressToFormattedCellmap[cell.Worksheet.Name][cellAddress] = formattedCell;
                 }
-                worksheetToCellAddressToFormattedCellmap[cell.Worksheet.Name][cellAddress] = formattedCell;
             }
             return cellAddresses;
         }
@@ -450,13 +444,7 @@ namespace DataBridge
             var chunks = previousFormattedCellAddresses.ChunkBy(previousFormattedCellAddresses.Count/3+1).ToArray();
 
             workbook.Application.TurnUpdatingOff();
-            Task.WaitAll(new[]
-            {
-                Task.Run(() => { RevertFormattedCells(worksheet, chunks[0], cellsAddressesToSkip); }), 
-                Task.Run(() => { RevertFormattedCells(worksheet, chunks[1], cellsAddressesToSkip); }), 
-                Task.Run(() => { RevertFormattedCells(worksheet, chunks[2], cellsAddressesToSkip); })
-                
-            });
+            Task.WaitAll(chunks.Select(chunk => Task.Run(() => { RevertFormattedCells(worksheet, chunk, cellsAddressesToSkip); })).ToArray());
             workbook.Application.TurnUpdatingOn();
         }
 
@@ -487,7 +475,7 @@ namespace DataBridge
                     cell.InteriorColor = formattedCell.InteriorColor;
                 }
 
-                worksheetToCellAddressToFormattedCellmap[cellAddress] = null;
+                worksheetToCellAddressToFormattedCellmap[worksheet.Name][cellAddress] = null;
             }
         }
 
