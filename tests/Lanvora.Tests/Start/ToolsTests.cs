@@ -109,14 +109,21 @@ namespace Lanvora.Tests.Start
                     typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(companies, new object[] { EventArgs.Empty });
                     started.WaitFor(() => inputs.OfType<Label>().Any(l => l.Text == "Q3-2021 in:"), "the company's most recent period");
                     var q3 = inputs.OfType<TextBox>().Last();
-                    q3.Text = "G";
-                    started.WaitForLog("Highlight Q3-2021 G in worksheet Financials");
+                    var run = window.Controls.OfType<Button>().Single(b => b.Text == "Run");
+                    void Enter(string column)
+                    {
+                        q3.Focus();
+                        q3.Text = column;
+                        run.Focus(); // the user leaves the input
+                    }
+                    Enter("g");
+                    started.WaitForLog("Highlight Q3-2021 g in worksheet Financials");
                     Assert.Equal(System.Drawing.Color.LightBlue.ToArgb(), sheet.GetCell(2, 7).InteriorColor.ToArgb());
-                    q3.Text = "H";
-                    started.WaitForLog("Highlight Q3-2021 H in worksheet Financials");
+                    Enter("h");
+                    started.WaitForLog("Highlight Q3-2021 h in worksheet Financials");
                     Assert.True(sheet.GetCell(2, 7).IsInteriorColorNoFill());
                     Assert.Equal(System.Drawing.Color.LightBlue.ToArgb(), sheet.GetCell(2, 8).InteriorColor.ToArgb());
-                    window.Controls.OfType<Button>().Single(b => b.Text == "Run").PerformClick();
+                    run.PerformClick();
 
                     started.WaitForLog("[Data Bridge] Updated");
                     Assert.Equal("=_xldudf_DRAVOVO_CD(\"TEST_US\", \"z_ABCDEF1234_Revenue\", H$1,, 1000000)", sheet.GetCell(2, 8).Formula);

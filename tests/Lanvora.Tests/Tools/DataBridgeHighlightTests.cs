@@ -63,6 +63,11 @@ namespace Lanvora.Tests.Tools
             Assert.Equal(Color.Red.ToArgb(), sheet.GetCell(6, 1).InteriorColor.ToArgb());
             Assert.True(sheet.GetCell(4, 4).IsInteriorColorNoFill(), "D4 " + sheet.GetCell(4, 4).InteriorColor);
             Assert.True(sheet.GetCell(7, 3).IsInteriorColorNoFill(), "C7 " + sheet.GetCell(7, 3).InteriorColor);
+
+            // after a run's clean-up (the run refused), the next edit highlights again
+            manager.HighlightRowColumn("Model", "Q1-2020", "D");
+            Assert.Equal(Color.LightBlue.ToArgb(), sheet.GetCell(7, 4).InteriorColor.ToArgb());
+            Assert.True(sheet.GetCell(7, 3).IsInteriorColorNoFill(), "C7 " + sheet.GetCell(7, 3).InteriorColor);
         }
     }
 }

@@ -61,6 +61,7 @@ namespace DataBridge
                 {
                     var previousFormattedCellAddresses = worksheetToIdentifierToCellsAddressesMap[worksheetName][identifier];
                     RevertPreviousHighlight(worksheet, previousFormattedCellAddresses);
+                    previousFormattedCellAddresses.Clear();
                 }
             }
         }

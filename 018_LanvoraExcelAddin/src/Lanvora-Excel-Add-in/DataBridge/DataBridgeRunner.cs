@@ -119,7 +119,7 @@ namespace DataBridge
 
         public int GetColumnNumber(string columnString, IWorksheet workSheetForFunction)
         {
-            return columnString.GetExcelColumnNumber();
+            return columnString.ToUpper().GetExcelColumnNumber();
         }
 
         public List<int> GetColumnNumberList(List<string> columnStringList, IWorksheet workSheetForFunction)

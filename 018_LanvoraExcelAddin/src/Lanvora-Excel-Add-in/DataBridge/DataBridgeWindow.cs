@@ -38,6 +38,7 @@ namespace DataBridge
         private readonly Label companyLabel = new Label { AutoSize = true };
         private readonly TableLayoutPanel layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoScroll = true };
         private bool closed;
+        private Task highlighting = Task.CompletedTask;
 
         public DataBridgeWindow(CustomModelInformation workbookDefaults, DataBridgeWebHostClient client, ILogger logger)
         {
@@ -93,15 +94,12 @@ namespace DataBridge
             layout.Controls.Add(control);
         }
 
-        /// <summary>A worksheet's input: each change is kept in the inputs and highlighted in the worksheet.</summary>
+        /// <summary>A worksheet's input: each change is kept in the inputs, and the value entered is highlighted in the worksheet when the user leaves it.</summary>
         private TextBox Input(CustomModelWorksheetInformation worksheet, string identifier, string value, Action<string> keep)
         {
             var input = new TextBox { Text = value, Width = 60 };
-            input.TextChanged += (_, __) =>
-            {
-                keep(input.Text);
-                Send("highlightRowColumn", "worksheetName", worksheet.WorksheetName, "identifier", identifier, "value", input.Text);
-            };
+            input.TextChanged += (_, __) => keep(input.Text);
+            input.Leave += (_, __) => highlighting = Send("highlightRowColumn", "worksheetName", worksheet.WorksheetName, "identifier", identifier, "value", input.Text);
             return input;
         }
 
@@ -160,6 +158,7 @@ namespace DataBridge
             OnDataUpdateRunning(true);
             try
             {
+                await highlighting; // the input left for Run is highlighted before the run cleans the highlights
                 var response = await Request("run", JsonConvert.SerializeObject(workbookDefaults));
                 if (response.Content is WebHostClientResponse runnerResponse && !runnerResponse.Success)
                 {
@@ -178,7 +177,7 @@ namespace DataBridge
         }
 
         /// <summary>Sends a request whose answer the window doesn't need.</summary>
-        private async void Send(string operation, params string[] parameters)
+        private async Task Send(string operation, params string[] parameters)
         {
             try
             {
