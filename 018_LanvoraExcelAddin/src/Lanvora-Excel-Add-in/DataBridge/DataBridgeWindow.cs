@@ -23,7 +23,7 @@ namespace DataBridge
     /// <summary>
     /// The Data Bridge window of a workbook, in place of the Data Bridge page: the company (picked from the covered
     /// companies), the worksheets' period row, description column and period columns the functions mapper found in it,
-    /// each change highlighted in the workbook, and Run, which starts the data update with the inputs as edited.
+    /// each value entered highlighted in the workbook, and Run, which starts the data update with the inputs as edited.
     /// </summary>
     public class DataBridgeWindow : Form
     {
@@ -94,7 +94,10 @@ namespace DataBridge
             layout.Controls.Add(control);
         }
 
-        /// <summary>A worksheet's input: each change is kept in the inputs, and the value entered is highlighted in the worksheet when the user leaves it.</summary>
+        /// <summary>
+        /// A worksheet's input: each change is kept in the inputs; the value entered is highlighted in the worksheet when
+        /// the user leaves the input.
+        /// </summary>
         private TextBox Input(CustomModelWorksheetInformation worksheet, string identifier, string value, Action<string> keep)
         {
             var input = new TextBox { Text = value, Width = 60 };
