@@ -23,7 +23,12 @@ namespace Aspose
         public IBorders Borders
         {
             get => new Borders(Self.GetStyle().Borders);
-            set => Borders.DuplicateAllBorders(value);
+            set
+            {
+                Cells.Style style = Self.GetStyle(false);
+                new Borders(style.Borders).DuplicateAllBorders(value);
+                Self.SetStyle(style);
+            }
         }
 
         public int Column => Self.Column + 1;
@@ -1240,7 +1245,7 @@ namespace Aspose
         {
             if (freeze)
             {
-                Self.Worksheet.FreezePanes(Self.Row, Self.Column, Self.Row + 1, Self.Column + 1);
+                Self.Worksheet.FreezePanes(Self.Row, Self.Column, Self.Row, Self.Column);
             }
             else
             {
@@ -1388,7 +1393,12 @@ namespace Aspose
             }
         }
 
-        public void RemoveInteriorColor() => Style.BackgroundColor = Color.White;
+        public void RemoveInteriorColor()
+        {
+            Cells.Style style = Self.GetStyle(false);
+            style.Pattern = BackgroundType.None;
+            Self.SetStyle(style);
+        }
 
         public IRange Resize(int rowSize, int columnSize)
         {
