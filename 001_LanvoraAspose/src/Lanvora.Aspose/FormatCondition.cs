@@ -32,7 +32,7 @@ namespace Aspose
 
         public FormatConditionType Type => Self.Type.FromAspose();
 
-        public FormatConditionOperator? Operator => Type == FormatConditionType.Expression ? (FormatConditionOperator?) null : Self.Operator.FromAspose();
+        public FormatConditionOperator? Operator => Self.Type != AsposeFormatConditionType.CellValue ? (FormatConditionOperator?) null : Self.Operator.FromAspose();
 
         public virtual Color InteriorColor
         {
