@@ -57,7 +57,7 @@ namespace Aspose
 				if ((rowAbsolute && char.IsDigit(rows[0].ToCharArray()[0])) ||
 					(columnAbsolute && char.IsLetter(rows[0].ToCharArray()[0])))
 				{
-					fullAddressValue.Append("$" + rows[0] + ":$" + rows[0]);
+					fullAddressValue.Append("$" + rows[0] + ":$" + rows[rows.Length - 1]);
 				}
 				else
 				{
