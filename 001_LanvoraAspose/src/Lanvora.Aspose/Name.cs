@@ -67,7 +67,7 @@ namespace Aspose
 				{
 					if (RefersTo != null)
 					{
-						Regex regex = new Regex(@"=""(.*)""");
+						Regex regex = new Regex(@"^=""(.*)""$");
 						if (regex.IsMatch(RefersTo))
 						{
 							return RefersTo.Substring(2, RefersTo.Length - 3);
