@@ -156,7 +156,7 @@ namespace Aspose
                 CreateDirectoryOf(fullFileName);
                 using (var stream = File.Create(fullFileName))
                 {
-                    Self.Save(stream, Aspose.Cells.SaveFormat.Auto);
+                    Self.Save(stream, Aspose.Cells.FileFormatUtil.ExtensionToSaveFormat(Path.GetExtension(fullFileName)));
                 }
             }
             catch (IOException ex)
