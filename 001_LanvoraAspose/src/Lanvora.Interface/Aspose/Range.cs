@@ -244,7 +244,7 @@ namespace Aspose
                     h.Area.StartRow <= Self.FirstRow && Self.FirstRow + Self.RowCount - 1 <= h.Area.EndRow &&
                     h.Area.StartColumn <= Self.FirstColumn && Self.FirstColumn + Self.ColumnCount - 1 <= h.Area.EndColumn)?.Address;
 
-                return !string.IsNullOrEmpty(hyperlink) ? new System.Uri(hyperlink) : null;
+                return !string.IsNullOrEmpty(hyperlink) ? new System.Uri(hyperlink, System.UriKind.RelativeOrAbsolute) : null;
             }
             set
             {
@@ -254,7 +254,7 @@ namespace Aspose
                     h.Area.StartColumn <= Self.FirstColumn && Self.FirstColumn + Self.ColumnCount - 1 <= h.Area.EndColumn)?.
                     ForEach(h => h.Delete());
 
-                AddHyperlink(value.AbsoluteUri);
+                AddHyperlink(value.IsAbsoluteUri ? value.AbsoluteUri : value.OriginalString);
             }
         }
 
@@ -370,7 +370,7 @@ namespace Aspose
         public void Activate()
         {
             Worksheet.Activate();
-            Self.Worksheet.SelectRange(Row, Column, RowsCount, ColumnsCount, true);
+            Self.Worksheet.SelectRange(Self.FirstRow, Self.FirstColumn, RowsCount, ColumnsCount, true);
         }
 
         public void AddComment(object comment) => throw new NotImplementedException();
@@ -728,6 +728,7 @@ namespace Aspose
             var lastCell = Worksheet.GetLastCell();
             if (lastRow > lastCell.Row) lastRow = lastCell.Row;
             if (lastCol > lastCell.Column) lastCol = lastCell.Column;
+            if (lastRow < Self.FirstRow + 1 || lastCol < Self.FirstColumn + 1) return true;
 
             return Worksheet.GetRange(Self.FirstRow + 1, Self.FirstColumn + 1, lastRow, lastCol)
                 .GetCells().All(c => c.IsEmpty());
