@@ -95,7 +95,7 @@ namespace QuavaNix.ColumnManagement
                 var nextPeriodColumn = GetHeaderCellByPeriod(period).Column - offset;
                 if (nextPeriodColumn < StandardWorksheet.FirstWorkingColumnNumber) break;
                 var nextPeriod = GetPeriodByColumnNumber(nextPeriodColumn);
-                if (nextPeriod.PeriodType == period.PeriodType)
+                if (nextPeriod != null && nextPeriod.PeriodType == period.PeriodType)
                 {
                     if (nextPeriod.TransitionPeriodType == TransitionPeriod.Transition)
                         break;
@@ -503,6 +503,7 @@ namespace QuavaNix.ColumnManagement
         private void LoadMappings()
         {
             PeriodToStartAndEndDate = new Dictionary<Period, Tuple<DateTime, DateTime>>();
+            PeriodEndDateToPeriod = new Dictionary<DateTime, List<Period>>();
             foreach (var header in PeriodHeaders)
             {
                 var currentPeriodEndDate = header.Key.EndDate ?? GetPeriodEndDate(header.Value.Column) ?? DateTime.MinValue;
