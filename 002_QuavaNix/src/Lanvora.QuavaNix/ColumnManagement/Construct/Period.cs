@@ -516,6 +516,7 @@ namespace QuavaNix.ColumnManagement.Construct
                 (thisPeriod.TransitionPeriodType.Equals("S") && comparePeriod.TransitionPeriodType.Equals("T")) ||
                 (thisPeriod.TransitionPeriodType.Equals("T") && comparePeriod.TransitionPeriodType.Equals("S")))
             {
+                if (thisPeriod.Year != comparePeriod.Year) return DifferentYearComparison(thisPeriod, comparePeriod);
                 return SameTransitionTypeComparison(thisPeriod, comparePeriod);
             }
             // This is Constant
