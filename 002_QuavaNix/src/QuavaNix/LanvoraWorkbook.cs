@@ -318,7 +318,7 @@ namespace QuavaNix
             }
 
             StandardWorksheet w = workbook.GetStandardWorksheetByRange(cell);
-            return w == null ? new RelationalParser(cell.Worksheet, this) : new RelationalParser(w);
+            return w == null ? new RelationalParser(cell.Worksheet, workbook) : new RelationalParser(w);
         }
 
         public object Clone()
