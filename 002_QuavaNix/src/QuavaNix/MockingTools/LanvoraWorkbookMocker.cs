@@ -29,7 +29,7 @@ namespace QuavaNix.MockingTools
             mockLanvoraWorkbook.Setup(w => w.Workbook.GetWorksheet(It.IsAny<string>())).Returns(checkWorksheetExistsWorksheet.Object);
             mockLanvoraWorkbook.Setup(w => w.Workbook.GetValueByName(It.IsAny<string>())).Returns((string)null);
 
-            mockLanvoraWorkbook = SetupLanvoraWorksheets(mockLanvoraWorkbook, false, frontPageMock, modelMock, 
+            mockLanvoraWorkbook = SetupLanvoraWorksheets(mockLanvoraWorkbook, useQuarters, frontPageMock, modelMock, 
                 summaryPageMock, historicalPricingMock, updateLogMock);
 
             if (columnManagerMock != null)
