@@ -93,9 +93,9 @@ namespace QuavaNix.MockingTools
             // Will iterate through array that we previously setup, to return corresponding rows as would be in a real model
             for (; startRowIndex <= endRowIndex; startRowIndex++)
             {
-                for (; startColumnIndex <= endColumnIndex; startColumnIndex++)
+                for (int columnIndex = startColumnIndex; columnIndex <= endColumnIndex; columnIndex++)
                 {
-                    cells.Add(entireMockedRange[startRowIndex - 1, startColumnIndex - 1]);
+                    cells.Add(entireMockedRange[startRowIndex - 1, columnIndex - 1]);
                 }
             }
 
