@@ -108,8 +108,8 @@ namespace Interop
 
         public FormatConditionOperator? Operator => Type switch
         {
-            FormatConditionType.Expression => (FormatConditionOperator?) null,
-            _ => ((XlFormatConditionOperator) Self.Operator).FromXl()
+            FormatConditionType.CellValue => (FormatConditionOperator?) ((XlFormatConditionOperator) Self.Operator).FromXl(),
+            _ => null
         };
 
         public string Text => Self.Text;
