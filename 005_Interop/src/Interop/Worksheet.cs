@@ -157,9 +157,11 @@ namespace Interop
             IRange usedRange =
                 (Range)GetRange(1, 1, rowCount, currentColumn);
             
-            foreach (System.Object fc in ((Range)usedRange).Self.FormatConditions)
+            Microsoft.Office.Interop.Excel.FormatConditions formatConditions =
+                ((Range)usedRange).Self.FormatConditions;
+            for (int i = formatConditions.Count; i >= 1; i--)
             {
-                if (fc is Microsoft.Office.Interop.Excel.FormatCondition formatCondition &&
+                if (formatConditions.Item(i) is Microsoft.Office.Interop.Excel.FormatCondition formatCondition &&
                     formatCondition.Formula1.Contains(formula1Contains))
                     formatCondition.Delete();
             }
@@ -713,7 +715,7 @@ namespace Interop
         {
             Microsoft.Office.Interop.Excel.Window currentWindow = Self.Application.ActiveWindow;
 
-            if (currentWindow.SplitRow == 0 || currentWindow.SplitColumn == 0 ||
+            if ((currentWindow.SplitRow == 0 && currentWindow.SplitColumn == 0) ||
                 currentWindow.Panes.Count < 1)
                 return null;
 

@@ -32,6 +32,10 @@ namespace Microsoft.Office.Interop.Excel
             return condition;
         }
 
+        /// <summary>By 1-based position; Excel's error when there is no such condition.</summary>
+        public dynamic Item(object Index) =>
+            Mine.ElementAtOrDefault(Convert.ToInt32(Index) - 1) ?? throw A1.Error("No format condition " + Index);
+
         public void Delete()
         {
             foreach (var condition in Mine.ToList())

@@ -375,6 +375,7 @@ namespace Microsoft.Office.Interop.Excel
         int Count { get; }
         dynamic Add(XlFormatConditionType Type, object Operator = null, object Formula1 = null, object Formula2 = null,
             object String = null, object TextOperator = null, object DateOperator = null, object ScopeType = null);
+        dynamic Item(object Index);
         void Delete();
     }
 
