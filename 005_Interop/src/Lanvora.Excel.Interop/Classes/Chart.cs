@@ -35,13 +35,13 @@ namespace Interop
             {
                 var seriesList = new List<IChartSeries>();
                 var seriesCollection = Self.SeriesCollection();
-                if (seriesCollection.GetType() == typeof(Excel.Series))
+                if (seriesCollection is Excel.Series)
                 {
                     seriesList.Add(new ChartSeries(seriesCollection));
                 }
-                else if (seriesCollection.GetType() == typeof(Excel.SeriesCollection))
+                else if (seriesCollection is Excel.SeriesCollection)
                 {
-                    foreach (Excel.Series series in seriesCollection.Series)
+                    foreach (Excel.Series series in (Excel.SeriesCollection)seriesCollection)
                     {
                         seriesList.Add(new ChartSeries(series));
                     }
