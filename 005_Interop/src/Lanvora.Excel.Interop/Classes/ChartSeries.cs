@@ -1,3 +1,6 @@
+using System;
+using System.Globalization;
+using System.Linq;
 using Excel = Microsoft.Office.Interop.Excel;
 using XlInterface;
 
@@ -12,11 +15,18 @@ namespace Interop
 
         public Excel.Series Self { get; }
 
+        private static string AsText(object data)
+        {
+            if (data is Array array)
+                return "={" + string.Join(",", array.Cast<object>().Select(v => v is string s ? "\"" + s.Replace("\"", "\"\"") + "\"" : Convert.ToString(v, CultureInfo.InvariantCulture))) + "}";
+            return data as string ?? Convert.ToString(data, CultureInfo.InvariantCulture);
+        }
+
         public string Values
         {
             get
             {
-                return Self.Values;
+                return AsText((object)Self.Values);
             }
             set
             {
@@ -27,7 +37,7 @@ namespace Interop
         {
             get
             {
-                return Self.XValues;
+                return AsText((object)Self.XValues);
             }
             set
             {
