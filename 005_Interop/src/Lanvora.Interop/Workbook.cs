@@ -108,8 +108,7 @@ namespace Interop
             {
                 try
                 {
-                    Self.Unprotect();
-                    return false;
+                    return Self.ProtectStructure || Self.ProtectWindows;
                 }
                 catch (COMException exc) when (exc.ErrorCode == -2146827284)
                 {
@@ -615,7 +614,7 @@ namespace Interop
         {
             dynamic customDocumentProperties = this.Self.CustomDocumentProperties;
 
-            return customDocumentProperties[key]?.Value?.ToString();
+            return this.CustomDocumentPropertyExists(key) ? customDocumentProperties[key].Value?.ToString() : null;
         }
 
         private bool CustomDocumentPropertyExists(string propName)
@@ -688,21 +687,7 @@ namespace Interop
                 this.Self.Application.EnableEvents = false;
                 this.Self.Application.ScreenUpdating = false;
 
-                IList<string> sheetsToRemove = new List<string>();
-                foreach (Microsoft.Office.Interop.Excel.Worksheet worksheet in this.Self.Sheets)
-                {
-                    if (!worksheetNames.Contains(worksheet.Name))
-                    {
-                        sheetsToRemove.Add(worksheet.Name);
-                    }
-                }
-
-                foreach (var sheetToRemove in sheetsToRemove)
-                {
-                    this.Self.Sheets[sheetToRemove].Delete();
-                }
-
-                this.Self.Sheets.Copy(
+                this.Self.Sheets[worksheetNames.Cast<object>().ToArray()].Copy(
                     Before: beforeSheet == null ? Missing.Value : ((Workbook)targetWorkbook).Self.Sheets[beforeSheet.Name],
                     After: afterSheet == null ? Missing.Value : ((Workbook)targetWorkbook).Self.Sheets[afterSheet.Name]
                     );

@@ -64,6 +64,8 @@ namespace Microsoft.Office.Interop.Excel
         string Path { get; }
         bool ReadOnly { get; }
         bool Saved { get; set; }
+        bool ProtectStructure { get; }
+        bool ProtectWindows { get; }
         string Author { get; set; }
         Sheets Worksheets { get; }
         Sheets Sheets { get; }

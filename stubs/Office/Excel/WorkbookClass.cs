@@ -40,6 +40,7 @@ namespace Microsoft.Office.Interop.Excel
         public bool ReadOnly { get; internal set; }
         public bool Saved { get; set; } = true;
         public bool ProtectStructure => _password != null;
+        public bool ProtectWindows => false;
 
         public string Author
         {
@@ -145,18 +146,24 @@ namespace Microsoft.Office.Interop.Excel
     public class SheetsClass : Sheets
     {
         private readonly WorkbookClass _book;
+        private readonly List<WorksheetClass> _only;
 
-        public SheetsClass(WorkbookClass book)
+        public SheetsClass(WorkbookClass book, List<WorksheetClass> only = null)
         {
             _book = book;
+            _only = only;
         }
 
-        public int Count => _book.SheetList.Count;
+        private List<WorksheetClass> List => _only ?? _book.SheetList;
 
-        /// <summary>By 1-based position or by name (ignoring case); Excel's error when there is no such sheet.</summary>
+        public int Count => List.Count;
+
+        /// <summary>By 1-based position or by name (ignoring case), or an array of these for those sheets together;
+        /// Excel's error when there is no such sheet.</summary>
         public dynamic this[object Index] =>
-            (Index is int i ? _book.SheetList.ElementAtOrDefault(i - 1)
-                : _book.SheetList.FirstOrDefault(s => string.Equals(s.Name, Index?.ToString(), StringComparison.OrdinalIgnoreCase)))
+            Index is object[] several ? new SheetsClass(_book, several.Select(s => (WorksheetClass)this[s]).ToList())
+            : (Index is int i ? List.ElementAtOrDefault(i - 1)
+                : List.FirstOrDefault(s => string.Equals(s.Name, Index?.ToString(), StringComparison.OrdinalIgnoreCase)))
             ?? throw A1.Error("No sheet " + Index);
 
         /// <summary>Adds "SheetN" before Before, after After, or before the active sheet; it becomes the active sheet.</summary>
@@ -177,7 +184,7 @@ namespace Microsoft.Office.Interop.Excel
         public void Copy(object Before = null, object After = null)
         {
             WorksheetClass last = null;
-            foreach (var sheet in _book.SheetList.ToList())
+            foreach (var sheet in List.ToList())
             {
                 if (Before is WorksheetClass before)
                 {
@@ -189,7 +196,7 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        public IEnumerator GetEnumerator() => _book.SheetList.ToList().GetEnumerator();
+        public IEnumerator GetEnumerator() => List.ToList().GetEnumerator();
     }
 
     public class WindowsClass : Windows
