@@ -661,7 +661,7 @@ namespace Interop
             {
                 try
                 {
-                    this.Self.Name = value;
+                    this.Self.Name = value.Identifier;
                 }
                 catch (COMException)
                 {
@@ -745,7 +745,7 @@ namespace Interop
                     foreach (Range cell in precedentWorksheet.GetRange(precedentString).GetCells())
                     {
                         // recursively go find precedents still
-                        string address = cell.GetAddress();
+                        string address = cell.GetAddress(includeWorksheetName: true);
                         if (!seenPrecedents.Contains(address))
                         {
                             seenPrecedents.Add(address);
@@ -755,9 +755,9 @@ namespace Interop
                             }
                         }
                     }
-                    if (!seenPrecedents.Contains(precedentString))
+                    if (!seenPrecedents.Contains(precedentWorksheet.Name + "|" + precedentString))
                     {
-                        seenPrecedents.Add(precedentString);
+                        seenPrecedents.Add(precedentWorksheet.Name + "|" + precedentString);
                         foreach (var resolvedCell in precedentWorksheet.GetRange(precedentString).GetCells())
                         {
                             yield return resolvedCell;
@@ -1167,12 +1167,12 @@ namespace Interop
             // http://stackoverflow.com/questions/13750548/cut-and-insert-cells-in-excel-using-c-sharp
 
             // but only do the hack if cutting within the same worksheet
-            bool sameWorksheet = this.Worksheet.Name == destinationRange.Worksheet.Name;
+            bool sameWorksheet = this.Workbook.FullName == destinationRange.Workbook.FullName && this.Worksheet.Name == destinationRange.Worksheet.Name;
 
             var str1 = destinationRange.GetAddress(includeWorksheetName: true);
             ((Range)destinationRange).Self.Insert(shift_direction);
             var str2 = this.GetAddress(includeWorksheetName: true);
-            var rng2 = (Range)this.Workbook.GetRangeByAddress(str1);
+            var rng2 = (Range)destinationRange.Workbook.GetRangeByAddress(str1);
             this.Self.Cut(rng2.Self);
 
             if (sameWorksheet)
