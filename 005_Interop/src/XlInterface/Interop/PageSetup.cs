@@ -179,7 +179,7 @@ namespace Interop
 
         private double PointsToCentimeters(double points)
         {
-            return PointToCentimeterRatio * points;
+            return points / application.CentimetersToPoints(1);
         }
     }
 }
