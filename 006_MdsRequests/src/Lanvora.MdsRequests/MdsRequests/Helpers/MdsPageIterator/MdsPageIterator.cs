@@ -53,7 +53,7 @@ namespace MdsRequests.Helpers
                     }
                 }
             }
-            if (!rootObjectResponse.IsSuccessful)
+            if (!ContinueToNextRoot(rootObjectResponse))
             {
                 return rootObjectResponse;
             }
