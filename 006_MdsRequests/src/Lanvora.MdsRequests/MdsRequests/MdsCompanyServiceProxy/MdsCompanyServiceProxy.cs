@@ -46,7 +46,7 @@ namespace MdsRequests.MdsCompanyServiceProxy
             string jwt,
             int? timeout = null)
         {
-            string requestUri = url + "companies/?query=" + query;
+            string requestUri = url + "companies/?query=" + System.Uri.EscapeDataString(query);
             var restResponse = base.GetMdsResponse(
                 requestUri: requestUri,
                 jwt: jwt,
