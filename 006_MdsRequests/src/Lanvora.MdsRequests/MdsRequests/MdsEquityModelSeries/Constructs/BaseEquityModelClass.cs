@@ -110,8 +110,8 @@ namespace MdsRequests.MdsEquityModelSeries.Constructs
             else
             {
                 result = new MdsRequestsBase().ReturnMdsResponse<TProperty>(
-                    Jwt.Get(),
-                    fullUrl
+                    fullUrl,
+                    Jwt.Get()
                 ).Result;
             }
 
