@@ -165,7 +165,7 @@ namespace MdsRequests.MdsEquityModelSeries
 			var publishedAtMaxDateString = ConvertDateTimeToMdsUrlDate(publishedAtMaxDate);
             var pageSize = $"&page-size={1000}";
             var isPrimaryString = $"&is_primary={(isPrimary.HasValue ? isPrimary.Value.ToString() : "")}";
-            return (equityModelSeriesUrl ?? "") + $"?csin={csin}" + $"&company_id={companyId}" + $"&company_name_contains={companyNameContains}" + $"&company_sector={sector}" + $"&company_sector_path_contains={sectorPathContains}" +
+            return (equityModelSeriesUrl ?? "") + $"?csin={csin}" + $"&company_id={companyId}" + $"&company_name_contains={(companyNameContains == null ? null : Uri.EscapeDataString(companyNameContains))}" + $"&company_sector={(sector == null ? null : Uri.EscapeDataString(sector))}" + $"&company_sector_path_contains={(sectorPathContains == null ? null : Uri.EscapeDataString(sectorPathContains))}" +
 				$"&company_ticker_capiq=" + $"&company_ticker_factset=" + $"&company_ticker_thomson=" + $"&company_ticker_bloomberg={bloombergTicker?.Replace(" ", "+")}" + $"&company_ticker_lanvora={lanvoraTicker?.Replace(" ", "+")}" +
 				$"&published_at_min_date={publishedAtMinDateString}" + $"&published_at_max_date={publishedAtMaxDateString}" +
 				$"&ordering={orderingString}" + pageSize + isPrimaryString;
