@@ -283,8 +283,12 @@ namespace MdsRequests.MdsFiles
         private string GetCleanedFileName(string originalFileName)
         {
             originalFileName = originalFileName.Replace(S3Url, string.Empty);
-            originalFileName = originalFileName.Replace(DateRegex.Match(originalFileName).Value, string.Empty);
-            return originalFileName.Substring(0, originalFileName.IndexOf("?", StringComparison.Ordinal));
+            originalFileName = DateRegex.IsMatch(originalFileName)
+                ? originalFileName.Replace(DateRegex.Match(originalFileName).Value, string.Empty)
+                : originalFileName;
+            return originalFileName.Contains("?")
+                ? originalFileName.Substring(0, originalFileName.IndexOf("?", StringComparison.Ordinal))
+                : originalFileName;
         }
 
         private string GetUnusedFilePath(string desiredPath)
