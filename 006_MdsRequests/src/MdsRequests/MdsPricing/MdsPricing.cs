@@ -39,7 +39,7 @@ namespace MdsRequests.MdsPricing
                     // PriceHistories can only ever have a single entry, so safe to extract first
                     ?.Results?.PriceHistories?.FirstOrDefault()
                     // PriceHistories.EndOfDayData's index corresponds to day in chronological order - DateTime.Today's equivalent - DefaultDays
-                    ?.EndOfDayDatas?.FirstOrDefault()
+                    ?.EndOfDayDatas?.LastOrDefault()
                 );
 
             return pricingData;
