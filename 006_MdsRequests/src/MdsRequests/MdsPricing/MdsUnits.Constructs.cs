@@ -83,13 +83,13 @@ namespace MdsRequests.MdsPricing.Constructs
         /// <summary>
         /// Can be interpreted as nullable.
         /// </summary>
-        [JsonProperty("unadjusted")]
+        [JsonProperty("unadjusted", NullValueHandling = NullValueHandling.Ignore)]
         public bool Unadjusted { get; set; }
 
         /// <summary>
         /// Can be interpreted as nullable
         /// </summary>
-        [JsonProperty("adjusted")]
+        [JsonProperty("adjusted", NullValueHandling = NullValueHandling.Ignore)]
         public bool Adjusted { get; set; }
 
         [JsonProperty("start")]
