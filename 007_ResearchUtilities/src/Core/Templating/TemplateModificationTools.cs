@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Castle.Core.Internal;
 using QuavaNix;
 using QuavaNix.Construct;
@@ -1153,7 +1154,7 @@ namespace ResearchUtilities
             }
 
             var rowAboveRowToAddIsEmpty = worksheet.GetCell(rowAboveRowToAdd, 1).IsEmpty();
-            var rowBelowRowToAddIsEmpty = worksheet.GetCell(rowAboveRowToAdd - 1, 1).IsEmpty(); // -1 is below b/c the AddRowBelow requires you to pass the number of the row above the one you're adding/modifying
+            var rowBelowRowToAddIsEmpty = rowAboveRowToAdd > 1 && worksheet.GetCell(rowAboveRowToAdd - 1, 1).IsEmpty(); // -1 is below b/c the AddRowBelow requires you to pass the number of the row above the one you're adding/modifying
 
             if (rowAboveRowToAdd > 1 && !rowAboveRowToAddIsEmpty && !rowBelowRowToAddIsEmpty)
             {
@@ -1328,7 +1329,7 @@ namespace ResearchUtilities
             numOperations = new List<char> { '+', '/', '*' };
 
             int index;
-            while ((index = formula.IndexOf(precedent)) >= 0)
+            while ((index = IndexOfWholeReference(formula, precedent)) >= 0)
             {
                 if (index > 1)
                 {
@@ -1363,6 +1364,12 @@ namespace ResearchUtilities
             }
 
             return formula;
+        }
+
+        private static int IndexOfWholeReference(string formula, string precedent)
+        {
+            var match = Regex.Match(formula, @"(?<![A-Za-z0-9_.])" + Regex.Escape(precedent) + @"(?![A-Za-z0-9_.])");
+            return match.Success ? match.Index : -1;
         }
 
         public enum ModifyRowForecastingOption
