@@ -36,8 +36,8 @@ namespace ResearchUtilities.Lanvora.LanvoraLabels
         private static List<Label> GetAllLeafOnlyLabels(List<Label> labels)
         {
             return labels
-                .Where(curLbl => labels
-                    .Where(lbl => lbl.Path.StartsWith(curLbl.Path)).Count() == 1)
+                .Where(curLbl => !labels
+                    .Any(lbl => lbl.Path.StartsWith(curLbl.Path + Label.LabelPathSeperator)))
                 .ToList();
         }
 
