@@ -252,7 +252,7 @@ namespace ResearchUtilities.GuidanceBottomTable.GuidanceTableModifier
                 var period = _lanvoraWorkbook.Model.ColumnManager.GetPeriodByColumnNumber(cell.Column);
                 var applicablePeriod = FindApplicablePeriod(period, table);
                 cell.ChangeRows(table.ApplicablePeriod.Row).Formula =
-                    applicablePeriod.GetRowCell(5).GetAddress(true) ?? "";
+                    applicablePeriod.GetRowCell(5).GetAddress(true) is string address ? "=" + address : "";
             }
         }
 
