@@ -159,7 +159,7 @@ namespace ResearchUtilities.PricingData
                     if (currentValue == null || double.Parse(currentValue.ToString()) == 0)
                     {
                         var currentPeriod = lanvoraWorkbook.Model.ColumnManager.GetPeriodByColumnNumber(i);
-                        var lwdValue = lanvoraWorkbook.Model.Worksheet.GetCell(lastWorkingDayNameRow.Value, i).Value.ToString();
+                        var lwdValue = lanvoraWorkbook.Model.Worksheet.GetCell(lastWorkingDayNameRow.Value, i).Value?.ToString();
                         DateTime? lwdDateTime = null;
 
                         if (DateTime.TryParse(lwdValue, out DateTime lastDate))
