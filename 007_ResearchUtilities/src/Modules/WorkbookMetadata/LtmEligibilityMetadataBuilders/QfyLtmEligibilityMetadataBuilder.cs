@@ -20,7 +20,7 @@ namespace ResearchUtilities.WorkbookMetadata.LtmEligibilityMetadata.LtmMetadataB
 
         protected override bool SubPeriodsAreAllZeroButParentPeriodIsNonZero(Period currentPeriod, IRange cell)
         {
-            if (currentPeriod.IsQuarter)
+            if (!currentPeriod.IsQuarter)
             {
                 return false;
             }
