@@ -85,6 +85,19 @@ namespace ResearchUtilities.RowOrganization
                         rowBlockCache[new WorksheetRow(rowProperties.Row, rowProperties.WorksheetName)] = sameFormatAdjacentRowBlock;
                     }
                 }
+
+                // Put the final row block in the dictionary if it has rows that were not closed by a boundary row.
+                if(sameFormatAdjacentRowBlock != null)
+                {
+                    if(!RowBlocksBySectionHeaderName.ContainsKey(adjacentRowBlock.SectionHeaderName))
+                    {
+                        RowBlocksBySectionHeaderName[adjacentRowBlock.SectionHeaderName] = new List<AdjacentRowBlock> { adjacentRowBlock };
+                    }
+                    else
+                    {
+                        RowBlocksBySectionHeaderName[adjacentRowBlock.SectionHeaderName].Add(adjacentRowBlock);
+                    }
+                }
             }
         }
 
