@@ -140,7 +140,8 @@ namespace ResearchUtilities.ModelModifications.Extraction
             var afterGrouping = new StringBuilder(beforeGrouping);
             foreach (var kvp in rowNamePropertiesMap)
             {
-                afterGrouping.Replace(kvp.Value.RowName, "$(" + kvp.Key + ".RowName)");
+                afterGrouping = new StringBuilder(Regex.Replace(afterGrouping.ToString(),
+                    @"\b" + Regex.Escape(kvp.Value.RowName) + @"\b", m => "$(" + kvp.Key + ".RowName)"));
             }
 
             var wrapper = new ModelModificationWrapper(rowNamePropertiesMap,
