@@ -157,7 +157,14 @@ namespace ResearchUtilities.DatabaseInteractions.SourceFileAttribution
             var tasksToUpdateModelVersionForDataFile = objectKeys
                 .Select(k => UpdateModelVersionForFile(k, sessionId, modelVersion))
                 .ToList();
-            await Task.WhenAll(tasksToUpdateModelVersionForDataFile);
+            try
+            {
+                await Task.WhenAll(tasksToUpdateModelVersionForDataFile);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
             return true;
         }
 
@@ -191,6 +198,7 @@ namespace ResearchUtilities.DatabaseInteractions.SourceFileAttribution
             catch (Exception e)
             {
                 errorHandler.LogExceptionAsError(logger, e, "Encountered an error uploading modified data file at " + key + " when updating model version for existing SFA items.");
+                throw;
             }
         }
     }
