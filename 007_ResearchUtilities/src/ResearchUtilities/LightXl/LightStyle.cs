@@ -62,7 +62,7 @@ namespace ResearchUtilities.LightXl
                 LightStyle s = style;
                 IEnumerable<(BorderIndex, LineWeightStyle, Color)> thisBorders = Borders.IndexedBorders.Select(b => (b.Key, b.Value.LineWeightStyle, b.Value.Color));
                 IEnumerable<(BorderIndex, LineWeightStyle, Color)> objBorders = s.Borders.IndexedBorders.Select(b => (b.Key, b.Value.LineWeightStyle, b.Value.Color));
-                return objBorders.Except(thisBorders).Count() == 0 && s.FontBold == FontBold && s.FontColor == FontColor && s.FontItalic == FontItalic && s.FontSize == FontSize && s.FontUnderline == FontUnderline && s.HorizontalAlignment == HorizontalAlignment && s.IndentLevel == IndentLevel && s.InteriorColor == InteriorColor;
+                return objBorders.Except(thisBorders).Count() == 0 && thisBorders.Except(objBorders).Count() == 0 && s.FontBold == FontBold && s.FontColor == FontColor && s.FontItalic == FontItalic && s.FontSize == FontSize && s.FontUnderline == FontUnderline && s.HorizontalAlignment == HorizontalAlignment && s.IndentLevel == IndentLevel && s.InteriorColor == InteriorColor;
             }
             return false;
         }
