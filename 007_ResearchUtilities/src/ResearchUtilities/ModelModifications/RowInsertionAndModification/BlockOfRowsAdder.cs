@@ -97,7 +97,9 @@ namespace ResearchUtilities.ModelModifications.RowInsertionAndModification
 
             if (AllRowAnchorsDoNotExist(rowsToPotentiallyAdd))
             {
-                var rememberingRows = remainingRowsToPotentiallyAdd.Select(r =>
+                messagesToAppendTo.AddRange(criteriaFailedRows.Select(r =>
+                    new RowNotInsertedDueToExistenceCriteriaAlert(r.Row.Identifier.RowName, r.FailureMessage)));
+                var rememberingRows = rowsToPotentiallyAdd.Select(r =>
                     new RowNotPlacedDueToAlert(r.Identifier.RowName, lanvoraWorkbook.Workbook, $"The anchor {r.RowPlacementPosition.AnchorRowName} does not exist and was not added as part of the block."));
                 messagesToAppendTo.AddRange(rememberingRows);
 
