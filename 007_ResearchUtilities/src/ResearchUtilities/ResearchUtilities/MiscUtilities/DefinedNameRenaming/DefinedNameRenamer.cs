@@ -70,6 +70,7 @@ namespace ResearchUtilities.MiscUtilities.DefinedNameRenaming
         {
             var existingRange = nameToRename.RefersToRange;
             var existingRangeRefersTo = nameToRename.RefersToValue?.ToString();
+            var existingIdentifier = nameToRename.Identifier;
 
             nameToRename.Delete();
 
@@ -86,6 +87,14 @@ namespace ResearchUtilities.MiscUtilities.DefinedNameRenaming
             }
             catch(NameNotAddedException)
             {
+                if (existingRange != null)
+                {
+                    existingRange.AddNameToWorkbookScope(name: existingIdentifier, reallyAddName: false);
+                }
+                else
+                {
+                    workbook.AddName(name: existingIdentifier, refersTo: existingRangeRefersTo, visible: false);
+                }
                 return new Tuple<bool, string>(false, "unexpected error");
             }
             
