@@ -125,7 +125,7 @@ namespace ResearchUtilities.WorkingRangeFormulas
                 );
             }
 
-            return (errorCells.Any(), errorCells);
+            return (!errorCells.Any(), errorCells);
         }
 
         /// <summary>
