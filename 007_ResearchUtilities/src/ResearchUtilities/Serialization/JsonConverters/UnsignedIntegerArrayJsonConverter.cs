@@ -13,7 +13,7 @@ namespace ResearchUtilities.Serialization.JsonConverters
 
 		public override uint[] ReadJson(JsonReader reader, Type objectType, uint[] existingValue, bool hasExistingValue, JsonSerializer serializer)
 		{
-			return ConvertStringToUnsignedIntegerArray(reader.Value.ToString());
+			return reader.Value == null ? null : ConvertStringToUnsignedIntegerArray(reader.Value.ToString());
 		}
 
 		public static uint[] ConvertStringToUnsignedIntegerArray(string text) => text.Split(',').Where(s => !string.IsNullOrEmpty(s)).Select(uint.Parse).ToArray();
