@@ -60,7 +60,7 @@ namespace ResearchUtilities.StandardWorksheetRows.CompareCompanySpecificRows
 			}
 
 			var originalRowCandidates = this.newRowTypes.Keys.Except(rowNamePairs.Select(t => t.NewRow)).ToList();
-			var newRowCandidates = rowsToSkip;
+			var newRowCandidates = new List<Row>(rowsToSkip);
 			newRowCandidates.AddRange(unparseableSyntaxRowNamePairs.Select(i => i.OriginalRow));
 			var rowEquivalentPairs = FindEquivalentRows(originalRowCandidates, newRowCandidates);
 
