@@ -120,10 +120,10 @@ namespace ResearchUtilities.WebPortal
                 Variables = new
                 {
                     id = apiParams.FolderId,
-                    nameContains = apiParams.FileName,
+                    nameContains = apiParams.CompanyNameContains,
                     tickerContains = apiParams.TickerContains,
                     csin = apiParams.Csin,
-                    filename = apiParams.CompanyNameContains,
+                    filename = apiParams.FileName,
                     cursor = endCursor,
                     limit = 400, // Max 400
                     latestVersion = apiParams.LatestVersion,
