@@ -460,7 +460,10 @@ namespace ResearchUtilities.RowCategorization
             }
             else
             {
-                lastRowInSection = possibleLastRows.Where(name => lanvoraWorkbook.Workbook.CheckNameExists(name)).Select(name => lanvoraWorkbook.Workbook.GetRangeByName(name).Row).Min();
+                var existingLastRows = possibleLastRows.Where(name => lanvoraWorkbook.Workbook.CheckNameExists(name)).Select(name => lanvoraWorkbook.Workbook.GetRangeByName(name).Row).ToList();
+                lastRowInSection = existingLastRows.Any()
+                    ? existingLastRows.Min()
+                    : RangeTools.FindLastRowOfSectionOrEndOfWorksheet(sectionStartRow, worksheets[sectionWorksheetName]);
             }
 
             // Save them so we don't have to continue look for teh same values
