@@ -123,6 +123,8 @@ namespace ResearchUtilities.ModelDownload
 
                 throw new DownloadLimitException(apiRequest.Content);
             }
+
+            throw new HttpRequestException($"{request.Resource} - {apiRequest.StatusCode}", apiRequest.ErrorException);
         }
 
         /// <exception cref="IOException">Surfaced when the destination directory is a file</exception>
