@@ -71,7 +71,7 @@ namespace ResearchUtilities.TimeSeriesUnitsTool
                     foreach (IName name in rowNames.OtherNames)
                     {
                         unitMetadataForRow = GetUnitMetadataForRow(timeSeriesRow, name.Identifier);
-                        if (unitMetadataForRow != null)
+                        if (unitMetadataForRow.source != RowUnitDeterminationSource.DefaultUnit)
                             break;
                     }
                 }
