@@ -43,7 +43,7 @@ namespace ToolkitUtilities
             string[] formulaParameters = parameterString.Substring(parameterString.IndexOf("(") + 1).Split(',');
             string[] referenceParams = new string[5];
 
-            for (int i = 0; i < formulaParameters.Length; i++)
+            for (int i = 0; i < formulaParameters.Length && i < referenceParams.Length; i++)
             {
                 string parameter = formulaParameters[i];
                 if (parameter.Contains("\""))
