@@ -183,7 +183,12 @@ namespace ToolkitUtilities
                     {
                         
                         var worksheetWithSameName = workbook.GetWorksheet(customSheetName);
-                        worksheetWithSameName.Name = GetCustomWorksheetName(customSheetName);
+                        var conflictingSheetName = GetCustomWorksheetName(customSheetName);
+                        if (conflictingSheetName is null || conflictingSheetName.Equals(customSheetName))
+                        {
+                            conflictingSheetName = $"{customSheetName}_{string.Format(date, DateTime.Now)}";
+                        }
+                        worksheetWithSameName.Name = conflictingSheetName;
                         worksheet.Name = customSheetName;
                         continue;
                     }
