@@ -223,6 +223,7 @@ namespace ToolkitUtilities.MDS
 
         public MdsResponse(IRestResponse response) : base(response)
         {
+            ResponseStatus = response.ResponseStatus;
         }
 
         /// <summary>
