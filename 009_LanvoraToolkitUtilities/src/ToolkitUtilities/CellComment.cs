@@ -49,7 +49,8 @@ namespace ToolkitUtilities
 
             string GenerateNewHtmlNote(string htmlNote)
             {
-                return htmlNote + CommentHtmlNote.Insert(CommentHtmlNote.IndexOf(beforeTailComment) + beforeTailComment.Length, insertion);
+                var ownHtmlNote = CommentHtmlNote ?? string.Format(simpleHtmlStringFormat, CommentText);
+                return htmlNote + ownHtmlNote.Insert(ownHtmlNote.IndexOf(beforeTailComment) + beforeTailComment.Length, insertion);
             }
 
             string BuildNewHtmlNote()
