@@ -30,6 +30,7 @@ namespace ToolkitUtilities
             }
 
             var workbookFormula = new StringBuilder(formula);
+            var offset = 0;
 
             // Need to match specific cell addresses/ranges, not those preceded by a worksheet name, such as Sheet1!
             var cellReferences = AddressParser.GetInternalCellRangeReferences(formula);
@@ -65,11 +66,13 @@ namespace ToolkitUtilities
                     if (cellContentsBuilder.Length != 0)
                     {
                         cellContentsBuilder = cellContentsBuilder.Remove(cellContentsBuilder.Length - 4, 4);
+                        var replacement = cellContentsBuilder.ToString();
                         workbookFormula = workbookFormula.Replace(cellAddress.Value,
-                                                                  cellContentsBuilder.ToString(),
-                                                                  workbookFormula.ToString().IndexOf(cellAddress.Value),
+                                                                  replacement,
+                                                                  cellMatch.Index + cellAddress.Index + offset,
                                                                   cellAddress.Length
                         );
+                        offset += replacement.Length - cellAddress.Length;
                     }
                 }
             }
