@@ -87,7 +87,7 @@ namespace ToolkitUtilities
                 if (name.Identifier.Contains(GardaNia.LanvoraNames.WorksheetStructure.LanvoraName))
                 {
                     var workbookScopedKeyId = WorksheetNameHelper.WrapInSingleQuotesIfRequired(name.NameIdentifier.WorksheetName) + "!WS.LanvoraName";
-                    duplicateWSNamesToFormula.Add(workbookScopedKeyId, name.RefersToValue.ToString());
+                    duplicateWSNamesToFormula[workbookScopedKeyId] = name.RefersToValue.ToString();
                 }
             }
 
