@@ -44,6 +44,7 @@ namespace Updater
 
         public static int PreserveRowPositioning(Constructs.UpdaterWorkbooks.UpdaterWorkbookContainer workbookContainer, Serilog.ILogger logger)
         {
+            worksheetsToPreserveRows.Clear();
             worksheetsToPreserveRows.Add((workbookContainer.CustomWorkbook.Model, workbookContainer.OriginalWorkbook.Model, workbookContainer.ResultWorkbook.Model));
             if (workbookContainer.CustomWorkbook.WorksheetNames.Contains(workbookContainer.CustomWorkbook.Drivers.Name))
             {
@@ -70,9 +71,11 @@ namespace Updater
                     var resultNodes = CreateRowNodeList(resultSheet, resultRows);
 
                     int newAnchorRowIndex = 0;
+                    RowPositioningNode lastCustomNode = null;
 
-                    while (currentCustomNode.Next != null) // don't go onto a nameless closing node
+                    while (currentCustomNode != null) // the nameless closing node was already removed
                     {
+                        lastCustomNode = currentCustomNode;
                         var matchingRow = originalNodes.FirstOrDefault(r => r.RowName == currentCustomNode.RowName);
                         var rowInResult = resultSheet.Worksheet.Workbook.GetRangeByName(currentCustomNode.RowName);
                         if (rowInResult == null || !rowInResult.Worksheet.Name.Equals(customSheet.Name))
@@ -109,9 +112,9 @@ namespace Updater
                             currentCustomNode = currentCustomNode.Next;
                         }
                     }
-                    if (currentCustomNode != null)
+                    if (lastCustomNode != null)
                     {
-                        MoveGroupAndClear(resultSheet, currentCustomNode, ref newAnchorRowIndex);
+                        MoveGroupAndClear(resultSheet, lastCustomNode, ref newAnchorRowIndex);
                     }
                 }
                 catch (Exception ex)
@@ -176,9 +179,9 @@ namespace Updater
             var newRow = newRows.FirstOrDefault(r => r.Anchor?.RowName == currentCustomNode.Anchor?.RowName);
             if (newRow == null) return;
 
-            var rowInResult = worksheet.Worksheet.Workbook.GetRangeByName(newRow.RowName);
-            while (newRow.Next != null && newRows.Contains(newRow))
+            while (newRow != null && newRows.Contains(newRow))
             {
+                var rowInResult = worksheet.Worksheet.Workbook.GetRangeByName(newRow.RowName);
                 MoveRowToNewAnchor(worksheet, rowInResult, ref newAnchorRowIndex, newRow);
                 currentCustomNode.Anchor = newRow;
                 newRow = newRow.Next;
