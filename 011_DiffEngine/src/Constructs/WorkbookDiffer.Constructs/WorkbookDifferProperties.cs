@@ -126,8 +126,8 @@ namespace WorkbookDiffer
             }
             else if (cellMrq != null)
             {
-                PeriodsToDiff[worksheetName].Add(new ColumnToDiff(((StandardWorksheet)OriginWorkbook.Model).
-                ColumnManager.MostRecentPeriod, true));
+                PeriodsToDiff[worksheetName].Add(new ColumnToDiff(OriginWorkbook.GetColumnManagerByWorksheet(worksheetName).
+                MostRecentPeriod, true));
             }
         }
 
