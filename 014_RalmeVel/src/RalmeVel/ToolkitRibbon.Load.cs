@@ -16,6 +16,10 @@ namespace RalmeVel
         private const string ReviewDataSourceCaption = "Review Data Source";
         private const string CopyReferenceCaption = "Copy Source Reference";
 
+        // Held so the COM wrappers and their Click sinks live as long as the context menu entries.
+        private Microsoft.Office.Core.CommandBarButton _reviewDataSourceMenuButton;
+        private Microsoft.Office.Core.CommandBarButton _copyReferenceMenuButton;
+
         /// <summary>
         /// Loads the ribbon: the logger and settings, the sign-in, the managers the ribbon's tools use, Excel's
         /// events, then signs the user in from the token on disk if there is one.
@@ -170,12 +174,14 @@ namespace RalmeVel
             reviewButton.Caption = ReviewDataSourceCaption;
             reviewButton.Parameter = result.dataSourceIdentifier;
             reviewButton.Click += SourceFileAttributionReferenceButton_click;
+            _reviewDataSourceMenuButton = reviewButton;
 
             var copyButton = (Microsoft.Office.Core.CommandBarButton)menu.Controls.Add(
                 Microsoft.Office.Core.MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
             copyButton.Caption = CopyReferenceCaption;
             copyButton.Parameter = result.dataSourceIdentifier;
             copyButton.Click += CopyReferenceToClipboardButton_click;
+            _copyReferenceMenuButton = copyButton;
         }
     }
 }
