@@ -298,14 +298,23 @@ namespace RalmeVel
             {
                 try
                 {
+                    using var messageStream = new System.IO.MemoryStream();
                     WebSocketReceiveResult result = await ws.ReceiveAsync(new ArraySegment<byte>(receiveBuffer), cancellationToken).ConfigureAwait(false);
+                    messageStream.Write(receiveBuffer, 0, result.Count);
+                    while (!result.EndOfMessage)
+                    {
+                        result = await ws.ReceiveAsync(new ArraySegment<byte>(receiveBuffer), cancellationToken).ConfigureAwait(false);
+                        messageStream.Write(receiveBuffer, 0, result.Count);
+                    }
+                    var messageBytes = messageStream.ToArray();
+                    result = new WebSocketReceiveResult(messageBytes.Length, result.MessageType, true);
 
-                    var message = Encoding.UTF8.GetString(receiveBuffer, 0, result.Count);
+                    var message = Encoding.UTF8.GetString(messageBytes, 0, result.Count);
                     logger.Information($"Message received: ({result.MessageType})" + message);
 
                     if (result.MessageType == System.Net.WebSockets.WebSocketMessageType.Text)
                     {
-                        await HandleMessageFromFunctionsAddin(ws, result, receiveBuffer);
+                        await HandleMessageFromFunctionsAddin(ws, result, messageBytes);
                     }
                     else if (result.MessageType == System.Net.WebSockets.WebSocketMessageType.Close)
                     {
