@@ -43,9 +43,10 @@ namespace LandeZo
                 FD.Title = "Please choose a new file name.";
                 FD.FileName = Path.GetFileName(activeWorkbookPath);
                 FD.Filter = "Excel Workbook (*.xlsx)|*.xlsx";
-                FD.ShowDialog();
-
-                activeWorkbookPath = FD.FileName;
+                if (FD.ShowDialog() == DialogResult.OK)
+                    activeWorkbookPath = FD.FileName;
+                else
+                    cancellationTokenSource.Cancel();
             }
             else
             {
