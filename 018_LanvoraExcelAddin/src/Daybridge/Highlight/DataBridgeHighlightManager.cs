@@ -225,14 +225,27 @@ namespace DataBridge
             var firstCell = worksheetToCellAddressToFormattedCellmap[worksheet.Name][firstCellAddressInMap];
             
             workbook.Application.TurnUpdatingOff();
-            for (var columnIndex = column; columnIndex <= firstCell?.Column; columnIndex++)
+            for (var columnIndex = column; columnIndex < firstCell?.Column; columnIndex++)
             {
                 if (columnIndex == 0)
                 {
                     continue;
                 }
                 var cell = worksheet.GetCell(firstCell.Row, columnIndex);
+                var color = cell.IsInteriorColorNoFill() ? Color.Empty : cell.InteriorColor;
+                var cellAddress = cell.GetAddress(true, true, false, false);
+
+                if (!worksheetToCellAddressToFormattedCellmap[worksheet.Name].ContainsKey(cellAddress))
+                {
+                    worksheetToCellAddressToFormattedCellmap[worksheet.Name].Add(cellAddress, null);
+                }
+
+                if (worksheetToCellAddressToFormattedCellmap[worksheet.Name][cellAddress] == null)
+                {
+                    worksheetToCellAddressToFormattedCellmap[worksheet.Name][cellAddress] = new Constructs.HighlightedCell(cellAddress, cell.Row, cell.Column, color, worksheet.Name);
+                }
                 cell.InteriorColor = Color.LightYellow;
+                remainingHighlightedCellsOnPeriodRow.Add(cellAddress);
             }
 
             foreach (var cellAddressOnPeriodRow in worksheetToIdentifierToCellsAddressesMap[worksheet.Name][periodHeaderRowIdentifier])
