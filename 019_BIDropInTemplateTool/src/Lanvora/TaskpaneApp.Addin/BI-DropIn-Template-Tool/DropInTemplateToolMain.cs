@@ -318,6 +318,7 @@ namespace DropInTemplateTool
                   foreach (var worksheet in dropInTemplate.WorksheetMetadata)
                   {
                      
+                     worksheet.AddToWorkbook = false;
                      if (DropInTemplateFilter.IsPeriodOrderCompatible(worksheet, periodOrder, dropInTemplate.IsCustom))
                      {
                         worksheet.AddToWorkbook = DropInTemplateFilter.IsReportingFrequencyCompatible(worksheet, reportingFrequency, dropInTemplate.IsCustom);
