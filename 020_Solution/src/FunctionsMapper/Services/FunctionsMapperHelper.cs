@@ -869,6 +869,8 @@ namespace FunctionsMapper.Services
 
             var distinctPrecedentRangeMatches = Regex.Matches(formula, regexRawString).OfType<Match>().GroupBy(x => x.Value).Select(x => x.First()).ToList();
 
+            var replacements = new Dictionary<string, string>();
+
             foreach (var precedentMatch in distinctPrecedentRangeMatches)
             {
 
@@ -899,11 +901,12 @@ namespace FunctionsMapper.Services
                 bool columnAbsolute = columnLetter.StartsWith("$");
                 bool rowAbsolute = rowNumber.StartsWith("$");
 
-                var newFormula = UpdatePrecedent(formula, precedent, originalPrecedent, columnAbsolute, rowAbsolute);
+                var newFormula = UpdatePrecedent(precedentMatch.Value, precedent, originalPrecedent, columnAbsolute, rowAbsolute);
 
-                formula = newFormula;
+                replacements[precedentMatch.Value] = newFormula;
             }
 
+            formula = Regex.Replace(formula, regexRawString, m => replacements.TryGetValue(m.Value, out var replacement) ? replacement : m.Value);
 
             return formula;
         }
