@@ -61,7 +61,7 @@ namespace FunctionsMapper.Helpers
                     {
                         unitMetadata = GetUnitMetadataForRow(timeSeriesRow, name.Identifier);
 
-                        if(unitMetadata != null)
+                        if(unitMetadata != null && unitMetadata.source != RowUnitDeterminationSource.DefaultMillions)
                         {
                             break;
                         }
