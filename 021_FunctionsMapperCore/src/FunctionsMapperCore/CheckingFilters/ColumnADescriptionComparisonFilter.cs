@@ -122,11 +122,10 @@ namespace FunctionsMapperCore.CheckingFilters
 							{
 								values.ForEach(v => result.AddOrOverwriteNonMatchingValue(v, 
 									"Column A description is not similar to the source file line description"));
-								continue;
 							}
 
 							List<int> subHeaderRows = sourceFileLine.TableBlock.GetNearestAdjacentSubHeaderRowsAssociatedWithRow(sourceFileLine.TableBlockRowIndex.Value);
-							if (subHeaderRows.Any())
+							if (subHeaderRows.Any() && !sectionsToExcludeFromCheckingSubheaders.Any(s => s == sectionHeader.Name))
 							{
 								var subHeaderString = string.Join(" ", sourceFileLine.TableBlock.CellBlocks.Where(c => subHeaderRows.Contains(c.RowIndex) && c.ColumnIndex == 1).Select(c => c.Text).ToList());
 								comparisonResult = DescriptionHelper.AreDescriptionsSimilar(subHeaderString + " " + tableCell.Text, colAString, numDigitsForComparison);
@@ -186,12 +185,12 @@ namespace FunctionsMapperCore.CheckingFilters
 									{
 										result.AddOrOverwriteMatchingValue(matchingValue, "Column A description is similar to the concatenated source file line description and descriptive headers", (altMatchResult.Item2, altMatchResult.Item3, altMatchResult.Item1));
 									}
-									else
+									else if (!result.NonMatchingValues.ContainsKey(matchingValue))
 									{
 										result.AddOrOverwriteMatchingValue(matchingValue, "Column A description is not similar to the concatenated source file line description and descriptive headers", (altMatchResult.Item2, altMatchResult.Item3, altMatchResult.Item1));
 									}
 								}
-								else
+								else if (!result.NonMatchingValues.ContainsKey(matchingValue))
 								{
 									result.AddOrOverwriteMatchingValue(matchingValue, "No descriptive headers available for comparison", (comparisonResult.score, comparisonResult.secondaryScore, comparisonResult.similar));
 								}
