@@ -28,8 +28,8 @@ namespace FunctionsMapperCore.CheckingFilters.InTextFilters
     {
       // Accounted for both relations
       var aggregatedDifference =
-        System.Math.Abs(match.MatchedNumericalValue.RelevantValue.Details.ValueOrder - match.MatchedNumericalValue.RelativeValue.Details.ValueOrder
-          + (match.MatchedNumericalValue.RelevantValue.Details.ValueOrder - match.MatchedNumericalValue.PreviousRelativeValue.Details.ValueOrder))
+        (System.Math.Abs(match.MatchedNumericalValue.RelevantValue.Details.ValueOrder - match.MatchedNumericalValue.RelativeValue.Details.ValueOrder)
+          + System.Math.Abs(match.MatchedNumericalValue.RelevantValue.Details.ValueOrder - match.MatchedNumericalValue.PreviousRelativeValue.Details.ValueOrder))
           / 2;
       return System.Math.Max(1 - (0.25 * aggregatedDifference), 0);
     }
