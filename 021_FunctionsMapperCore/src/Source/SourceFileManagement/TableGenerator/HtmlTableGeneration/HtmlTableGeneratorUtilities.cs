@@ -77,7 +77,7 @@ namespace SourceFileManagement.TableGenerator.HtmlTableGeneration
                 .Select((m, i) => (m, i))
                 .Skip(1)
                 .Where(m => m.m.FirstNonHeaderRow == 0).ToList();
-            foreach (var match in matricesToMerge)
+            foreach (var match in Enumerable.Reverse(matricesToMerge))
             {
                 if (matrices[match.Item2 - 1].ColumnsCount != match.Item1.ColumnsCount)
                 {
