@@ -84,8 +84,9 @@ namespace SourceFileManagement.SourceFiles
                     var valueText = new string(valueTextBuilder.ToArray());
                     if (double.TryParse(valueText, out var value))
                     {
-                        var valueStartIndex = characterIndex - valueText.Length + 1;
-                        values.Push(new ExtractedValue(extractedFrom, value, valueText, valueStartIndex, valueExtractionOrder++, IsParsedValueNegative(extractedFrom, valueStartIndex, characterIndex)));
+                        var valueEndIndex = definitelyPartOfNumber ? characterIndex - 1 : characterIndex;
+                        var valueStartIndex = valueEndIndex - valueText.Length + 1;
+                        values.Push(new ExtractedValue(extractedFrom, value, valueText, valueStartIndex, valueExtractionOrder++, IsParsedValueNegative(extractedFrom, valueStartIndex, valueEndIndex)));
                     }
                     else
                     {
