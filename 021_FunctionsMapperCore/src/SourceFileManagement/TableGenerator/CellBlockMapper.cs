@@ -62,7 +62,7 @@ namespace SourceFileManagement.TableGenerator
                 }
             }
 
-            (SourceFileLine?, float) closestMatchingLine = (null, 1f);
+            (SourceFileLine?, float) closestMatchingLine = (null, float.MaxValue);
             foreach (var sourceFileLine in allMatchingLines.OrderBy((l) => l.LineIndex))
             {
                 if (!mappedLineIndexes.Contains(sourceFileLine.LineIndex))
