@@ -65,7 +65,7 @@ namespace ModelModification.WorkingRangeFormulas
                     .Where(cell => cell.Formula.ToString() != GetCellFormula(standardWorksheet.LanvoraWorkbook,cell.Column)));
             }
 
-            return (validationIssue.Any(), validationIssue);
+            return (!validationIssue.Any(), validationIssue);
         }
 
         public virtual (bool Success, WorkingRangeFormulaPreConditionException Exception) CheckPreConditions(LanvoraWorkbook lanvoraWorkbook)
