@@ -187,7 +187,7 @@ namespace ModelModification.Extraction
             foreach (var row in rowNamePropertiesByRowName)
             {
                 // $(ZRowNameInput0.RowName)
-                stringBuilder.Replace(row.Value.RowName, $"$({row.Key}.{nameof(row.Value.RowName)})");
+                stringBuilder = new StringBuilder(Regex.Replace(stringBuilder.ToString(), $@"\b{Regex.Escape(row.Value.RowName)}\b", m => $"$({row.Key}.{nameof(row.Value.RowName)})"));
             }
             // Create row name input list with name, description, and text
             return YmlSerializer.SerializeToYaml(
