@@ -1347,7 +1347,7 @@ namespace ModelModification
 
             int precedentOperatorIndex;
 
-            while ((precedentOperatorIndex = formula.IndexOf(precedent)) >= 0)
+            while ((precedentOperatorIndex = IndexOfWholeReference(formula, precedent)) >= 0)
             {
                 if (precedentOperatorIndex > 1)
                 {
@@ -1407,6 +1407,12 @@ namespace ModelModification
                 formula = "";
 
             return formula;
+        }
+
+        private static int IndexOfWholeReference(string formula, string precedent)
+        {
+            var match = Regex.Match(formula, @"(?<![A-Za-z0-9_.])" + Regex.Escape(precedent) + @"(?![A-Za-z0-9_.])");
+            return match.Success ? match.Index : -1;
         }
 
         public void SetBackgroundColorForNonHeaderRow(QuavaNix.Construct.StandardWorksheet standardWorksheet, int row)
