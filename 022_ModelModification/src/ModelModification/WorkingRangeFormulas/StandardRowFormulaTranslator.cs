@@ -77,7 +77,7 @@ namespace ModelModification.WorkingRangeFormulas
 
             replacements.ForEach(r =>
             {
-                relationalFormula.Replace(r.Item1, r.Item2);
+                relationalFormula.Replace("{" + r.Item1 + "|", "{" + r.Item2 + "|");
             });
         }
 
