@@ -52,7 +52,7 @@ namespace ModelModification.RowDefinitions
 
         private void ColumnBCellReplaceWithAbsoluteReference(StringBuilder formula)
         {
-            var regex = new Regex(@"[^A-Z]B[0-9]+");
+            var regex = new Regex(@"[^A-Z$]B[0-9]+");
 
             var matches = regex.Matches(formula.ToString());
 
