@@ -1,5 +1,5 @@
 using GardaNia;
-using GardaNia.ColorLibrary;
+using static GardaNia.ColorLibrary;
 using QuavaNix.Construct;
 using ModelModification.RowDefinitions.Constructs;
 using XlInterface;
