@@ -106,18 +106,18 @@ namespace PeriodInserterTool
                     continue;
                 }
 
+                // This skips references to other worksheets
+                if (AddressParser.GetWorksheetNameMatches(match.Value).Any())
+                {
+                    continue;
+                }
+
                 // This handles Ranges
                 if (match.Value.Contains(":"))
                 {
                     skipNextMatchBecauseWasEndOfRange = true;
                     string[] matchComponents = match.Value.Split(':');
                     ReplaceAddressOfPrecedent(ref resultFormula, ref replacementFormulaLengthAdjustment, match.Value, match.Index, sourceAndTargetAddressesMapping[matchComponents[0]] + ':' + sourceAndTargetAddressesMapping[matchComponents[1]]);
-                    continue;
-                }
-
-                // This skips references to other worksheets
-                if (AddressParser.GetWorksheetNameMatches(match.Value).Any())
-                {
                     continue;
                 }
 
