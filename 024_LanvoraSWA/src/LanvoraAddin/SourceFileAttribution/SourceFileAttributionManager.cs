@@ -179,7 +179,8 @@ namespace SourceFileAttribution
             IRange activeCellInWorkbook = null, bool newUI = false)
         {
             // The SFA needs to be initialized first before the window is displayed
-            if (string.IsNullOrEmpty(activeWorkbookName) || !initializedWorkbooks[activeWorkbookName])
+            if (string.IsNullOrEmpty(activeWorkbookName) || !initializedWorkbooks.ContainsKey(activeWorkbookName) ||
+                !initializedWorkbooks[activeWorkbookName])
             {
                 return;
             }
@@ -308,6 +309,7 @@ namespace SourceFileAttribution
         public void UpdateSelectedCell(IRange cell)
         {
             if (!string.IsNullOrEmpty(activeWorkbookFullName) &&
+                initializedWorkbooks.ContainsKey(activeWorkbookFullName) &&
                 initializedWorkbooks[activeWorkbookFullName] &&
                 windows.ContainsKey(activeWorkbookFullName) &&
                 !windows[activeWorkbookFullName].IsDisposed)
