@@ -325,7 +325,7 @@ namespace SourceFileAttribution
                         var zNamesForFormulaRowName = new Dictionary<string, List<string>>();
                         foreach (var nameInFormula in namesInEachFormulaRowName)
                         {
-                            var matchingNames = mappings.Select(m => m.Names).FirstOrDefault(m => m.Any(name => name.ToLower().Equals(nameInFormula.ToLower()))).Where(x => x.StartsWith("z_")).ToList();
+                            var matchingNames = mappings.Select(m => m.Names).FirstOrDefault(m => m.Any(name => name.ToLower().Equals(nameInFormula.ToLower())))?.Where(x => x.StartsWith("z_")).ToList() ?? new List<string>();
                             if (!zNamesForFormulaRowName.ContainsKey(nameInFormula))
                             {
                                 zNamesForFormulaRowName.Add(nameInFormula, matchingNames);
@@ -378,7 +378,13 @@ namespace SourceFileAttribution
             foreach (var source in sourceFileAttributionCache.Values)
             {
                 var nameInWb = lanvoraWorkbook.NamesManager.GetName(source.ZName);
-                source.period = periods.First(periodItem => periodItem.Identifier == source.period.Identifier);
+                var periodInWb = periods.FirstOrDefault(periodItem => periodItem.Identifier == source.period.Identifier);
+                if (nameInWb?.RefersToRange == null || periodInWb == null)
+                {
+                    continue;
+                }
+
+                source.period = periodInWb;
                 var cell = source.period.GetRowCell(nameInWb.RefersToRange.Row);
                 if (sectionHeaderRows.TryGetValue(nameInWb.RefersToRange.Row, out SectionHeader sectionHeaderName))
                 {
@@ -507,9 +513,12 @@ namespace SourceFileAttribution
                 zName = formulaCell.RowName;
 
                 var companyId = formulaCell.CompanyIdentifier;
-                var csin = companyCsins[companyId];
+                if (!companyCsins.TryGetValue(companyId, out var csin))
+                {
+                    return new CellDataSourceResult(DataSourceCheckResult.Failed_NoDataSource, null);
+                }
 
-                var validzNames = companyWiseNameMappings[csin].Select(m => m.Names).FirstOrDefault(m => m.Contains(zName)).Where(x => x.StartsWith("z_"));
+                var validzNames = companyWiseNameMappings[csin].Select(m => m.Names).FirstOrDefault(m => m.Any(name => name.ToLower().Equals(zName.ToLower())))?.Where(x => x.StartsWith("z_")) ?? Enumerable.Empty<string>();
                 if (validzNames.Count() == 0)
                 {
                     return new CellDataSourceResult(DataSourceCheckResult.Failed_InvalidRowName, null);
