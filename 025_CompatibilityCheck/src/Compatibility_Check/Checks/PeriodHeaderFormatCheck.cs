@@ -71,7 +71,7 @@ namespace ToolkitCompatibilityChecks.Checks
 
                         if (worksheetName != "Model")
                         {
-                            var modelWorksheetCellAddress = failedPeriodColumnCellAddressesDictionary["Model"];
+                            var modelWorksheetCellAddress = failedPeriodColumnCellAddressesDictionary.TryGetValue("Model", out var modelCellAddresses) ? modelCellAddresses : new List<string>();
                             var directPrecedents = periodCell.DirectPrecedentsByString;
                             if (!(directPrecedents.Count() == 1
                                   && modelWorksheetCellAddress.Contains(directPrecedents.First()
