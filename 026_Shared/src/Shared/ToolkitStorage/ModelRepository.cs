@@ -98,14 +98,15 @@ WHERE (Select Changes() = 0);
 
       public void UpsertModels(IEnumerable<Model> models)
       {
-         var tx = sqliteConnection.BeginTransaction();
-
-         foreach (var model in models)
+         using (var tx = sqliteConnection.BeginTransaction())
          {
-            UpsertModel(model);
-         }
+            foreach (var model in models)
+            {
+               UpsertModel(model);
+            }
 
-         tx.Commit();
+            tx.Commit();
+         }
       }
    }
 }
