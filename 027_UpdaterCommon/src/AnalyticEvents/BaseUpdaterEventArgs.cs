@@ -13,12 +13,12 @@ namespace Updater.AnalyticEvents
             new Dictionary<string, object>
             {
                 { "applicationVersion", ApplicationVersion },
-                { "newWorkbookMrq", NewWorkbookModelVersion.Period.ToString() },
-                { "newWorkbookModelVersion", NewWorkbookModelVersion.ToString() },
+                { "newWorkbookMrq", NewWorkbookModelVersion?.Period.ToString() },
+                { "newWorkbookModelVersion", NewWorkbookModelVersion?.ToString() },
                 { "customWorkbookCompanyName", CustomWorkbookCompanyName },
-                {"customWorkbookMrq", CustomWorkbookMrq.ToString()},
-                { "originalWorkbookMrq", OriginalWorkbookMrq.ToString() },
-                { "customWorkbookModelVersion", CustomWorkbookModelVersion.ToString() },
+                {"customWorkbookMrq", CustomWorkbookMrq?.ToString()},
+                { "originalWorkbookMrq", OriginalWorkbookMrq?.ToString() },
+                { "customWorkbookModelVersion", CustomWorkbookModelVersion?.ToString() },
                 { "customWorkbookCsin", CustomWorkbookCsin }
             };
 
@@ -34,9 +34,9 @@ namespace Updater.AnalyticEvents
 
         private string CustomWorkbookCompanyName { get; }
 
-        private Period OriginalWorkbookMrq => OriginalWorkbookModelVersion.Period;
+        private Period OriginalWorkbookMrq => OriginalWorkbookModelVersion?.Period;
 
-        private Period CustomWorkbookMrq => CustomWorkbookModelVersion.Period;
+        private Period CustomWorkbookMrq => CustomWorkbookModelVersion?.Period;
 
         public BaseUpdaterEventArgs(UpdaterWorkbookContainer container, string applicationVersion)
         {
@@ -44,8 +44,8 @@ namespace Updater.AnalyticEvents
             NewWorkbookModelVersion = container.NewWorkbook?.ModelVersion;
             OriginalWorkbookModelVersion = container.OriginalWorkbook?.ModelVersion;
             CustomWorkbookModelVersion = container.CustomWorkbook?.ModelVersion;
-            CustomWorkbookCsin = container.CustomWorkbook.Meta.Csin;
-            CustomWorkbookCompanyName = container.CustomWorkbook.Meta.CompanyName;
+            CustomWorkbookCsin = container.CustomWorkbook?.Meta.Csin;
+            CustomWorkbookCompanyName = container.CustomWorkbook?.Meta.CompanyName;
         }
     }
 }
