@@ -9,10 +9,11 @@ namespace Updater.CellResolutions
 
         public static bool CheckIfConstantInFormula(string formula)
         {
-            if (NonAddressConstantRegex.IsMatch(formula))
+            foreach (Match match in NonAddressConstantRegex.Matches(formula))
             {
-                // regex also matches numbers surrounded by quotes. See if if the formula contains a number that is NOT surrounded by quotes
-                if (NumberNotSurroundedByQuotes.IsMatch(formula))
+                // regex also matches numbers surrounded by quotes. See if this match is a number that is NOT surrounded by quotes
+                Match unquoted = NumberNotSurroundedByQuotes.Match(formula, match.Index);
+                if (unquoted.Success && unquoted.Index == match.Index)
                 {
                     return true;
                 }
