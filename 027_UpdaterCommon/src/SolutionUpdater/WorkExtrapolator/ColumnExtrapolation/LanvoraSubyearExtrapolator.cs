@@ -460,7 +460,7 @@ namespace Updater.WorkExtrapolator.ColumnExtrapolation
 
             UpdaterIndexedCell cell = currentResolution.SourceIndexedCell;
 
-            if (!cell.Cell.HasFormula && cell.Cell.Value != null) double.TryParse(cell.Cell.Value.ToString(), out overrideValue);
+            if (!cell.Cell.HasFormula && cell.Cell.Value != null && !double.TryParse(cell.Cell.Value.ToString(), out overrideValue)) overrideValue = double.NaN;
 
             if (previousAnnual != null && previousAnnual > CustomWorkbook.MrqPeriod)
             {
