@@ -340,7 +340,10 @@ namespace Updater.CustomWorkbookDiffer
                 {
                     foreach (var kvp in changes.ExistingRowMods)
                     {
-                        customChanges.WorksheetDetectedChanges["Model"].ExistingRowMods.Add(kvp.Key, kvp.Value);
+                        if (!customChanges.WorksheetDetectedChanges["Model"].ExistingRowMods.ContainsKey(kvp.Key))
+                        {
+                            customChanges.WorksheetDetectedChanges["Model"].ExistingRowMods.Add(kvp.Key, kvp.Value);
+                        }
                     }
                 }
             }
