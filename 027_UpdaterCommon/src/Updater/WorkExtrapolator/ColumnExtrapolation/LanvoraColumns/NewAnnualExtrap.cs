@@ -132,7 +132,7 @@ namespace Updater.WorkExtrapolator.ColumnExtrapolation.LanvoraColumns
                     newPeriods: newForecastedAnnuals,
                     originalPeriods: GetForecastedAnnuals(OriginalWorksheet, NewMrqPeriod)
                 );
-            LastOriginalHeaderCell = OriginalWorksheet.ColumnManager.GetHeaderCellByPeriod(LastCommonAnnual);
+            LastOriginalHeaderCell = LastCommonAnnual == null ? null : OriginalWorksheet.ColumnManager.GetHeaderCellByPeriod(LastCommonAnnual);
             UniqueLanvoraForecastedAnnualPeriods = FindLanvoraUniquePeriods(newForecastedAnnuals, customForecastedAnnuals);
             if (UniqueLanvoraForecastedAnnualPeriods.Any())
             {
@@ -350,6 +350,7 @@ namespace Updater.WorkExtrapolator.ColumnExtrapolation.LanvoraColumns
         private List<Period> FindLanvoraUniquePeriods(List<Period> newPeriods, List<Period> customPeriods)
         {
             var uniqPeriods = new List<Period>();
+            if (!customPeriods.Any() || !newPeriods.Any()) return uniqPeriods;
             customPeriods.Sort();
             var lastCustomPeriod = customPeriods.Last();
             newPeriods.Sort();
@@ -374,7 +375,7 @@ namespace Updater.WorkExtrapolator.ColumnExtrapolation.LanvoraColumns
             var commonPeriods = customPeriods.Intersect(newPeriods).Intersect(originalPeriods).ToList();
             commonPeriods.Sort();
 
-            return commonPeriods.Last();
+            return commonPeriods.LastOrDefault();
         }
     }
 }
