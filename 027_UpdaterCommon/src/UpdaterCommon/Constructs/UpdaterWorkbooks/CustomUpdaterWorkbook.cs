@@ -112,7 +112,7 @@ namespace Updater.Constructs.UpdaterWorkbooks
 							}
 							currentLevel = newLevel;
 						}
-						if (newLevel < currentLevel)
+						while (newLevel < currentLevel)
 						{
 							var newRowGroup = currentRowGroups.Pop();
 							newRowGroup.EndRowIndex = row.Row - 1;
@@ -144,9 +144,40 @@ namespace Updater.Constructs.UpdaterWorkbooks
 							}
 							finally
 							{
-								currentLevel = newLevel;
+								currentLevel--;
 							}
 						}
+					}
+				}
+
+				int lastRow = item.Worksheet.GetLastRow(1).Row;
+				while (currentRowGroups.Count > 0)
+				{
+					var openRowGroup = currentRowGroups.Pop();
+					openRowGroup.EndRowIndex = lastRow;
+					try
+					{
+						var openEndRowName = item.WorksheetNamesManager.GetRowNamesByRow(lastRow)?.CompanySpecific?.Identifier;
+						if (openEndRowName == null)
+						{
+							if (customchanges.WorksheetDetectedChanges.FirstOrDefault(w => w.Key == item.Name).Value?.AddedRows?.Values.FirstOrDefault(r => r.RowObject.OldRow.Row == lastRow) is AddedRowMod openAddedRowMod)
+								openEndRowName = openAddedRowMod.RowName;
+						}
+						openRowGroup.EndRowName = openEndRowName;
+						bool openIsHidden = openRowGroup.IsHidden;
+						foreach (var groupRow in item.Worksheet.GetRange(openRowGroup.StartRowIndex, 1, openRowGroup.EndRowIndex, 2).EnumerableRows)
+							openIsHidden &= groupRow.IsHidden;
+						openRowGroup.IsHidden = openIsHidden;
+						var previousRowGroup = rowGroups.LastOrDefault();
+						if (previousRowGroup != null && previousRowGroup.StartRowIndex >= openRowGroup.StartRowIndex && previousRowGroup.EndRowIndex <= openRowGroup.EndRowIndex)
+						{
+							openRowGroup.HasSubGroup = true;
+						}
+						rowGroups.Add(openRowGroup);
+					}
+					catch (Exception e)
+					{
+						logger.Warning(e, $"Failed to parse the group while trying to fetch end row name info! Row: {lastRow}");
 					}
 				}
 
