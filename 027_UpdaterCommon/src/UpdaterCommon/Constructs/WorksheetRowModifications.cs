@@ -57,7 +57,9 @@ namespace Updater.Constructs
 		{
 			var a = row1.RowPropertiesDefinition;
 			var b = row2.RowPropertiesDefinition;
-			return IsRowFormatDefinitionSame(a.RowFormatDefinition, b.RowFormatDefinition) && IsRowWorkingRangeDefinitionsSame(a.RowWorkingRangeDefinitions.FirstOrDefault(), b.RowWorkingRangeDefinitions.FirstOrDefault());
+			return IsRowFormatDefinitionSame(a.RowFormatDefinition, b.RowFormatDefinition)
+				&& a.RowWorkingRangeDefinitions.Count() == b.RowWorkingRangeDefinitions.Count()
+				&& a.RowWorkingRangeDefinitions.All(kv1 => b.RowWorkingRangeDefinitions.Any(kv2 => IsRowWorkingRangeDefinitionsSame(kv1, kv2)));
 		}
 
 		static bool IsRowFormatDefinitionSame(RowFormatDefinition rowFormatDefinition1, RowFormatDefinition rowFormatDefinition2)
