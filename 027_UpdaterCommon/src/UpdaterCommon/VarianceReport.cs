@@ -49,7 +49,7 @@ namespace Updater
             this.varianceReportAsTab = varianceReportAsTab;
             this.logger = logger;
             IEnumerable<ComparisonCell> uniqueRows = comparisonCells.Where(x => x.Column.CompareTo(outdatedPeriods.First()) == 0);
-            this.rowCount = uniqueRows.Count() - FirstHeaderRow;
+            this.rowCount = uniqueRows.Count();
             this.columnCount = 2 + outdatedPeriods.Count * (ChangeOffset + 2);
             Sheet = GetOutputSheet(resultUpdaterWorkbook);
             InitializeColumnVariables(resultUpdaterWorkbook);
@@ -127,7 +127,7 @@ namespace Updater
                 if (namedRange != null && varianceReportAsTab)
                 {
                     WritePeriodRowData(namedRange.Row, comparisonCell);
-                    nextUnusedRow = namedRange.Row + 1;
+                    nextUnusedRow = Math.Max(nextUnusedRow, namedRange.Row + 1);
                 }
                 else if (titleRows.ContainsKey(rowName))
                 {
