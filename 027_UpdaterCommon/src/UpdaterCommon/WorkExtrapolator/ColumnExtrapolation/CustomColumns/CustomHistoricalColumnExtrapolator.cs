@@ -24,6 +24,7 @@ namespace UpdaterCommon.WorkExtrapolator.ColumnExtrapolation.CustomColumns
         private Dictionary<string, IEnumerable<Period>> CustomAddedHistoricalSubyears { get; } = new Dictionary<string, IEnumerable<Period>>();
         private List<FormulaToConvert> FormulasToConvert { get; } = new List<FormulaToConvert>();
         private List<int> columnsBetweenQsAndFYsInAnnualGrouped = new List<int>();
+        private Dictionary<string, List<int>> columnsBetweenQsAndFYsByWorksheet = new Dictionary<string, List<int>>();
         public CustomHistoricalColumnExtrapolator(UpdaterWorkbookContainer workbookContainer,
                                                   ConflictCellsHelper conflictCellsHelper,
                                                   Updater.Constructs.Resolutions resolutions,
@@ -55,6 +56,7 @@ namespace UpdaterCommon.WorkExtrapolator.ColumnExtrapolation.CustomColumns
             foreach (string worksheetName in CustomChanges.StandardWorksheetsDiffed)
             {
                 var resultStandardWorksheet = ResultWorkbook.GetStandardWorksheet(worksheetName);
+                columnsBetweenQsAndFYsInAnnualGrouped = new List<int>();
 
                 if (WorkbookContainer.CustomWorkbook.IsAnnualGrouped)
                 {
@@ -75,6 +77,7 @@ namespace UpdaterCommon.WorkExtrapolator.ColumnExtrapolation.CustomColumns
                     }
                 }
 
+                columnsBetweenQsAndFYsByWorksheet[worksheetName] = columnsBetweenQsAndFYsInAnnualGrouped;
                 var resultColumnManager = ResultWorkbook.GetColumnManagerByWorksheet(worksheetName);
                 foreach (var columnToAdd in CustomChanges.WorksheetDetectedChanges[worksheetName].AddedCustomColumns.Where(c => !columnsBetweenQsAndFYsInAnnualGrouped.Contains(c.Value.Item1.Column)))
                 {
@@ -247,10 +250,10 @@ namespace UpdaterCommon.WorkExtrapolator.ColumnExtrapolation.CustomColumns
 
         private void ExtrapolateNonPeriodCells(RowNamesMapper rowNamesMapper)
         {
-            var lastColumnsStartIndex = columnsBetweenQsAndFYsInAnnualGrouped.LastOrDefault();
-
             foreach (var worksheetName in CustomChanges.StandardWorksheetsDiffed)
             {
+                columnsBetweenQsAndFYsInAnnualGrouped = columnsBetweenQsAndFYsByWorksheet.TryGetValue(worksheetName, out var worksheetColumns) ? worksheetColumns : new List<int>();
+                var lastColumnsStartIndex = columnsBetweenQsAndFYsInAnnualGrouped.LastOrDefault();
                 var resultStandardWorksheet = ResultWorkbook.GetStandardWorksheet(worksheetName);
 
                 if (resultStandardWorksheet != null)
