@@ -87,8 +87,16 @@ namespace Updater.WorkExtrapolator
                     this.AddedWorksheets.Add(customWorksheet);
                     this.logger.Information("Added custom worksheet {worksheetName}", customWorksheet.Worksheet.Name);
                 }
-                catch (WorksheetDoesntExistException)
+                catch (WorksheetDoesntExistException e)
                 {
+                    var worksheetName = customWorksheet.Worksheet.Name;
+                    this.logger.Warning(e, "Unable to add custom worksheet {worksheetName}", worksheetName);
+                    if (this.FormulaCaches.TryGetValue(worksheetName, out var formulaCache))
+                        this.SetCachedFormulas(customWorksheet.Worksheet, formulaCache);
+                    if (this.ValidationCaches.TryGetValue(worksheetName, out var validationCache))
+                        this.SetCachedValidation(customWorksheet.Worksheet, validationCache);
+                    if (this.ChartRangeCaches.TryGetValue(worksheetName, out var chartRangeCache))
+                        this.SetCachedChartRanges(customWorksheet.Worksheet, chartRangeCache);
                 }
             }
 
