@@ -55,7 +55,10 @@ namespace Updater.Utilities
         /// </summary>
         public Task Set()
         {
-            return Task.Run(() => tcs.TrySetResult(true));
+            var localTcs = tcs;
+            var setTask = Task.Run(() => localTcs.TrySetResult(true));
+            localTcs.Task.Wait();
+            return setTask;
         }
 
         /// <summary>
