@@ -49,6 +49,10 @@ namespace Updater.Utilities
 
             Dictionary<Period, IRange> resultPeriods = resultUpdaterWorkbook.GetColumnManagerByWorksheet(standardWorksheet.Worksheet.Name)?.PeriodHeaders;
             Dictionary<Period, IRange> customPeriods = standardWorksheet.ColumnManager?.PeriodHeaders;
+            if (resultPeriods == null || customPeriods == null)
+            {
+                return groups;
+            }
 
             var ranges = standardWorksheet.GetEntireWorkingRange(false).EnumerableColumns;
 
