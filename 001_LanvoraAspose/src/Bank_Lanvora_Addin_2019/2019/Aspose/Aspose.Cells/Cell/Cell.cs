@@ -481,13 +481,13 @@ namespace Aspose
                 }
                 else
                 {
-                    return new Uri(Self.Worksheet.Hyperlinks.Find(h => h.Area.StartRow <= Self.Row && Self.Row <= h.Area.EndRow && h.Area.StartColumn <= Self.Column && Self.Column <= h.Area.EndColumn)?.Address);
+                    return new Uri(Self.Worksheet.Hyperlinks.Find(h => h.Area.StartRow <= Self.Row && Self.Row <= h.Area.EndRow && h.Area.StartColumn <= Self.Column && Self.Column <= h.Area.EndColumn)?.Address, UriKind.RelativeOrAbsolute);
                 }
             }
             set
             {
                 Self.Worksheet.Hyperlinks.FindAll(h => h.Area.StartRow <= Self.Row && Self.Row <= h.Area.EndRow && h.Area.StartColumn <= Self.Column && Self.Column <= h.Area.EndColumn)?.ForEach(h => h.Delete());
-                AddHyperlink(value.AbsoluteUri);
+                AddHyperlink(value.IsAbsoluteUri ? value.AbsoluteUri : value.OriginalString);
             }
         }
 
