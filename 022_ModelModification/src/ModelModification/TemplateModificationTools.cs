@@ -1165,7 +1165,7 @@ namespace ModelModification
             if (worksheet == null) throw new ArgumentNullException("worksheet");
 
             bool isColumnACurrentRowEmpty = worksheet.GetCell(rowAboveRowToAdd, 1).IsEmpty();
-            bool isColumnACurrentMinusOneRowEmpty = worksheet.GetCell(rowAboveRowToAdd - 1, 1).IsEmpty();
+            bool isColumnACurrentMinusOneRowEmpty = rowAboveRowToAdd > 1 && worksheet.GetCell(rowAboveRowToAdd - 1, 1).IsEmpty();
 
             if (rowAboveRowToAdd > 1 && !(isColumnACurrentRowEmpty) && !(isColumnACurrentMinusOneRowEmpty))
             {
