@@ -26,7 +26,7 @@ namespace MdsRequests
             Result = result;
         }
 
-        public MdsResponse(IRestResponse response) : base(response) { }
+        public MdsResponse(IRestResponse response) : base(response) { ResponseStatus = response.ResponseStatus; }
 
         public returnType Result { get; }
         public ResponseStatus ResponseStatus { get; set; }
