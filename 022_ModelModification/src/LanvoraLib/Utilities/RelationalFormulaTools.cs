@@ -59,7 +59,7 @@ namespace ModelModification.Utilities
                 {
                     throw new StandardRowDefinitionException($"The relational formula in cell {cell.GetAddress(true,true,false,true)} is referencing a row ({libraryWideNames.First().RefersToRange.GetAddress(true,true,false,true)}) which has multiple library-wide row names. This makes it not possible to generate a library-wide relational formula.");
                 }
-                formula = formula.Replace(precedent.RowName, libraryWideNames.Single().Identifier);
+                formula = Regex.Replace(formula, @"\{" + Regex.Escape(precedent.RowName) + @"(?=[|}])", m => "{" + libraryWideNames.Single().Identifier);
             }
 
             return formula;
