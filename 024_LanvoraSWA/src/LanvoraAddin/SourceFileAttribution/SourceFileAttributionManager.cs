@@ -257,7 +257,7 @@ namespace SourceFileAttribution
         /// <returns></returns>
         public CellDataSourceResult CheckIfCellHasDataSource(IRange cell)
         {
-            if (!initializedWorkbooks[activeWorkbookFullName])
+            if (!IsWorkbookInitialized(activeWorkbookFullName))
             {
                 return new CellDataSourceResult(DataSourceCheckResult.Loading, null);
             }
