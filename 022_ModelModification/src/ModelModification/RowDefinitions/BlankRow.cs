@@ -1,7 +1,7 @@
 using QuavaNix.Construct;
 using QuavaNix.ExtensionMethods;
 
-using GardaNia.LanvoraNames;
+using static GardaNia.LanvoraNames;
 
 using XlInterface;
 using ModelModification.RowDefinitions.Constructs;

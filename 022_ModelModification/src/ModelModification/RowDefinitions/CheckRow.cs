@@ -3,7 +3,7 @@ using System.Linq;
 using QuavaNix.Construct;
 using QuavaNix.ExtensionMethods;
 
-using GardaNia.LanvoraNames;
+using static GardaNia.LanvoraNames;
 using GardaNia;
 
 using XlInterface;
