@@ -32,7 +32,7 @@ namespace ResearchUtilities.ModelModifications.RowDefinitions
 
         private void ColumnBCellReplaceWithAbsoluteReference(StringBuilder formula)
         {
-            Regex r = new Regex(@"[^A-Z]B[0-9]+"); //we don't want R$B$2 for example
+            Regex r = new Regex(@"[^A-Z$]B[0-9]+"); //we don't want R$B$2 for example
             var matches = r.Matches(formula.ToString());
             if (matches.Count == 0)
             {
