@@ -46,7 +46,8 @@ namespace Lanvora.Tests.Updater
             .AddRow(Cost, "Cost", 5, 5, 6, 6, "=SUM(C8:F8)", 7, 9, 8, 9, "=SUM(H8:K8)", 36, 41, 46));
 
         // As the ribbon's RunUpdaterAsync loads the active workbook and UpdaterGraphicalWrapper.RunUpdater runs UpdaterMain.
-        private static UpdaterResult RunOfflineUpdate(string customPath, string newPath, string originalPath)
+        private static UpdaterResult RunOfflineUpdate(string customPath, string newPath, string originalPath,
+            bool varianceTab = false, bool preserveRowGroupings = false)
         {
             IWorkbook active = new global::Aspose.Workbook(customPath);
             WorksheetNameMapper.ChangeToOriginalWorksheetNames(active);
@@ -54,7 +55,8 @@ namespace Lanvora.Tests.Updater
             var container = new UpdaterWorkbookContainer(custom, new OriginalUpdaterWorkbook(originalPath), new NewUpdaterWorkbook(newPath), null);
             NamesHelper.DeleteDuplicateWorksheetScopedNames(container.CustomWorkbook.Workbook);
             var staff = new UserProfile(new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(claims: new[] { new Claim("is_staff", "true", ClaimValueTypes.Boolean) })));
-            var options = new UpdaterOptions(true, false, false, false, MergeConflictChoice.UseMyChange, false, null, false, false, false);
+            var options = new UpdaterOptions(true, false, false, varianceTab, MergeConflictChoice.UseMyChange, false, null,
+                preserveRowGroupings, false, preserveRowGroupings);
             return new UpdaterMain(container, staff, "1.0", options, Serilog.Core.Logger.None, Guid.NewGuid(), new StatusEventHandler()).Run();
         }
 
@@ -75,6 +77,35 @@ namespace Lanvora.Tests.Updater
             Assert.Equal(8d, model.GetCell(8, 9).Value);
             Assert.Equal("My row", model.GetCell(9, 1).Value);
             Assert.Equal(1d, model.GetCell(9, 3).Value);
+        }
+
+        [Fact]
+        public void VarianceReportTabListsTheModifiedForecastRow()
+        {
+            var result = RunOfflineUpdate(Custom(), New(), Original(), varianceTab: true);
+
+            // Revenue's Q4-2021: the user's forecast 99, the new model's reported 18
+            var report = result.ResultWorkbook.Workbook.GetWorksheet("Variance Report");
+            Assert.Equal("Revenue", report.GetCell(5, 1).Value);
+            Assert.Equal(99d, report.GetCell(5, 3).Value);
+            Assert.Equal(18d, report.GetCell(5, 4).Value);
+        }
+
+        [Fact]
+        public void KeepsTheUsersNestedRowGroupsThatEndOnTheSameRow()
+        {
+            // the user groups Revenue..Cost and, within it, Cost alone
+            var custom = Custom();
+            var workbook = new global::Aspose.Workbook(custom);
+            workbook.GetWorksheet("Model").GroupRows(6, 7);
+            workbook.GetWorksheet("Model").GroupRows(7, 7);
+            workbook.Save();
+
+            var result = RunOfflineUpdate(custom, New(), Original(), preserveRowGroupings: true);
+
+            // in the result Revenue, the new Margin and Cost are rows 6-8
+            var model = result.ResultWorkbook.Model.Worksheet;
+            Assert.Equal(new[] { 1, 1, 2, 0 }, Enumerable.Range(6, 4).Select(r => model.GetCell(r, 1).EntireRow.GroupLevel));
         }
 
         [Fact]
