@@ -69,5 +69,30 @@ namespace Lanvora.Tests.Tools
             Assert.Equal(Color.LightBlue.ToArgb(), sheet.GetCell(7, 4).InteriorColor.ToArgb());
             Assert.True(sheet.GetCell(7, 3).IsInteriorColorNoFill(), "C7 " + sheet.GetCell(7, 3).InteriorColor);
         }
+
+        [Fact]
+        public void HeaderCellsHighlightedByMovingTheDescriptionColumnLeftGetTheirColoursBack()
+        {
+            var path = new ModelWorkbookBuilder().AddRow("z_ABCDEF1234_Revenue", "Revenue", 1, 2).Build(folder);
+            using (var workbook = new XLWorkbook(path))
+            {
+                workbook.Worksheet("Model").Cell(5, 1).Style.Fill.BackgroundColor = XLColor.Red;
+                workbook.Save();
+            }
+            var excel = new Microsoft.Office.Interop.Excel.ApplicationClass();
+            excel.Workbooks.Open(path);
+            var model = new global::Interop.Workbook(excel.ActiveWorkbook);
+            var sheet = model.GetWorksheet("Model");
+            var manager = new DataBridgeHighlightManager(model, Logger.None, "jwt");
+
+            manager.HighlightRowColumn("Model", "metricColumn", "B");
+            manager.HighlightRowColumn("Model", "periodRow", "5");
+            manager.HighlightRowColumn("Model", "metricColumn", "A");
+            Assert.Equal(Color.LightYellow.ToArgb(), sheet.GetCell(5, 1).InteriorColor.ToArgb());
+
+            manager.CleanAllHighlights();
+            Assert.Equal(Color.Red.ToArgb(), sheet.GetCell(5, 1).InteriorColor.ToArgb());
+            Assert.True(sheet.GetCell(5, 2).IsInteriorColorNoFill(), "B5 " + sheet.GetCell(5, 2).InteriorColor);
+        }
     }
 }

@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
+using ClosedXML.Excel;
 using Lanvora.Tests.Fixtures;
 using Moq;
 using Serilog.Core;
 using SourceFileAttribution;
+using ToolkitUtilities.MDS;
 using ToolkitUtilities.SourceFileAttributionDao;
 using Xunit;
 
@@ -49,6 +51,38 @@ namespace Lanvora.Tests.Tools
             Assert.Equal(DataSourceCheckResult.Failed_NoDataSource, sfa.CheckIfCellHasDataSource(model.GetCell(6, builder.ColumnOf("Q3-2020"))).dataSourceCheckResult);
             Assert.Equal(DataSourceCheckResult.Failed_InvalidPeriod, sfa.CheckIfCellHasDataSource(model.GetCell(6, builder.ColumnOf("Q4-2021"))).dataSourceCheckResult);
             Assert.Equal(DataSourceCheckResult.Failed_NotNumericValue, sfa.CheckIfCellHasDataSource(model.GetCell(6, 1)).dataSourceCheckResult);
+        }
+
+        [Fact]
+        public async Task DravovoFormulasGetTheirSourcesWhenAnotherFormulaUsesARowNameWithoutMapping()
+        {
+            var path = Path.Combine(folder, "Custom.xlsx");
+            using (var workbook = new XLWorkbook())
+            {
+                var sheet = workbook.AddWorksheet("Financials");
+                sheet.Cell(2, 2).FormulaA1 = "_xldudf_DRAVOVO_CD(\"ABC_US\", \"\", \"Q2-2020\", \"Revenue\", \"1\")";
+                sheet.Cell(3, 2).FormulaA1 = "_xldudf_DRAVOVO_CD(\"ABC_US\", \"\", \"Q2-2020\", \"Headcount\", \"1\")"; // no mapping
+                workbook.SaveAs(path);
+            }
+            var mds = new Mock<IMDSClient>();
+            mds.Setup(m => m.GetAllCompaniesEquityModelSeries()).ReturnsAsync(new List<EquityModelSeries> { new EquityModelSeries
+            {
+                Company = new CompanyInfo { Name = "Abc Inc", Tickers = new Tickers { Lanvora = "ABC_US" } },
+                LatestEquityModel = new EquityModelInfo { SeriesCsin = new SeriesCsin { Csin = "ABCDEF1234" }, ModelVersion = new ModelVersionInfo { Name = "Q3-2021.2" } }
+            } });
+            mds.Setup(m => m.GetNameMappings("ABCDEF1234")).ReturnsAsync(new List<NamesMapping>
+            {
+                new NamesMapping { Names = new List<string> { "Revenue", "z_ABCDEF1234_Revenue" }, Description = "Revenue" }
+            });
+            var dao = new Mock<ISourceFileAttributionDao>();
+            dao.Setup(d => d.GetAllByCsinAndPeriod("ABCDEF1234", "Q2-2020")).ReturnsAsync(new List<SourceFileAttributionItem> { Item("Q2-2020", 11) });
+            var sfa = new SourceFileAttributionMain(Logger.None, dao.Object, mds.Object);
+
+            await sfa.Initialize(new global::Aspose.Workbook(path), null, path, true);
+
+            Assert.True(sfa.WorkbookHasSources);
+            var source = Assert.Single(sfa.GetAllDataSources());
+            Assert.Equal(("Revenue", "Q2-2020"), (source.MetricName, source.Period));
         }
     }
 }
