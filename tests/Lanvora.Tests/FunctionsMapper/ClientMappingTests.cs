@@ -109,6 +109,37 @@ namespace Lanvora.Tests.FunctionsMapper
         }
 
         [Fact]
+        public void FormulaOverTheLastTwoYearsIsRolledForwardOneYear()
+        {
+            var path = Path.Combine(folder, "Annual.xlsx");
+            using (var workbook = new XLWorkbook())
+            {
+                var sheet = workbook.AddWorksheet("Financials");
+                var years = new[] { "FY2019", "FY2020", "FY2021", "FY2022" };
+                for (var i = 0; i < years.Length; i++)
+                {
+                    sheet.Cell(1, 2 + i).Value = years[i];
+                }
+                sheet.Cell(2, 1).Value = "Revenue";
+                sheet.Cell(2, 2).Value = 10;
+                sheet.Cell(2, 3).Value = 11;
+                sheet.Cell(2, 4).Value = 12;
+                sheet.Cell(3, 1).Value = "Revenue, two-year average";
+                sheet.Cell(3, 4).FormulaA1 = "AVERAGE(C2:D2)";
+                workbook.SaveAs(path);
+            }
+            var custom = new global::Aspose.Workbook(path);
+            var client = new FunctionsMapperClient(custom, Log.Logger, null, null, false);
+            client.InitializeStructures(new List<string> { "Financials" });
+
+            // FY2022 (column E) takes FY2021's formula a year on
+            client.UpdateNonDravovoFunctionFormulaCells(new FunctionsMapperParams { PeriodHeaderRow = 1, WorksheetToGenerateFunctionsIn = "Financials" },
+                custom, 5, new List<FunctionOutputResult>());
+
+            Assert.Equal("=AVERAGE(D2:E2)", custom.GetWorksheet("Financials").GetCell(3, 5).Formula);
+        }
+
+        [Fact]
         public void PeriodThatIsNotHistoricalInTheModelIsRefused()
         {
             Assert.Throws<FunctionsMapperException>(() => Map("Q4-2021", Q3_2021Column + 1));
