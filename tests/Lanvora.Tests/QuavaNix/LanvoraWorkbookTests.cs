@@ -54,6 +54,20 @@ namespace Lanvora.Tests.QuavaNix
         }
 
         [Fact]
+        public void LastTwelveMonthsSkipAColumnWithoutAPeriod()
+        {
+            var workbook = new global::Aspose.Workbook(builder.Build(folder));
+            var sheet = workbook.GetWorksheet("Model");
+            sheet.InsertColumn(builder.ColumnOf("Q1-2021"));
+            sheet.GetCell(ModelWorkbookBuilder.HeaderRow, builder.ColumnOf("Q1-2021")).Value = "Notes";
+            var columnManager = new LanvoraWorkbook(workbook).Model.ColumnManager;
+
+            var lastTwelveMonths = columnManager.GetLastTwelveMonths(columnManager.GetPeriodByIdentifierString("Q2-2021"));
+
+            Assert.Equal(new[] { "Q2-2021", "Q1-2021", "Q4-2020", "Q3-2020" }, lastTwelveMonths.Select(p => p.PeriodString));
+        }
+
+        [Fact]
         public void ForecastAndAssumptionColumnsFollowTheMostRecentPeriod()
         {
             var model = Open().Model;

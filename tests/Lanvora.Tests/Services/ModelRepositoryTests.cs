@@ -1,4 +1,5 @@
 using System;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using ToolkitStorage;
@@ -47,6 +48,24 @@ namespace Lanvora.Tests.Services
                 Assert.Equal(updated, repository.GetLastFullUpdateTimestamp());
                 Assert.Equal("MSFT01", FuzzyFind.Find(models, "msft").First().CSIN);
                 Assert.Equal("AAPL01", FuzzyFind.Find(models, "Apple").First().CSIN);
+            }
+        }
+
+        [Fact]
+        public void ABatchAfterAFailedBatchIsStillSaved()
+        {
+            var updated = new DateTimeOffset(2024, 5, 1, 12, 0, 0, TimeSpan.Zero);
+            using (var connection = SQLiteHelpers.CreateOrOpenFileDb(dbPath))
+            {
+                var repository = new ModelRepository(connection);
+                // a model without a name: the Models table requires one
+                Assert.Throws<SQLiteException>(() => repository.UpsertModels(new[] { NewModel("AAPL01", null, "AAPL US", "1.0", updated) }));
+                repository.UpsertModels(new[] { NewModel("MSFT01", "Microsoft Corporation", "MSFT US", "2.0", updated) });
+            }
+
+            using (var connection = SQLiteHelpers.CreateOrOpenFileDb(dbPath))
+            {
+                Assert.Equal(new[] { "MSFT01" }, new ModelRepository(connection).GetAllModels().Select(m => m.CSIN));
             }
         }
 
