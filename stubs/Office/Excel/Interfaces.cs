@@ -64,6 +64,8 @@ namespace Microsoft.Office.Interop.Excel
         string Path { get; }
         bool ReadOnly { get; }
         bool Saved { get; set; }
+        bool ProtectStructure { get; }
+        bool ProtectWindows { get; }
         string Author { get; set; }
         Sheets Worksheets { get; }
         Sheets Sheets { get; }
@@ -375,6 +377,7 @@ namespace Microsoft.Office.Interop.Excel
         int Count { get; }
         dynamic Add(XlFormatConditionType Type, object Operator = null, object Formula1 = null, object Formula2 = null,
             object String = null, object TextOperator = null, object DateOperator = null, object ScopeType = null);
+        dynamic Item(object Index);
         void Delete();
     }
 
