@@ -1,4 +1,4 @@
-namespace GardaNia { public static partial class LanvoraNames // joined: callers use LanvoraNames as a class (LanvoraNames.WorksheetStructure…)
+namespace GardaNia { public static partial class LanvoraNames
 {
     public static class AuxiliaryToolsWorkbookNames
     {
