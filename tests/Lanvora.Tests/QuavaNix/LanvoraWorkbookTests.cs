@@ -25,7 +25,7 @@ namespace Lanvora.Tests.QuavaNix
 
         public void Dispose() => Directory.Delete(folder, true);
 
-        // LanvoraWorkbook.ParseFormula/TranslateFormula check cell.Workbook.Equals(Workbook): Aspose.Workbook (part 001) has no Equals yet
+        // LanvoraWorkbook.ParseFormula/TranslateFormula check cell.Workbook.Equals(Workbook): Aspose.Workbook has no Equals yet
         // (Interop.Workbook compares its Self); unskip when it has.
 
         private LanvoraWorkbook Open() => new LanvoraWorkbook(new global::Aspose.Workbook(builder.Build(folder)));

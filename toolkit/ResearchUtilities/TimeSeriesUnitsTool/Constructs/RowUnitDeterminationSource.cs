@@ -1,6 +1,6 @@
 namespace ResearchUtilities.TimeSeriesUnitsTool.Constructs
 {
-    /// <summary>Where the unit of a row came from (the 020 FunctionsMapper helper names its own three sources).</summary>
+    /// <summary>Where the unit of a row came from (FunctionsMapper's TimeSeriesUnitsFinderHelper names its own three sources).</summary>
     public enum RowUnitDeterminationSource
     {
         FromWorksheet,
