@@ -6,7 +6,6 @@ namespace Interop
 {
     internal class PageSetup : IPageSetup<Microsoft.Office.Interop.Excel.PageSetup>
     {
-        private const double PointToCentimeterRatio = 0.035;
         private const int DefaultZoomValue = 100;
         private const int MinZoomScale = 10;
         private const int MaxZoomScale = 400;

@@ -12,6 +12,7 @@ namespace Microsoft.Office.Interop.Excel
     public class WorkbookClass : Workbook
     {
         private string _password;
+        private bool _windows;
 
         public WorkbookClass(ApplicationClass app, string fullName)
         {
@@ -40,7 +41,7 @@ namespace Microsoft.Office.Interop.Excel
         public bool ReadOnly { get; internal set; }
         public bool Saved { get; set; } = true;
         public bool ProtectStructure => _password != null;
-        public bool ProtectWindows => false;
+        public bool ProtectWindows => _password != null && _windows;
 
         public string Author
         {
@@ -125,10 +126,11 @@ namespace Microsoft.Office.Interop.Excel
             return true;
         }
 
-        /// <summary>Protects the structure; with a password, Unprotect must be given the same one.</summary>
+        /// <summary>Protects the structure (and the windows when Windows is true); with a password, Unprotect must be given the same one.</summary>
         public void Protect(object Password = null, object Structure = null, object Windows = null)
         {
             _password = Password as string ?? "";
+            _windows = Windows as bool? ?? false;
         }
 
         public void Unprotect(object Password = null)
