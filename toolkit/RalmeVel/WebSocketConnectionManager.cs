@@ -342,12 +342,14 @@ namespace RalmeVel
                 var message = Encoding.UTF8.GetString(receiveBuffer, 0, result.Count);
 
                 var successfulToolkitConnection = TryParseJson(message, out var parsedMessage);
-                if (successfulToolkitConnection && parsedMessage!.Type == MessageType.AddinDetectionConnectionRequest && parsedMessage.MessageContent.MessageString == AddinDetectionCode)
+                if (successfulToolkitConnection && parsedMessage!.Type == MessageType.AddinDetectionConnectionRequest && parsedMessage.MessageContent.MessageString == AddinDetectionCode
+                    && AddinCommunicationIdentifiers.ContainsValue(parsedMessage.MessageContent.CommunicationId))
                 {
                     //Store websockets per workbook
                     this.webSockets[parsedMessage.MessageContent.CommunicationId!] = ws;
 
-                    //Send encryption key to addin to initialize encrypted communication. 
+                    //Send encryption key to addin to initialize encrypted communication, only to the caller that
+                    //names a CommunicationId this toolkit wrote into an open workbook.
                     //This is the only message that needs to be sent un-encrypted.
                     var content = new MessageContent()
                     {

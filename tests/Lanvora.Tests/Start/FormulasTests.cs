@@ -88,7 +88,7 @@ namespace Lanvora.Tests.Start
 
         // The formulas add-in (stubs/FormulasAddin) linked to the workbook: Mono's HttpListener can't accept its WebSocket,
         // so the test answers the handshake and hands the socket over as the toolkit's listener does (HandleWebSocketRequests).
-        private static FormulasAddin Linked(StartedAddIn started, string communicationId)
+        private static FormulasAddin Linked(StartedAddIn started, string communicationId, bool waitForTheLink = true)
         {
             var formulas = new FormulasAddin();
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -105,8 +105,24 @@ namespace Lanvora.Tests.Start
             var socket = WebSocketProtocol.CreateFromStream(stream, true, null, TimeSpan.FromSeconds(30));
             typeof(WebSocketConnectionManager).GetMethod("HandleWebSocketRequests", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(Globals.ThisAddIn.webSocketConnectionManager, new object[] { socket, CancellationToken.None });
-            started.WaitFor(() => connected.IsCompleted && formulas.Received.Count > 0, "linked (the toolkit's LoginRequest)");
+            if (waitForTheLink)
+            {
+                started.WaitFor(() => connected.IsCompleted && formulas.Received.Count > 0, "linked (the toolkit's LoginRequest)");
+            }
             return formulas;
+        }
+
+        [Fact]
+        public void ACallerNamingNoCommunicationIdOfAnOpenWorkbookGetsNoKey()
+        {
+            using (var started = Started(LinkedModel()))
+            using (var stranger = Linked(started, Guid.NewGuid().ToString(), false))
+            {
+                started.WaitForLog("Exception occurred when trying to handle message from functions addin");
+
+                Assert.False(Globals.ThisAddIn.webSocketConnectionManager.FunctionsAddinDetected);
+                Assert.Empty(stranger.Received);
+            }
         }
 
         [Fact]
