@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using MdsRequests.Auth;
 using MdsRequests.MdsFxRates;
 using MdsRequests.MdsPricing;
+using ResearchUtilities.Lanvora.LanvoraLabels;
+using ResearchUtilities.MdsRequests.MdsLabels;
 using Xunit;
 
 namespace Lanvora.Tests.Services
@@ -45,6 +48,27 @@ namespace Lanvora.Tests.Services
                 Assert.False(response.IsSuccessful);
                 Assert.Null(response.Result);
                 Assert.Equal("/api/foreign-exchange/?symbol=$CADUSD&start=2020-07-01&end=2020-07-31", server.Requests.Single().PathAndQuery);
+            }
+        }
+
+        [Fact]
+        public void PublishingLabelsLeavesOutTheFetchedLabelAskedToBeRemoved()
+        {
+            using (var server = new LocalServer(r => Tuple.Create(200, r.Method == "GET"
+                ? "{\"time_series_name\":\"IS_Revenue\",\"csin\":\"C1\",\"label_associations\":[" +
+                  "{\"association_type\":\"positive\",\"label\":{\"path\":\"Income:Revenue\"}},{\"association_type\":\"positive\",\"label\":{\"path\":\"Income:Other\"}}]}"
+                : "{}")))
+            {
+                MdsBaseProps.OverrideBaseUrl(server.BaseUrl);
+                var other = new AppliedRowLabel(new LabelAssociation { AssociationType = "positive", LabelAssociationSerializer = new LabelAssociationSerializer { LabelPath = "Income:Other" } }, "IS_Revenue");
+                // in a lambda, so that the labels' service addresses are read after the override
+                Func<bool> publish = () => LanvoraLabels.PublishLabelsToMds("t", "C1", "IS_Revenue", new List<AppliedRowLabel>(), new List<AppliedRowLabel> { other });
+
+                Assert.True(publish());
+                var put = server.Requests.Single(r => r.Method == "PUT");
+                Assert.Equal("/internal-api/time-series-name-labelings/IS_Revenue/", put.PathAndQuery);
+                Assert.Contains("Income:Revenue", put.Body);
+                Assert.DoesNotContain("Income:Other", put.Body);
             }
         }
     }

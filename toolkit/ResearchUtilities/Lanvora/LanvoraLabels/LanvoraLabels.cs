@@ -83,7 +83,7 @@ namespace ResearchUtilities.Lanvora.LanvoraLabels
         {
             
             currentlyApplied.AddRange(labelsToAdd);
-            labelsToRemove.ForEach(l => currentlyApplied.Remove(l));
+            labelsToRemove.ForEach(l => currentlyApplied.Remove(currentlyApplied.FirstOrDefault(c => c.Path == l.Path && c.Subtractive == l.Subtractive)));
 
             return currentlyApplied;
         }
