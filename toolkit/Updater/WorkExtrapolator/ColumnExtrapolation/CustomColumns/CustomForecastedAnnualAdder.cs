@@ -101,27 +101,27 @@ namespace Updater.WorkExtrapolator.ColumnExtrapolation.CustomColumns
 
                     HandleCustomChoiceRow(commonRowName, workingPeriods, LastCommonAnnual);
                 }
+            }
 
-                foreach (var worksheet in ResultWorkbook.StandardSupplementalWorksheets)
+            foreach (var worksheet in ResultWorkbook.StandardSupplementalWorksheets)
+            {
+                if (CustomChanges.StandardWorksheetsDiffed.Contains(worksheet.Key))
                 {
-                    if (CustomChanges.StandardWorksheetsDiffed.Contains(worksheet.Key))
+                    continue;
+                }
+                foreach (var resultWorksheetRow in worksheet.Value.GetFutureWorkingRange(true).EnumerableRows)
+                {
+                    var resultRowName = worksheet.Value.WorksheetNamesManager.GetRowNamesByRow(resultWorksheetRow.Row)?.CompanySpecific?.Identifier;
+                    if (string.IsNullOrEmpty(resultRowName))
                     {
                         continue;
                     }
-                    foreach (var resultWorksheetRow in worksheet.Value.GetFutureWorkingRange(true).EnumerableRows)
+
+                    var commonRowName = rowNamesMapper.GetCommonRowNameByResultName(resultRowName) ?? resultRowName;
+
+                    if (NewWorkbook.NamesManager.NamedRangeExists(commonRowName))
                     {
-                        var resultRowName = worksheet.Value.WorksheetNamesManager.GetRowNamesByRow(resultWorksheetRow.Row)?.CompanySpecific?.Identifier;
-                        if (string.IsNullOrEmpty(resultRowName))
-                        {
-                            continue;
-                        }
-
-                        var commonRowName = rowNamesMapper.GetCommonRowNameByResultName(resultRowName) ?? resultRowName;
-
-                        if (NewWorkbook.NamesManager.NamedRangeExists(commonRowName))
-                        {
-                            HandleNewRow(commonRowName, AddedCustomAnnuals, LastCommonAnnual);
-                        }
+                        HandleNewRow(commonRowName, AddedCustomAnnuals, LastCommonAnnual);
                     }
                 }
             }
