@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Lanvora.Tests.Fixtures;
 using ModelModification.ModelDefinitions;
 using ModelModification.Serialization;
 using QuavaNix;
+using ResearchUtilities.ModelImprovementUtilities;
 using Xunit;
 
 namespace Lanvora.Tests.ResearchUtilities
@@ -60,6 +62,17 @@ RowModifications:
             Assert.DoesNotContain("Notes", written);
             var reread = ModelModificationSerializer.DeserializeModelModsFromYmlContent(written, lanvoraWorkbook);
             Assert.Equal("z_ABCDEF1234_Revenue", Assert.Single(reread.RowModifications).RowPlacementPosition.AnchorRowName);
+        }
+
+        [Fact]
+        public void RowModificationsOfAYmlFileThatIsNotThereAreNotReturnedAsAnEmptyList()
+        {
+            var missing = new List<(string fileName, string nameSpace)> { ("Missing.yml", "ResearchUtilities.ModelImprovementUtilities") };
+
+            var error = Assert.Throws<InvalidDataException>(() =>
+                ReleasedYmlFileHelper.GetSortedRowMods(null, missing, null, typeof(ReleasedYmlFileHelper).Assembly));
+
+            Assert.IsType<FileNotFoundException>(error.InnerException);
         }
     }
 }

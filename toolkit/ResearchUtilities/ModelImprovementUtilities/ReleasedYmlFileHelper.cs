@@ -189,8 +189,9 @@ public static class ReleasedYmlFileHelper
                 rowMods = FilterRowModsBasedOnPeriodLayout(rowMods, periodLayout).ToList();
             }
         }
-        catch (Exception )
+        catch (Exception e)
         {
+            throw new InvalidDataException($"The row modifications of {ymlFile.nameSpace}.{ymlFile.fileName} could not be loaded: {e.Message}", e);
         }
 
         return rowMods;
