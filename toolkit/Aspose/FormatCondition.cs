@@ -79,7 +79,13 @@ namespace Aspose
             { FormatConditionType.NoErrorsCondition, AsposeFormatConditionType.NotContainsErrors }
         };
 
-        static readonly Dictionary<AsposeFormatConditionType, FormatConditionType> TypesFromAspose = TypesToAspose.ToDictionary(v => v.Value, v => v.Key);
+        static readonly Dictionary<AsposeFormatConditionType, FormatConditionType> TypesFromAspose = new Dictionary<AsposeFormatConditionType, FormatConditionType>(TypesToAspose.ToDictionary(v => v.Value, v => v.Key))
+        {
+            { AsposeFormatConditionType.DuplicateValues, FormatConditionType.UniqueValues },
+            { AsposeFormatConditionType.NotContainsText, FormatConditionType.TextString },
+            { AsposeFormatConditionType.BeginsWith, FormatConditionType.TextString },
+            { AsposeFormatConditionType.EndsWith, FormatConditionType.TextString }
+        };
 
         public static OperatorType ToAspose(this FormatConditionOperator op) => OperatorsToAspose[op];
 

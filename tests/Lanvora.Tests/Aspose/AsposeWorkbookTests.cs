@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using ClosedXML.Excel;
 using Lanvora.Tests.Fixtures;
 using XlInterface;
@@ -126,6 +127,22 @@ namespace Lanvora.Tests.Aspose
             Assert.Equal(Color.Red.ToArgb(), bottom.Color.ToArgb());
             Assert.Equal(8.0, reopened.GetValueByName("Total"));
             Assert.Equal("=A1*A2", reopened.GetWorksheet("Data").GetCell(3, 1).Formula);
+        }
+
+        [Fact]
+        public void DuplicateAndBeginsWithConditionalFormatsReadAsExcelsUniqueValuesAndTextString()
+        {
+            using (var workbook = new XLWorkbook(path))
+            {
+                workbook.Worksheet("Data").Range("B1:B3").AddConditionalFormat().WhenIsDuplicate().Fill.SetBackgroundColor(XLColor.Red);
+                workbook.Worksheet("Data").Range("B1:B3").AddConditionalFormat().WhenStartsWith("Rev").Fill.SetBackgroundColor(XLColor.Green);
+                workbook.Save();
+            }
+
+            var conditions = new global::Aspose.Workbook(path).GetWorksheet("Data").GetConditionalFormattings().GetConditions();
+
+            Assert.Equal(new[] { FormatConditionType.UniqueValues, FormatConditionType.TextString }, conditions.Select(c => c.Type).OrderBy(t => t).ToArray());
+            Assert.All(conditions, c => Assert.Null(c.Operator));
         }
 
         [Fact]
