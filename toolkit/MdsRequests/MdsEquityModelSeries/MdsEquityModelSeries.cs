@@ -178,7 +178,7 @@ namespace MdsRequests.MdsEquityModelSeries
 
 		private string ConvertDateTimeToMdsUrlDate(DateTime? dateTime)
 		{
-			dateTime = dateTime?.ToUniversalTime();
+			dateTime = dateTime?.Date;
 			return dateTime.HasValue ? Uri.EscapeDataString($"{dateTime.Value.Month}/{dateTime.Value.Day}/{dateTime.Value.Year}") : null;
 		}
 	}
