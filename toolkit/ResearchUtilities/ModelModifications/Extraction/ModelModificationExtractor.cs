@@ -133,7 +133,7 @@ namespace ResearchUtilities.ModelModifications.Extraction
                 }
                 namesHashSet.Add(rowName);
                 var zRowName = $"{ZRowNameInput}{rowNamePropertiesMap.Count}";
-                var rowNameProperties = GetRowNameProperties(sectionList, ((LanvoraWorksheet)standardWorksheet).LanvoraWorkbook.Workbook, rowName);
+                var rowNameProperties = GetRowNameProperties(sectionList, ((LanvoraWorksheet)standardWorksheet).LanvoraWorkbook.Workbook, rowName, ((LanvoraWorksheet)standardWorksheet).Worksheet.Name);
                 rowNamePropertiesMap.Add(zRowName, rowNameProperties);
             }
 
@@ -150,12 +150,12 @@ namespace ResearchUtilities.ModelModifications.Extraction
             return YmlSerializer.SerializeToYaml(wrapper);
         }
 
-        private RowNameProperties GetRowNameProperties(List<(int RowNumber, string SectionName, string SectionDescription)> sectionList, IWorkbook workbook, string targetRowName)
+        private RowNameProperties GetRowNameProperties(List<(int RowNumber, string SectionName, string SectionDescription)> sectionList, IWorkbook workbook, string targetRowName, string sectionsWorksheetName)
         {
             var rowRange = workbook.GetRangeByName(targetRowName);
             var rowDescription = (rowRange.ChangeColumns(1).Value)?.ToString();
             string sheetName = rowRange.Worksheet.Name;
-            var section = sectionList.LastOrDefault(s => s.RowNumber <= rowRange.Row);
+            var section = sheetName == sectionsWorksheetName ? sectionList.LastOrDefault(s => s.RowNumber <= rowRange.Row) : default;
             string sectionName = section.SectionName ?? string.Empty;
             string sectionDescription = section.SectionDescription ?? string.Empty;
             return new RowNameProperties(targetRowName, rowDescription, sectionName, sectionDescription, sheetName);
