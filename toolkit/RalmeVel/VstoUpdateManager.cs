@@ -12,7 +12,7 @@ namespace RalmeVel
 {
     /// <summary>
     /// The add-in's own update: asks the update feed (setting AddinUpdateFeedUrl) for the newest version, downloads
-    /// its installer when it is newer than this add-in, and starts it. Installing is the installer's (ClickOnce's) work.
+    /// its installer, from the feed's own host, when it is newer than this add-in, and starts it. Installing is the installer's (ClickOnce's) work.
     /// </summary>
     public class VstoUpdateManager
     {
@@ -52,6 +52,11 @@ namespace RalmeVel
                     }
 
                     var installerUrl = new Uri(new Uri(feedUrl), (string)feed["installer"]);
+                    if (installerUrl.GetLeftPart(UriPartial.Authority) != new Uri(feedUrl).GetLeftPart(UriPartial.Authority))
+                    {
+                        logger.Warning($"The add-in installer {installerUrl} is not on the update feed's host; it is not downloaded.");
+                        return;
+                    }
                     var updatesFolder = Path.Combine(WellKnownPaths.LanvoraAppDataPath, "AddinUpdates");
                     Directory.CreateDirectory(updatesFolder);
                     downloadedInstallerPath = Path.Combine(updatesFolder, Path.GetFileName(installerUrl.LocalPath));

@@ -179,5 +179,28 @@ namespace Lanvora.Tests.Services
                 }
             }
         }
+
+        [Fact]
+        public async Task AnInstallerOnAnotherHostThanTheFeedIsNotDownloaded()
+        {
+            using (var services = new ServicesData())
+            using (var feed = new LocalServer(r => Tuple.Create(200, "{\"version\":\"99.1.0\",\"installer\":\"" + services.BaseUrl + "files/addin/LanvoraToolkit-99.1.0.exe\"}")))
+            {
+                services.Write("addin/LanvoraToolkit-99.1.0.exe", "installer");
+                RalmeVel.Properties.ToolkitAddin.Default.AddinUpdateFeedUrl = feed.BaseUrl + "addin/feed";
+                var manager = new RalmeVel.VstoUpdateManager(Logger);
+                try
+                {
+                    await manager.CheckAndDownloadAddinUpdates();
+
+                    Assert.Equal(RalmeVel.Utilities.State.NoUpdate, manager.CurrentState);
+                    Assert.False(File.Exists(Path.Combine(ToolkitUtilities.WellKnownPaths.LanvoraAppDataPath, "AddinUpdates", "LanvoraToolkit-99.1.0.exe")));
+                }
+                finally
+                {
+                    RalmeVel.Properties.ToolkitAddin.Default.AddinUpdateFeedUrl = "";
+                }
+            }
+        }
     }
 }
